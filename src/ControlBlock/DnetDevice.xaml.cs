@@ -1,6 +1,6 @@
 using DSPcore.lib;
-using DSPcore.lib.kStruct;
-using DSPcore.lib.kVariable;
+using static DSPcore.lib.kStruct;
+using static DSPcore.lib.kVariable;
 using DSP.Controls.WindowsUI;
 using System;
 using System.Collections.Generic;

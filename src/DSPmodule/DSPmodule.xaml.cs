@@ -803,7 +803,7 @@ namespace DSP.Controls.DSPmodule
         public void UpdateStatusButton()
         {
             string tmpText;
-            if (sysMute == kMUTE.is_mute)
+            if (sysMute == kMUTE.DSP_MUTE)
             {
                 tmpText = "mute";
             }
@@ -1176,7 +1176,7 @@ namespace DSP.Controls.DSPmodule
         {
             // Device details are requested if they are not yet on, and the UI thread then blocks
             // for 100 ms before the scene load.
-            if (DSPdata.arrDetail[DeviceID].Detail_State != kSTATE.On)
+            if (DSPdata.arrDetail[DeviceID].Detail_State != kSTATE.ON)
             {
                 DSPdata.DSPtask.GetDeviceDetail(DeviceID, true);
                 Thread.Sleep(100);
@@ -1400,7 +1400,7 @@ namespace DSP.Controls.DSPmodule
                 kStruct.ProcBar.TabValue = 0.2;
                 if (evnTools != null)
                 {
-                    evnTools(tmpHdr, kStruct.MODULE_TYPE.GROUPMODE, kStruct.kCOMMAND.SET_SCENE);
+                    evnTools(tmpHdr, kStruct.MODULE_TYPE.GROUPMODE, kCOMMAND.SET_SCENE);
                 }
                 kStruct.ProcBar.Header = "Join Group";
                 kStruct.ProcBar.Content = "Sending Data to DSP ...";

@@ -162,7 +162,7 @@ namespace DSP.Controls.DSPmodule
         public void UpdateData()
         {
             // The name is always read from the output side, whatever side the module is on.
-            bChannelLabel = DSPdata.GetCHName(modData.DeviceID, modData.chindex, IOside.Out);
+            bChannelLabel = DSPdata.GetCHName(modData.DeviceID, modData.chindex, IOside.Output);
             OnPropertyChanged("bChannelLabel");
             bMuteTag = HAdata.MuteStyle;
             OnPropertyChanged("bMuteTag");
@@ -172,7 +172,7 @@ namespace DSP.Controls.DSPmodule
         {
             if (mod == MODULE_TYPE.CHANNEL_NAME)
             {
-                bChannelLabel = DSPdata.GetCHName(modData.DeviceID, modData.chindex, IOside.Out);
+                bChannelLabel = DSPdata.GetCHName(modData.DeviceID, modData.chindex, IOside.Output);
                 OnPropertyChanged("bChannelLabel");
             }
             else if (mod == MODULE_TYPE.GRAPHIC_GAIN)

@@ -50,13 +50,13 @@ namespace DSP.Controls.DSPmodule
             {
                 if (modData.GroupID > 0)
                 {
-                    if (modData.IOside == IOside.In)
+                    if (modData.IOside == IOside.Input)
                         return ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].gain;
                     return ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].Gain;
                 }
                 else
                 {
-                    if (modData.IOside == IOside.In)
+                    if (modData.IOside == IOside.Input)
                         return arrDevice[modData.DeviceID].InputData[modData.chindex].gain;
                     return arrDevice[modData.DeviceID].OutputData[modData.chindex].Gain;
                 }
@@ -67,14 +67,14 @@ namespace DSP.Controls.DSPmodule
                 // must have set chLink before any write.
                 if (modData.GroupID > 0)
                 {
-                    if (modData.IOside == IOside.In)
+                    if (modData.IOside == IOside.Input)
                         ManageGroup.arrGroupDevice[modData.GroupID].InputData[modData.chindex].gain = value;
                     else
                         ManageGroup.arrGroupDevice[modData.GroupID].OutputData[modData.chindex].Gain = value;
                 }
                 else
                 {
-                    if (modData.IOside == IOside.In)
+                    if (modData.IOside == IOside.Input)
                         arrDevice[modData.DeviceID].InputData[modData.chindex].gain = value;
                     else
                         arrDevice[modData.DeviceID].OutputData[modData.chindex].Gain = value;
@@ -86,14 +86,14 @@ namespace DSP.Controls.DSPmodule
                 {
                     if (modData.GroupID > 0)
                     {
-                        if (modData.IOside == IOside.In)
+                        if (modData.IOside == IOside.Input)
                             ManageGroup.arrGroupDevice[modData.GroupID].InputData[chLink[n]].gain = value;
                         else
                             ManageGroup.arrGroupDevice[modData.GroupID].OutputData[chLink[n]].Gain = value;
                     }
                     else
                     {
-                        if (modData.IOside == IOside.In)
+                        if (modData.IOside == IOside.Input)
                             arrDevice[modData.DeviceID].InputData[chLink[n]].gain = value;
                         else
                             arrDevice[modData.DeviceID].OutputData[chLink[n]].Gain = value;

@@ -40,7 +40,7 @@ namespace DSP.Controls.DSPmodule
         }
         void UpdateLang()
         {
-            if (Lang == kStruct.Language.ไทย)
+            if (Lang == kStruct.Language.Thai)
                 txtHeader.Text = "กันเสียงหอน";
             else txtHeader.Text = "AFS";
         }

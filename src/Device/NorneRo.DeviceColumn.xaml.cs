@@ -143,7 +143,7 @@ public partial class DeviceColumn : UserControl, INotifyPropertyChanged
             cmdEditContext = "edit";
         OnPropertyChanged(nameof(cmdEditContext));
 
-        if (DSPdata.arrDevice[DeviceID].DSPstatus.sys_mute == kMUTE.Normal)
+        if (DSPdata.arrDevice[DeviceID].DSPstatus.sys_mute == kMUTE.DSP_UNMUTE)
             cmdMuteContext = "mute";
         else
             cmdMuteContext = "un_mute";

@@ -44,12 +44,12 @@ public partial class NorneRoOutputEditor : UserControl, INotifyPropertyChanged
         {
             if (moddata.GroupID > 0)
             {
-                if (moddata.IOside == IOside.INPUT)
+                if (moddata.IOside == IOside.Input)
                     return (kPHASE)DSPcore.lib.ManageGroup.arrGroupDevice[moddata.GroupID].InputData[moddata.chindex].pol;
                 return (kPHASE)DSPcore.lib.ManageGroup.arrGroupDevice[moddata.GroupID].OutputData[moddata.chindex].pol;
             }
 
-            if (moddata.IOside == IOside.INPUT)
+            if (moddata.IOside == IOside.Input)
                 return (kPHASE)DSPdata.arrDevice[moddata.DeviceID].InputData[moddata.chindex].pol;
             return (kPHASE)DSPdata.arrDevice[moddata.DeviceID].OutputData[moddata.chindex].pol;
         }
@@ -61,12 +61,12 @@ public partial class NorneRoOutputEditor : UserControl, INotifyPropertyChanged
         {
             if (moddata.GroupID > 0)
             {
-                if (moddata.IOside == IOside.INPUT)
+                if (moddata.IOside == IOside.Input)
                     return (kMUTE)DSPcore.lib.ManageGroup.arrGroupDevice[moddata.GroupID].InputData[moddata.chindex].Mute;
                 return (kMUTE)DSPcore.lib.ManageGroup.arrGroupDevice[moddata.GroupID].OutputData[moddata.chindex].Mute;
             }
 
-            if (moddata.IOside == IOside.INPUT)
+            if (moddata.IOside == IOside.Input)
                 return (kMUTE)DSPdata.arrDevice[moddata.DeviceID].InputData[moddata.chindex].Mute;
             return (kMUTE)DSPdata.arrDevice[moddata.DeviceID].OutputData[moddata.chindex].Mute;
         }
@@ -157,7 +157,7 @@ public partial class NorneRoOutputEditor : UserControl, INotifyPropertyChanged
             chNumber = chNum;
         }
 
-        moddata.IOside = IOside.OUTPUT;
+        moddata.IOside = IOside.Output;
         CreateChannel(moddata);
     }
 
@@ -259,7 +259,7 @@ public partial class NorneRoOutputEditor : UserControl, INotifyPropertyChanged
 
     private void UpdateButton()
     {
-        if (PhaseData == kPHASE.Normal)
+        if (PhaseData == kPHASE.DSP_PHASE_NORMAL)
         {
             cmdPhase.Content = bPhaseCMD;
             cmdPhase.Tag = "phase_nor";
@@ -270,7 +270,7 @@ public partial class NorneRoOutputEditor : UserControl, INotifyPropertyChanged
             cmdPhase.Tag = "phase_inv";
         }
 
-        if (Mutedata == kMUTE.Normal)
+        if (Mutedata == kMUTE.DSP_UNMUTE)
         {
             cmdMute.Content = bMuteCMD;
             cmdMute.Tag = "mute";
@@ -289,7 +289,7 @@ public partial class NorneRoOutputEditor : UserControl, INotifyPropertyChanged
         {
             var OutLevel = DSPdata.arrDevice[moddata.DeviceID].DSPlevel.OUTPUT_AFLlevel[moddata.chindex];
             // The limiter level is passed only when LimitBypass is Enable.
-            if (ctrLimiter.LimitBypass == kBYPASS.Enable)
+            if (ctrLimiter.LimitBypass == kBYPASS.BYPASS_OFF)
             {
                 var OutLimit = DSPdata.arrDevice[moddata.DeviceID].DSPlevel.OutputLimit[moddata.chindex];
                 // The meter is updated on the UI thread so this can be called from another thread.

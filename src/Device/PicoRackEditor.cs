@@ -189,7 +189,7 @@ propertyName = "")
             // device.
             tmrGain.Interval = kStruct.pgmConfig.FloodTime;
 
-            if (kStruct.OEMid == OEMname.PHANTOM)
+            if (kStruct.OEMid == OEMname.Phantom_Power)
             {
                 cmdSave.Tag = "phantom_save";
                 cmdLoad.Tag = "phantom_load";
@@ -224,7 +224,7 @@ propertyName = "")
             moddata = hdr;
             // The copied header is forced to the output side before the link lookup and before any
             // child control receives it.
-            moddata.IOside = IOside.OUTPUT;
+            moddata.IOside = IOside.Output;
             chLink = ManageDSP.GetChannelLink(moddata);
 
             // Only single devices (GroupID 0) get level meters. Group editors hide the VU column.
@@ -1057,9 +1057,9 @@ propertyName = "")
             CheckLimitBypass();
             // A bypass change can alter the shared meter state, so every limiter block is
             // refreshed with the new link set.
-            if (limType == Limiter_Param_Type.LIMITER_PEAK_BYPASS)
+            if (limType == Limiter_Param_Type.bypass)
             {
-                UpdateLimit(Limiter_Param_Type.LIMITER_PEAK_BYPASS);
+                UpdateLimit(Limiter_Param_Type.bypass);
             }
             if (chLink.Length == 0)
                 return;
@@ -1095,14 +1095,14 @@ propertyName = "")
                 BlockFIR.evnDataChange += FirChange;
                 BlockFIR.evnBypassChange += cmdBypassChange;
                 BlockFIR.evnTools += fir_evnTools;
-                ConnDSP.GET_FIR_DATA(moddata.DeviceID, IOside.OUTPUT, moddata.chindex, false);
+                ConnDSP.GET_FIR_DATA(moddata.DeviceID, IOside.Output, moddata.chindex, false);
                 grdFIR.Children.Add(BlockFIR);
             }
             else
             {
                 if (bShowFIR)
                 {
-                    ConnDSP.GET_FIR_DATA(moddata.DeviceID, IOside.OUTPUT, moddata.chindex, false);
+                    ConnDSP.GET_FIR_DATA(moddata.DeviceID, IOside.Output, moddata.chindex, false);
                     BlockFIR.UpdateData();
                 }
             }
@@ -1198,14 +1198,14 @@ propertyName = "")
             // buttons are hidden.
             if (evnTools != null)
             {
-                evnTools(moddata, MODULE_TYPE.HEADER_CHANNEL, kCOMMAND.Save);
+                evnTools(moddata, MODULE_TYPE.HEADER_CHANNEL, kCOMMAND.SAVE_DATA);
             }
         }
         private void cmdLoadCH_Click(object sender, RoutedEventArgs e)
         {
             if (evnTools != null)
             {
-                evnTools(moddata, MODULE_TYPE.HEADER_CHANNEL, kCOMMAND.Load);
+                evnTools(moddata, MODULE_TYPE.HEADER_CHANNEL, kCOMMAND.LOAD_DATA);
             }
 
             // The local refresh runs right after the load handler returns. Listeners are then told

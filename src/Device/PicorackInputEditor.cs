@@ -97,7 +97,7 @@ namespace DSP.Controls.Device
         /// onLangChange. Setting Lang through the CLR setter runs UpdateLang twice, once from the
         /// callback and once after SetValue.
         /// </summary>
-        private static readonly DependencyProperty LangProperty = DependencyProperty.Register("Lang", typeof(kSt.Language), typeof(PicoRackInputEditor), new FrameworkPropertyMetadata(kSt.Language.EN, FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(onLangChange)));
+        private static readonly DependencyProperty LangProperty = DependencyProperty.Register("Lang", typeof(kSt.Language), typeof(PicoRackInputEditor), new FrameworkPropertyMetadata(kSt.Language.English, FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(onLangChange)));
         public kSt.Language Lang
         {
             get { return (kSt.Language)GetValue(LangProperty); }
@@ -119,7 +119,7 @@ namespace DSP.Controls.Device
         public string bCHlabel { get; set; }
         private void UpdateLang()
         {
-            if (Lang == kSt.Language.TH)
+            if (Lang == kSt.Language.Thai)
             {
                 // On stereo-link models, channel indices 0 and 2 are labelled left and every other
                 // index right.

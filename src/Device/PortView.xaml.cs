@@ -68,7 +68,7 @@ namespace DSP.Controls.Device
                 for (int i = 0; i < DevicePort.PortInputAnalogNum; i++)
                 {
                     kStruct.tag_module_header h = new kStruct.tag_module_header(moddata.DeviceID, i, 0, IOside.INPUT_ANALOG);
-                    PortBlockInputAnalog[i] = new ControlBlock.BlockPort(h, DataStruct.PortType.ANALOG);
+                    PortBlockInputAnalog[i] = new ControlBlock.BlockPort(h, DataStruct.PortType.Analog);
                     // Every block reports changes to BlockDataChange, so an edit on one port can
                     // refresh the other blocks on the same side.
                     PortBlockInputAnalog[i].evnDataChange += BlockDataChange;
@@ -99,7 +99,7 @@ namespace DSP.Controls.Device
                 for (int i = 0; i < DevicePort.PortOutputAnalogNum; i++)
                 {
                     kStruct.tag_module_header h = new kStruct.tag_module_header(moddata.DeviceID, i, 0, IOside.OUTPUT_ANALOG);
-                    PortBlockOutputAnalog[i] = new ControlBlock.BlockPort(h, DataStruct.PortType.ANALOG);
+                    PortBlockOutputAnalog[i] = new ControlBlock.BlockPort(h, DataStruct.PortType.Analog);
                     PortBlockOutputAnalog[i].evnDataChange += BlockDataChange;
                     stkPortOut.Children.Add(PortBlockOutputAnalog[i]);
 

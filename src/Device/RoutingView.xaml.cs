@@ -1,6 +1,6 @@
 using DSP.Controls.ControlBlock;
 using DSPcore.lib;
-using DSPcore.lib.kStruct;
+using static DSPcore.lib.kStruct;
 using System;
 using System.Threading.Tasks;
 using System.Windows;

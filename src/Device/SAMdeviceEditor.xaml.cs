@@ -116,7 +116,7 @@ namespace DSP.Controls.Device
 
         public void UpdateLimit(kStruct.Limiter_Param_Type limType)
         {
-            if (limType == kStruct.Limiter_Param_Type.Bypass)
+            if (limType == kStruct.Limiter_Param_Type.bypass)
             {
                 int bypassstat = DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].peak_limit.bypass;
 
@@ -140,7 +140,7 @@ namespace DSP.Controls.Device
         {
             {
                 if (chLink.Length == 0) return;
-                if (limType == kStruct.Limiter_Param_Type.Bypass)
+                if (limType == kStruct.Limiter_Param_Type.bypass)
                 {
                     int bypassstat = DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].peak_limit.bypass;
                 }

@@ -9,7 +9,7 @@ using System.Net.NetworkInformation;
 using System.Security.Authentication.ExtendedProtection;
 using System.Windows.Interop;
 using System.Diagnostics.Eventing.Reader;
-using DSPcore.lib.DataStruct;
+using static DSPcore.lib.DataStruct;
 
 namespace DSP.Controls.Device
 {
@@ -331,7 +331,7 @@ namespace DSP.Controls.Device
         public void updateStatus()
         {
             ////SYS Mute////
-            if (DSPdata.arrDevice[modData.DeviceID].DSPstatus.sys_mute == kMUTE.UNMUTE)
+            if (DSPdata.arrDevice[modData.DeviceID].DSPstatus.sys_mute == kMUTE.DSP_UNMUTE)
             {
                 cmdSYSmute.Tag = "mute";
             }
@@ -438,7 +438,7 @@ namespace DSP.Controls.Device
 
         private void inputMute(int ch)
         {
-            // Output mutes pass IOside.Out so the header addresses the output side instead.
+            // Output mutes pass IOside.Output so the header addresses the output side instead.
             tag_module_header data = new tag_module_header(modData.DeviceID, ch, 0);
 
             DSPcore.lib.ManageDSP.INPUT_MUTE(data);
@@ -449,7 +449,7 @@ namespace DSP.Controls.Device
 
         private void outpuMute(int ch)
         {
-            tag_module_header data = new tag_module_header(modData.DeviceID, ch, 0, IOside.Out);
+            tag_module_header data = new tag_module_header(modData.DeviceID, ch, 0, IOside.Output);
 
             DSPcore.lib.ManageDSP.OUTPUT_MUTE(data);
 

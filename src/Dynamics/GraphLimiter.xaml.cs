@@ -222,7 +222,7 @@ namespace DSP.Controls.Dynamics
                 {
                     // In Normal mode the button shows the "off" image and the meter is disabled.
                     // Any other state shows the "on" image.
-                    if (expData.bypass == kBYPASS.Normal)
+                    if (expData.bypass == kBYPASS.BYPASS_OFF)
                     {
                         cmdBypass.Tag = "eq_off_small";
                         ctrVULimit.DisableVU();
@@ -290,7 +290,7 @@ namespace DSP.Controls.Dynamics
         {
             // This handler only ever writes Bypass. The refresh and the report to the host follow
             // from that value.
-            expData.bypass = kBYPASS.Bypass;
+            expData.bypass = kBYPASS.BYPASS_ON;
             UpdateData(kStruct.Limiter_Param_Type.bypass);
 
             if (evnDataChange != null)

@@ -168,7 +168,7 @@ namespace DSP.Controls.Dynamics
                     }
 
                     break;
-                case DSPcore.lib.kStruct.Limiter_Param_Type.BYPASS:
+                case DSPcore.lib.kStruct.Limiter_Param_Type.bypass:
                     if (peakBypass == 0)
                     {
                         this.cmdBypass.Tag = "eq_off_small";
@@ -555,7 +555,7 @@ namespace DSP.Controls.Dynamics
 
             if (evnDataChange != null)
             {
-                evnDataChange(this.chLink, DSPcore.lib.kStruct.Limiter_Param_Type.BYPASS);
+                evnDataChange(this.chLink, DSPcore.lib.kStruct.Limiter_Param_Type.bypass);
             }
         }
 

@@ -52,7 +52,7 @@ namespace DSP.Controls.Dynamics
         {
             if (Lang is kStruct.Language.English)
                 txtHeader.Text = "RMS Limiter";
-            else if (Lang is kStruct.Language.ไทย)
+            else if (Lang is kStruct.Language.Thai)
                 txtHeader.Text = "RMS ลิมิเตอร์";
         }
 
@@ -251,7 +251,7 @@ namespace DSP.Controls.Dynamics
             switch (limType)
             {
                 case kStruct.Limiter_Param_Type.bypass:
-                case kStruct.Limiter_Param_Type.all:
+                case kStruct.Limiter_Param_Type.ALL:
 
                     knbThld.Value = rmsThresh;
                     knbTC.Value = rmsTC;
@@ -270,7 +270,7 @@ namespace DSP.Controls.Dynamics
                         cmdBypass.Tag = "eq_off_small";
                     else cmdBypass.Tag = "eq_on_small";
                     break;
-                case kStruct.Limiter_Param_Type.threshold:
+                case kStruct.Limiter_Param_Type.Threshold:
                     knbThld.Value = rmsThresh;
                     txtThld.Text = rmsThresh.ToString();
                     break;
@@ -295,7 +295,7 @@ namespace DSP.Controls.Dynamics
         {
             tmrThresh.Stop();
 
-            ManageDSP.OUTPUT_LIMIT(modData, kStruct.Limiter_Param_Type.threshold);
+            ManageDSP.OUTPUT_LIMIT(modData, kStruct.Limiter_Param_Type.Threshold);
 
         }
         private void SendTC(object sender, EventArgs e)
@@ -322,7 +322,7 @@ namespace DSP.Controls.Dynamics
                 // Raised at once, even when the send is deferred, so linked panels follow the knob
                 // without waiting for the timer.
                 if (evnDataChange is not null)
-                    evnDataChange(chLink, kStruct.Limiter_Param_Type.threshold);
+                    evnDataChange(chLink, kStruct.Limiter_Param_Type.Threshold);
                 if (kStruct.isFloodTime)
                 {
                     // A running timer is not restarted. A burst of moves therefore gives at most
@@ -334,7 +334,7 @@ namespace DSP.Controls.Dynamics
                 else
                 {
                     // Without flood timing, every distinct step is sent immediately.
-                    ManageDSP.OUTPUT_LIMIT(modData, kStruct.Limiter_Param_Type.threshold);
+                    ManageDSP.OUTPUT_LIMIT(modData, kStruct.Limiter_Param_Type.Threshold);
                 }
             }
         }

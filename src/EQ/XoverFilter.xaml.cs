@@ -98,7 +98,7 @@ namespace DSP.Controls.EQ
 
 		private void UpdateContent()
 		{
-			if (isBypass == kBYPASS.Process)
+			if (isBypass == kBYPASS.BYPASS_OFF)
 			{
 				bBypassContent = bOFF;
 			}
@@ -275,12 +275,12 @@ namespace DSP.Controls.EQ
 		private void cmdBypass_Click(object sender, RoutedEventArgs e)
 		{
 			UpdateEQband();
-			XoverParam.Fbypass = kBYPASS.Bypass;
+			XoverParam.Fbypass = kBYPASS.BYPASS_ON;
 			isBypass = XoverParam.Fbypass;
 
 			if (xOverType == 0)
 			{
-				if (XoverParam.Fbypass == kBYPASS.Process)
+				if (XoverParam.Fbypass == kBYPASS.BYPASS_OFF)
 				{
 					xovData.HPFbypass = 0;
 				}
@@ -291,7 +291,7 @@ namespace DSP.Controls.EQ
 			}
 			else
 			{
-				if (XoverParam.Fbypass == kBYPASS.Process)
+				if (XoverParam.Fbypass == kBYPASS.BYPASS_OFF)
 				{
 					xovData.LPFbypass = 0;
 				}

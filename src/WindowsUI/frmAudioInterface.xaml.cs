@@ -9,7 +9,7 @@ using DSP.Controls.DSPmodule;
 using System.Windows.Markup;
 using System.Windows.Media.Animation;
 using DSPcore.lib;
-using DSPcore.lib.kStruct;
+using static DSPcore.lib.kStruct;
 using DSP.Controls.Themes;
 using DSP.Controls.HeadAmp;
 using System.Runtime.CompilerServices;
@@ -119,7 +119,7 @@ namespace DSP.Controls.WindowsUI
                 return;
             }
 
-            if (DSP_MODULE != MODULE_TYPE.None)
+            if (DSP_MODULE != MODULE_TYPE.NONE)
             {
                 UpdateModule();
             }
@@ -157,7 +157,7 @@ namespace DSP.Controls.WindowsUI
                     Resources.MergedDictionaries.Add(ThemeControl.CurrentTheme);
                     break;
             }
-            DSP_MODULE = MODULE_TYPE.None;
+            DSP_MODULE = MODULE_TYPE.NONE;
 
         }
 

@@ -34,7 +34,7 @@ namespace DSP.Controls.WindowsUI
             cboModel.Items.Clear();
             // Lists models with nonzero ModelStatus. In DSP_Control with an OEMid, only the model
             // whose ID equals it; without one, only models with group_device > 0. Other software
-            // types list every active model by ModelName. DataContext holds the library index,
+            // types list every active model by ModelName. DataContext holds the model ID,
             // which Save passes on as the model.
             for (int i = 0; i < kStruct.DeviceModelLIB.Length; i++)
             {
@@ -50,7 +50,7 @@ namespace DSP.Controls.WindowsUI
                                 var comboBoxItem = new ComboBoxItem()
                                 {
                                     Content = model.ProductName,
-                                    DataContext = i,
+                                    DataContext = (int)model.ID,
                                     HorizontalAlignment = HorizontalAlignment.Stretch,
                                     HorizontalContentAlignment = HorizontalAlignment.Left,
                                     VerticalAlignment = VerticalAlignment.Stretch,
@@ -66,7 +66,7 @@ namespace DSP.Controls.WindowsUI
                                 var comboBoxItem = new ComboBoxItem()
                                 {
                                     Content = model.ProductName,
-                                    DataContext = i,
+                                    DataContext = (int)model.ID,
                                     HorizontalAlignment = HorizontalAlignment.Stretch,
                                     HorizontalContentAlignment = HorizontalAlignment.Left,
                                     VerticalAlignment = VerticalAlignment.Stretch,
@@ -81,7 +81,7 @@ namespace DSP.Controls.WindowsUI
                         var comboBoxItem = new ComboBoxItem()
                         {
                             Content = model.ModelName,
-                            DataContext = i,
+                            DataContext = (int)model.ID,
                             HorizontalAlignment = HorizontalAlignment.Stretch,
                             HorizontalContentAlignment = HorizontalAlignment.Left,
                             VerticalAlignment = VerticalAlignment.Stretch,
@@ -100,7 +100,7 @@ namespace DSP.Controls.WindowsUI
 
         private void CmdSave_Click(object sender, RoutedEventArgs e)
         {
-            // A model item must be selected; its DataContext holds the library index.
+            // A model item must be selected; its DataContext holds the model ID.
             var comboBoxItem = cboModel.SelectedItem as ComboBoxItem;
             int mod = (int)comboBoxItem.DataContext;
 

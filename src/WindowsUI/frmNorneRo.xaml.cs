@@ -190,7 +190,7 @@ namespace DSP.Controls.WindowsUI
                 if (DSPdata.DeviceAr[moddata.DeviceID].Response.DevResInputGain != tmpInputGainRES)
                 {
                     tmpInputGainRES = DSPdata.DeviceAr[moddata.DeviceID].Response.DevResInputGain;
-                    UpdateData(IOside.INPUT, kStruct.MODULE_TYPE.GAIN);
+                    UpdateData(IOside.Input, kStruct.MODULE_TYPE.GAIN);
                     return;
                 }
                 if (DSPdata.DeviceAr[moddata.DeviceID].Response.RESupdate != tmpDeviceRES)
@@ -221,7 +221,7 @@ namespace DSP.Controls.WindowsUI
                 case kStruct.MODULE_TYPE.THEME:
                     Resources.Clear();
                     Resources.MergedDictionaries.Add(ThemeControl.CurrentTheme);
-                    if (kStruct.pgmConfig.Lang == kStruct.Language.TH)
+                    if (kStruct.pgmConfig.Lang == kStruct.Language.Thai)
                     {
                         ctrInput.SubModelName = subModel.ModelNameTH;
                     }
@@ -238,7 +238,7 @@ namespace DSP.Controls.WindowsUI
             }
 
             DSP_RES = kStruct.DSP_Responce.NONE;
-            DSP_IOSIDE = IOside.NONE;
+            DSP_IOSIDE = IOside.none;
             DSP_MODULE = kStruct.MODULE_TYPE.NONE;
         }
 
@@ -327,7 +327,7 @@ namespace DSP.Controls.WindowsUI
         private void UpdateData(IOside IO, kStruct.MODULE_TYPE modType)
         {
             // Only input-side modules are forwarded; output updates are not handled here.
-            if (IO == IOside.INPUT || IO == IOside.MIXER || IO == IOside.GENERATOR)
+            if (IO == IOside.Input || IO == IOside.MIXER || IO == IOside.GENERATOR)
             {
                 ctrInput.UpdateData(modType);
             }
@@ -341,7 +341,7 @@ namespace DSP.Controls.WindowsUI
                 return;
             }
 
-            if (kStruct.pgmConfig.Lang == kStruct.Language.TH)
+            if (kStruct.pgmConfig.Lang == kStruct.Language.Thai)
             {
                 ctrInput.SubModelName = subModel.ModelNameTH;
             }
@@ -399,11 +399,11 @@ namespace DSP.Controls.WindowsUI
 
             if (cmd == kCOMMAND.PASTE || cmd == kCOMMAND.RESET)
             {
-                if (hdr.IOside == IOside.INPUT)
+                if (hdr.IOside == IOside.Input)
                 {
-                    UpdateData(IOside.INPUT, mod);
+                    UpdateData(IOside.Input, mod);
                 }
-                else if (hdr.IOside == IOside.OUTPUT)
+                else if (hdr.IOside == IOside.Output)
                 {
                     // chindex is used directly as the index into ctrOutput.
                     ctrOutput[hdr.chindex].UpdateData(mod);
@@ -427,7 +427,7 @@ namespace DSP.Controls.WindowsUI
             // 4 is left out.
             if (link[0] == 0)
             {
-                kStruct.tag_module_header hdr = new kStruct.tag_module_header(moddata.DeviceID, 0, 0, IOside.OUTPUT);
+                kStruct.tag_module_header hdr = new kStruct.tag_module_header(moddata.DeviceID, 0, 0, IOside.Output);
                 byte linkNo = 0;
                 for (byte ch = 0; ch < subModel.OutputPort; ch += 2)
                 {
@@ -447,7 +447,7 @@ namespace DSP.Controls.WindowsUI
             }
             else
             {
-                kStruct.tag_module_header hdr = new kStruct.tag_module_header(moddata.DeviceID, 0, 0, IOside.OUTPUT);
+                kStruct.tag_module_header hdr = new kStruct.tag_module_header(moddata.DeviceID, 0, 0, IOside.Output);
                 for (byte ch = 0; ch < subModel.OutputPort; ch++)
                 {
                     hdr.chindex = ch;

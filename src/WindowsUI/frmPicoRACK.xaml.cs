@@ -197,7 +197,7 @@ namespace DSP.Controls.WindowsUI
             UpdateCtrVU.Interval = new TimeSpan(0, 0, 0, 0, (int)pgmConfig.VUrate);
 
             DeviceModel = DSPdata.GETmodelData(moddata);
-            bool i = DeviceModel.SubModelEnable;
+            bool i = DeviceModel.SubModelEnable > 0;
             InputNum = DeviceModel.Input_port;
             OutputNum = DeviceModel.Output_port;
             // Resources are cleared before merging so repeated theme changes do not stack
@@ -701,8 +701,8 @@ namespace DSP.Controls.WindowsUI
         int tmpLag;
         int DSP_CHANNEL;
         IOside DSP_IOSIDE;
-        MODULE_TYPE DSP_MODULE = MODULE_TYPE.VOID;
-        DSP_Responce DSP_RES = DSP_Responce.Non;
+        MODULE_TYPE DSP_MODULE = MODULE_TYPE.NONE;
+        DSP_Responce DSP_RES = DSP_Responce.NONE;
         bool DSPsceneloadWait;
         bool SceneLoaded;
         bool Updating;
@@ -792,7 +792,7 @@ namespace DSP.Controls.WindowsUI
         {
             MODULE_TYPE tmpRESType = DSP_MODULE;
 
-            if ((DSP_MODULE == MODULE_TYPE.VOID) && (DSPdata.DeviceAr[moddata.DeviceID].Response.DevResInputGain != tmpInputGainRES))
+            if ((DSP_MODULE == MODULE_TYPE.NONE) && (DSPdata.DeviceAr[moddata.DeviceID].Response.DevResInputGain != tmpInputGainRES))
             {
                 tmpInputGainRES = DSPdata.DeviceAr[moddata.DeviceID].Response.DevResInputGain;
                     for (int i = 0; i < InputNum; i++)
@@ -827,9 +827,9 @@ namespace DSP.Controls.WindowsUI
                     RESupdate = false;
                     break;
             }
-            DSP_RES = DSP_Responce.Non;
+            DSP_RES = DSP_Responce.NONE;
             DSP_IOSIDE = IOside.DSP;
-            DSP_MODULE = MODULE_TYPE.VOID;
+            DSP_MODULE = MODULE_TYPE.NONE;
 
             // The device raises RESupdate as a counter. Any change since the last tick re-reads
             // the command, channel and linked channels, and refreshes just those controls.
@@ -959,7 +959,7 @@ namespace DSP.Controls.WindowsUI
         {
 
             BlinkState state;
-            if (DSPdata.arrDevice[moddata.DeviceID].dev_Mode == DEV_MODE.Online)
+            if (DSPdata.arrDevice[moddata.DeviceID].dev_Mode == DEV_MODE.ONLINE)
             {
                 if (kStruct.ledState == 0)
                     state = BlinkState.off;
@@ -1353,13 +1353,13 @@ namespace DSP.Controls.WindowsUI
             {
                 if (chkBridge.IsChecked == true)
                     chkBridge.IsChecked = false;
-                DSPdata.arrDevice[moddata.DeviceID].Parameter.input[0].input_select = 2;
-                ManageDSP.AMP_MODE(moddata.DeviceID, InputMode.Parallel);
+                ManageDSP.InputStore(moddata)[0].input_select = 2;
+                ManageDSP.AMP_MODE(moddata, InputMode.Parallel);
             }
             else
             {
-                DSPdata.arrDevice[moddata.DeviceID].Parameter.input[0].input_select = 1;
-                ManageDSP.AMP_MODE(moddata.DeviceID, InputMode.Normal);
+                ManageDSP.InputStore(moddata)[0].input_select = 1;
+                ManageDSP.AMP_MODE(moddata, InputMode.Normal);
             }
         }
 
@@ -1369,13 +1369,13 @@ namespace DSP.Controls.WindowsUI
             {
                 if (chkParallel.IsChecked == true)
                     chkParallel.IsChecked = false;
-                DSPdata.arrDevice[moddata.DeviceID].Parameter.input[0].input_select = 3;
-                ManageDSP.AMP_MODE(moddata.DeviceID, InputMode.Bridge);
+                ManageDSP.InputStore(moddata)[0].input_select = 3;
+                ManageDSP.AMP_MODE(moddata, InputMode.Bridge);
             }
             else
             {
-                DSPdata.arrDevice[moddata.DeviceID].Parameter.input[0].input_select = 1;
-                ManageDSP.AMP_MODE(moddata.DeviceID, InputMode.Normal);
+                ManageDSP.InputStore(moddata)[0].input_select = 1;
+                ManageDSP.AMP_MODE(moddata, InputMode.Normal);
             }
         }
         #endregion

@@ -1,0 +1,124 @@
+using System;
+using DSPcore.lib;
+using DSPstub;
+using Xunit;
+using static DSPcore.lib.kStruct;
+
+namespace DSP.Tests
+{
+    /// <summary>
+    /// The core against the device stand-in on loopback.
+    /// </summary>
+    public class DeviceLinkTests : IDisposable
+    {
+        private DeviceServer server;
+
+        public DeviceLinkTests()
+        {
+            server = Stand.Start((101, 0), (102, 0));
+        }
+
+        public void Dispose()
+        {
+            server.Stop();
+        }
+
+        [Fact]
+        public void SearchFindsBothDevicesWithTheirModels()
+        {
+            Assert.Equal(101, DSPdata.arrDevice[0].ModelData.ID);
+            Assert.Equal(102, DSPdata.arrDevice[1].ModelData.ID);
+            Assert.Equal("127.0.0.1", DSPdata.arrDevice[1].devIPstring);
+            Assert.Equal(DEV_MODE.ONLINE, DSPdata.arrDevice[1].dev_Mode);
+        }
+
+        [Fact]
+        public void SceneLoadFillsTheTables()
+        {
+            Stand.Load(1);
+            Assert.Equal("OUT 3", DSPdata.arrDetail[1].Output_name[2].Name_String);
+            Assert.Equal(4, DSPdata.arrDevice[1].OutputData.Length);
+            Assert.Equal("01Preset 1", DSPdata.arrDetail[1].Preset_name[0].Name_String);
+        }
+
+        [Fact]
+        public void GainSendChangesTheDeviceAndRaisesTheResponse()
+        {
+            Stand.Load(0);
+            int res = DSPdata.DeviceAr[0].Response.RESupdate;
+            tag_module_header hdr = new tag_module_header(0, 2, 0, IOside.Output);
+            DSPdata.arrDevice[0].OutputData[2].Gain = -1200;
+            ManageDSP.GAIN_SEND(hdr);
+            Stand.Wait(() => DSPdata.DeviceAr[0].Response.RESupdate != res);
+            Assert.Equal(-1200, server.Devices[0].Scene.OutputData[2].Gain);
+            Assert.Equal(MODULE_TYPE.GAIN, ModuleTypeConverter(DSPdata.DeviceAr[0].REScmd));
+            Assert.Equal(2, DSPdata.DeviceAr[0].Response.RESch);
+        }
+
+        [Fact]
+        public void MuteTogglesTheChannelAndItsLinkedChannels()
+        {
+            Stand.Load(0);
+            DSPdata.arrDevice[0].OutputData[0].Link = 1;
+            DSPdata.arrDevice[0].OutputData[1].Link = 1;
+            ManageDSP.OUTPUT_MUTE(new tag_module_header(0, 0, 0, IOside.Output));
+            Stand.Wait(() => server.Devices[0].Scene.OutputData[1].Mute == (byte)kMUTE.DSP_MUTE);
+            Assert.Equal((byte)kMUTE.DSP_MUTE, server.Devices[0].Scene.OutputData[0].Mute);
+            Assert.Equal((byte)kMUTE.DSP_UNMUTE, server.Devices[0].Scene.OutputData[2].Mute);
+        }
+
+        [Fact]
+        public void GroupCommandReachesEveryMember()
+        {
+            server.Stop();
+            server = Stand.Start((102, 0), (102, 0), (101, 0));
+            int g = ManageGroup.AddNewGroup("Pair", "", "", 102);
+            ManageGroup.editDeviceGroupSelect(DSPdata.arrDevice[0].devMACstring, g, Transfer_TYPE.SYSTEM_BUFFER);
+            ManageGroup.editDeviceGroupSelect(DSPdata.arrDevice[1].devMACstring, g, Transfer_TYPE.SYSTEM_BUFFER);
+            ManageGroup.arrGroupDevice[g].OutputData[3].xover.HPFfreq = 120;
+            ManageDSP.OUTPUT_XOVER(new tag_module_header(0, 3, g, IOside.Output), EQ_CMD.XOVER_HPF_FREQ);
+            Stand.Wait(() => server.Devices[1].Scene.OutputData[3].xover.HPFfreq == 120);
+            Assert.Equal(120, server.Devices[0].Scene.OutputData[3].xover.HPFfreq);
+            Assert.Equal(g, server.Devices[1].Scene.System.GroupID);
+            Assert.Equal(20, server.Devices[2].Scene.OutputData[3].xover.HPFfreq);
+        }
+
+        [Fact]
+        public void StoppedDeviceGoesOffline()
+        {
+            ConnDSP.OfflineTime = TimeSpan.FromMilliseconds(500);
+            server.Stop();
+            Stand.Wait(() => DSPdata.arrDevice[0].dev_Mode == DEV_MODE.OFFLINE);
+            ConnDSP.OfflineTime = TimeSpan.FromSeconds(3);
+        }
+
+        [Fact]
+        public void IdentifyAndGpoReachTheDevice()
+        {
+            ConnDSP.DeviceIdentity = 0;
+            Stand.Wait(() => server.Devices[0].Scene.System.Identify == 1);
+            ConnDSP.DeviceIdentity = 255;
+            Stand.Wait(() => server.Devices[0].Scene.System.Identify == 0);
+
+            DSPdata.arrDevice[0].GPO[1] = 255;
+            ManageDSP.SYS_SEND_GPO(0);
+            Stand.Wait(() => server.Devices[0].Scene.GPO[1] == 255);
+        }
+
+        [Fact]
+        public void PresetRecallReloadsTheScene()
+        {
+            Stand.Load(0);
+            ManageDSP.PRESET_SAVE(0, 3, "Show");
+            DSPdata.arrDevice[0].OutputData[0].Gain = -300;
+            ManageDSP.GAIN_SEND(new tag_module_header(0, 0, 0, IOside.Output));
+            Stand.Wait(() => server.Devices[0].Scene.OutputData[0].Gain == -300);
+
+            byte scene = DSPdata.arrDevice[0].SceneLoaded;
+            ManageDSP.PRESET_RECALL(0, 3);
+            Stand.Wait(() => DSPdata.arrDevice[0].SceneLoaded != scene);
+            Assert.Equal(0, DSPdata.arrDevice[0].OutputData[0].Gain);
+            Assert.Equal("03Show", DSPdata.arrDetail[0].Preset_name[0].Name_String);
+        }
+    }
+}
