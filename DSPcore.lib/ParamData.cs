@@ -338,9 +338,13 @@ namespace DSPcore.lib
             }
         }
 
+        /// <summary>
+        /// Tag of the mute button: "mute" while the channel plays, "un_mute" (the lit look) while
+        /// it is muted, as the other mute buttons use it.
+        /// </summary>
         public string MuteStyle
         {
-            get { return mute == kMUTE.DSP_MUTE ? "mute" : "un_mute"; }
+            get { return mute == kMUTE.DSP_UNMUTE ? "mute" : "un_mute"; }
         }
 
         public void UpdateData()

@@ -209,7 +209,7 @@ namespace DSP.Controls.WindowsUI
                 memberDel[x].Width = 45;
                 memberDel[x].Height = 20;
                 memberDel[x].Tag = "mute";
-                memberDel[x].Style = Resources["CL5Button"] as Style;
+                memberDel[x].Style = Themes.ThemeControl.CurrentTheme["CL5Button"] as Style;
 
                 memberStack[x] = new StackPanel();
                 memberStack[x].Margin = new Thickness(2);
