@@ -1160,9 +1160,19 @@ namespace DSP.Controls.DSPmodule
             return true;
         }
 
+        /// <summary>
+        /// The group chosen in the settings dialog, handled as the group combo's choice: by MAC,
+        /// then the combo is refilled and the host told.
+        /// </summary>
         private void GroupEdit(int DevID, int groupID, Transfer_TYPE TransType)
         {
+            DSPcore.lib.ManageGroup.editDeviceGroupSelect(DSPdata.arrDevice[DevID].devMACstring, groupID, TransType);
+            UpdateGroup();
 
+            if (evnGroupChange != null)
+            {
+                evnGroupChange(DevID, groupID);
+            }
         }
 
         private Transfer_TYPE TransType;
@@ -1363,7 +1373,7 @@ namespace DSP.Controls.DSPmodule
                         else
                         {
                             WindowsUI.frmMessageBox message2 = new WindowsUI.frmMessageBox();
-                            message2.showMessage(WindowsUI.typeMessage.InvalidName);
+                            message2.showMessage(WindowsUI.typeMessage.UsernamePasswordError);
                             message2.ShowDialog();
                         }
                     }
@@ -1389,7 +1399,7 @@ namespace DSP.Controls.DSPmodule
         private async void cmdJoinGroup_Click(object sender, RoutedEventArgs e)
         {
                 WindowsUI.frmMessageBox message = new WindowsUI.frmMessageBox();
-                message.showMessage(WindowsUI.typeMessage.JoinGroupConfirm);
+                message.showMessage(WindowsUI.typeMessage.JoinGroup);
                 message.ShowDialog();
                 if (message.result == WindowsUI.ResultMessage.ok)
                 {

@@ -1,7 +1,7 @@
 namespace DSP.Controls.WindowsUI
 {
     /// <summary>
-    /// Byte-backed message kinds, numbered 0 to 30 in order; new kinds must stay within 255.
+    /// Byte-backed message kinds, numbered 0 to 31 in order; new kinds must stay within 255.
     /// Existing numbers should not be reused or shifted, because each value selects the message to
     /// show and code may compare them numerically.
     /// </summary>
@@ -37,7 +37,8 @@ namespace DSP.Controls.WindowsUI
         UpdateFirmwareFail=27,
         BackupDataFail=28,
         PhantomPowerON = 29,
-        JoinGroup=30
+        JoinGroup=30,
+        CONFIRM_PROGRAM=31
 
     }
 
