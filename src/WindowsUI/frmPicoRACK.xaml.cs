@@ -1354,12 +1354,12 @@ namespace DSP.Controls.WindowsUI
                 if (chkBridge.IsChecked == true)
                     chkBridge.IsChecked = false;
                 ManageDSP.InputStore(moddata)[0].input_select = 2;
-                ManageDSP.AMP_MODE(moddata, InputMode.Parallel);
+                ManageDSP.AMP_MODE(moddata, kStruct.InputMode.Parallel);
             }
             else
             {
                 ManageDSP.InputStore(moddata)[0].input_select = 1;
-                ManageDSP.AMP_MODE(moddata, InputMode.Normal);
+                ManageDSP.AMP_MODE(moddata, kStruct.InputMode.Normal);
             }
         }
 
@@ -1370,12 +1370,12 @@ namespace DSP.Controls.WindowsUI
                 if (chkParallel.IsChecked == true)
                     chkParallel.IsChecked = false;
                 ManageDSP.InputStore(moddata)[0].input_select = 3;
-                ManageDSP.AMP_MODE(moddata, InputMode.Bridge);
+                ManageDSP.AMP_MODE(moddata, kStruct.InputMode.Bridge);
             }
             else
             {
                 ManageDSP.InputStore(moddata)[0].input_select = 1;
-                ManageDSP.AMP_MODE(moddata, InputMode.Normal);
+                ManageDSP.AMP_MODE(moddata, kStruct.InputMode.Normal);
             }
         }
         #endregion
@@ -1402,6 +1402,16 @@ namespace DSP.Controls.WindowsUI
         private void FormHeader_evnExit()
         {
             this.Close();
+        }
+
+        /// <summary>
+        /// Set when the window starts closing, so EQ changes that arrive late are ignored.
+        /// </summary>
+        private bool ClosedStart;
+
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            ClosedStart = true;
         }
         private void FormHeader_evnMinisize()
         {
