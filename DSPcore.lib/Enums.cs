@@ -12,7 +12,7 @@ namespace DSPcore.lib
         none, Input, Output, DSP, AMP, AUX, MIXER, GENERATOR, PanelEQ,
         INPUT_ANALOG, INPUT_DIGITAL, OUTPUT_ANALOG, OUTPUT_DIGITAL, INPUT_DSP, OUTPUT_DSP,
         PORT_IN, EXT_PORT_IN, PORT_OUT, EXT_PORT_OUT,
-        TX, RX, L, R
+        TX, RX
     }
 
     /// <summary>

@@ -80,6 +80,14 @@ namespace DSPcore.lib
             return value * 100 / total;
         }
 
+        /// <summary>
+        /// The value that is percent of total; the inverse of percent.
+        /// </summary>
+        public static double percent2Value(double percent, double total)
+        {
+            return percent * total / 100;
+        }
+
         #endregion
 
         #region Bits and types

@@ -1,6 +1,5 @@
 using DSPcore.lib;
 using static DSPcore.lib.kStruct;
-using static DSPcore.lib.kVariable;
 using DSP.Controls.WindowsUI;
 using System;
 using System.Collections.Generic;

@@ -59,7 +59,7 @@ public partial class DnetMAP : UserControl
     private IOside ioMouseDown = IOside.none;
 
     /// <summary>
-    /// Channel row under the cursor at mouse down; only meaningful when ioMouseDown is L or R.
+    /// Channel row under the cursor at mouse down; only meaningful when ioMouseDown is RX or TX.
     /// </summary>
     private int chMouseDown = -1;
     /// <summary>
@@ -78,10 +78,10 @@ public partial class DnetMAP : UserControl
     /// </summary>
     private int txtBlockHeight = 16;
     /// <summary>
-    /// Vertical space above the first channel row; clicks above it count as the block header, used
-    /// for moving.
+    /// From the block top to the middle of the first channel row (1 px border, 20 px header, half a
+    /// row); clicks above that row count as the block header, used for moving.
     /// </summary>
-    private int HeaderHeight = 45;
+    private int HeaderHeight = 29;
 
     private IOside mouseOverSide = IOside.none;
     private int mouseOverCH = -1;
@@ -282,6 +282,11 @@ public partial class DnetMAP : UserControl
         double delMargin = 10;
         // Vertical gap both above a row and between rows.
         double gapY = 10;
+        // Bottom of the lowest block in the current row.
+        double rowEnd = 0;
+
+        // Blocks added since the last layout get their sizes, which endPos is taken from.
+        grdDnet.UpdateLayout();
 
         // block arrange
         for (int i = 0; i < DeviceNum; i++)
@@ -306,10 +311,10 @@ public partial class DnetMAP : UserControl
                     if (pos.X > 0 && pos.Y > 0)
                     {
                         // calculate position
-                        double newLeft = DSPcore.lib.TConvert.percent(pos.X, grdDnet.ActualWidth);
+                        double newLeft = DSPcore.lib.TConvert.percent2Value(pos.X, grdDnet.ActualWidth);
                         // Saved positions are percentages of the grid size, so a block keeps its
                         // relative place when the control is resized.
-                        double newTop = DSPcore.lib.TConvert.percent(pos.Y, grdDnet.ActualHeight);
+                        double newTop = DSPcore.lib.TConvert.percent2Value(pos.Y, grdDnet.ActualHeight);
 
                         // Move Device
                         devDNET[i].MoveDevice(newLeft, newTop);
@@ -322,6 +327,7 @@ public partial class DnetMAP : UserControl
 
                         // update X position
                         x = devDNET[i].endPos.X;
+                        rowEnd = Math.Max(rowEnd, devDNET[i].endPos.Y);
 
                         // check X over Device area
                         if (x + (devDNET[i].endPos.X - devDNET[i].pos.X) > grdDnet.ActualWidth)
@@ -330,7 +336,7 @@ public partial class DnetMAP : UserControl
                             x = 0;
 
                             // Y + 1
-                            y = y + devDNET[i].endPos.Y + gapY;
+                            y = rowEnd;
                         }
                     }
                 }
@@ -397,14 +403,14 @@ public partial class DnetMAP : UserControl
             // device, so all lines of one receiving device share a color.
             int hh = 0;
 
-            // The palette has 33 entries; a 34th device would index past SourceLineBrush.
+            // Past the 33 palette entries the colors start again.
             for (int a = 0; a < DeviceNum; a++)
             {
                 for (int i = 0; i < devDNET[a].rxNum; i++)
                 {
                     // Colors are set for all lines again, so earlier lines also match any change
                     // in the per-device counts.
-                    subLine[hh].Stroke = new SolidColorBrush(SourceLineBrush[gg]);
+                    subLine[hh].Stroke = new SolidColorBrush(SourceLineBrush[gg % SourceLineBrush.Length]);
                     hh++;
                 }
                 gg++;
@@ -477,7 +483,7 @@ public partial class DnetMAP : UserControl
                 int ch2 = Int32.Parse(t[3]);
 
                 subLine[i].X1 = devDNET[x1].endPos.X;
-                // Example: channel 2 of a block at Y=100 gives 100 + 45 + 2*16 = 177.
+                // Example: channel 2 of a block at Y=100 gives 100 + 29 + 2*16 = 161.
                 subLine[i].Y1 = devDNET[x1].pos.Y + HeaderHeight + (ch1 * txtBlockHeight);
                 subLine[i].X2 = devDNET[x2].pos.X;
                 subLine[i].Y2 = devDNET[x2].pos.Y + HeaderHeight + (ch2 * txtBlockHeight);
@@ -590,7 +596,7 @@ public partial class DnetMAP : UserControl
             UpdateBlock();
         }
         // subscription update
-        else if (sta == DeviceStatus.ReSetSubscribe)
+        else if (sta == DeviceStatus.ReSetSubscribe && devID < DeviceNum)
         {
             // update block channel name
             devDNET[devID].UpdateCHname();
@@ -607,7 +613,7 @@ public partial class DnetMAP : UserControl
             Dnet.CreateDnetUI = false;
         }
         // via block move, re arrange line
-        else if (sta == DeviceStatus.ReSetMAP)
+        else if (sta == DeviceStatus.ReSetMAP && devID < DeviceNum)
         {
             // update block channel name
             devDNET[devID].UpdateCHname();
@@ -625,7 +631,7 @@ public partial class DnetMAP : UserControl
     /// device event when mouse down
     /// </summary>
     /// <param name="devID">device ID</param>
-    /// <param name="side">L - R side</param>
+    /// <param name="side">RX (left) or TX (right) side</param>
     /// <param name="ch">Channel ID</param>
     private void dev_evnMouseDown(int devID, IOside side, int ch)
     {
@@ -640,7 +646,7 @@ public partial class DnetMAP : UserControl
         if (side != IOside.none)
         {
             // LEFT
-            if (side == IOside.L)
+            if (side == IOside.RX)
             {
                 // show temp line
                 tmpLine.Visibility = Visibility.Visible;
@@ -664,7 +670,7 @@ public partial class DnetMAP : UserControl
                 }
             }
             // RIGHT
-            else if (side == IOside.R)
+            else if (side == IOside.TX)
             {
                 // show temp line
                 tmpLine.Visibility = Visibility.Visible;
@@ -691,13 +697,11 @@ public partial class DnetMAP : UserControl
     /// device event when mouse up
     /// </summary>
     /// <param name="devID">device ID</param>
-    /// <param name="side">L - R side</param>
+    /// <param name="side">RX (left) or TX (right) side</param>
     /// <param name="ch">Channel ID</param>
     private void dev_evnMouseUP(int devID, IOside side, int ch)
     {
-        // Ends drag mode; UserControl_MouseUp also resets this after handling the drop.
-        isMouseDown = -1;
-
+        // Drag mode ends in UserControl_MouseUp, which this event bubbles to, after the drop.
         // hidden Line
         tmpLine.Visibility = Visibility.Hidden;
 
@@ -716,8 +720,8 @@ public partial class DnetMAP : UserControl
         // Opaque white drag line.
         DragLineBrush = System.Windows.Media.Color.FromArgb(ColorAlpha, (byte)255, (byte)255, (byte)255);
 
-        // One color per device, indexed by device number in ArrangeLine; 33 entries cap the number
-        // of colored devices.
+        // One color per device, indexed by device number in ArrangeLine; past 33 devices the colors
+        // repeat.
         SourceLineBrush = new System.Windows.Media.Color[33];
 
         SourceLineBrush[0] = System.Windows.Media.Color.FromArgb(ColorAlpha, (byte)255, (byte)50, (byte)50);
@@ -778,8 +782,8 @@ public partial class DnetMAP : UserControl
     }
 
     /// <summary>
-    /// The outer 100 pixels on each side below the header count as the L or R port area; points in
-    /// between return none.
+    /// Below the header, the left half of a block is its RX column and the right half its TX
+    /// column.
     /// </summary>
     private IOside getIOSide(int devid, Point p)
     {
@@ -788,20 +792,18 @@ public partial class DnetMAP : UserControl
             return IOside.none;
         }
 
-        if (p.Y < (devDNET[devid].pos.Y + HeaderHeight))
+        if (p.Y < (devDNET[devid].pos.Y + HeaderHeight - txtBlockHeight / 2))
         {
             return IOside.none;
         }
 
-        // L is tested first, so a block narrower than 200 pixels never reports R where the two
-        // zones overlap.
-        if (p.X < (devDNET[devid].pos.X + 100))
+        if (p.X < (devDNET[devid].pos.X + devDNET[devid].endPos.X) / 2)
         {
-            return IOside.L;
+            return IOside.RX;
         }
-        else if (p.X > (devDNET[devid].endPos.X - 100))
+        else if (p.X > (devDNET[devid].pos.X + devDNET[devid].endPos.X) / 2)
         {
-            return IOside.R;
+            return IOside.TX;
         }
 
         return IOside.none;
@@ -820,7 +822,7 @@ public partial class DnetMAP : UserControl
         }
 
         // Check Y is H port ch
-        if (p.Y < (devDNET[devID].pos.Y + HeaderHeight))
+        if (p.Y < (devDNET[devID].pos.Y + HeaderHeight - txtBlockHeight / 2))
         {
             return -1;
         }
@@ -829,9 +831,9 @@ public partial class DnetMAP : UserControl
         int test = (int)((p.Y - devDNET[devID].pos.Y - HeaderHeight + (txtBlockHeight / 2)) / txtBlockHeight);
 
         // ch over device tx
-        if (test >= devDNET[devID].rxNum)
+        if (test >= (getIOSide(devID, p) == IOside.TX ? devDNET[devID].txNum : devDNET[devID].rxNum))
         {
-            // Rows past rxNum are -1, for both sides of the block.
+            // Rows past the channel count of the side under the point are -1.
             return -1;
         }
         else if (test < 0)
@@ -905,7 +907,7 @@ public partial class DnetMAP : UserControl
                 DrawLine(isMouseDown);
             }
             // left side
-            else if (ioMouseDown == IOside.L)
+            else if (ioMouseDown == IOside.RX)
             {
                 // line move
                 tmpLine.X2 = p.X;
@@ -926,7 +928,7 @@ public partial class DnetMAP : UserControl
                     side = getIOSide(id, p);
 
                     // device exist, not L Left side
-                    if (side == IOside.L)
+                    if (side == IOside.RX)
                     {
                         // A left (receive) port cannot connect to another left port, so it is not
                         // highlighted.
@@ -950,7 +952,7 @@ public partial class DnetMAP : UserControl
                 }
             }
             // Right side
-            else if (ioMouseDown == IOside.R)
+            else if (ioMouseDown == IOside.TX)
             {
                 // line move
                 tmpLine.X2 = p.X;
@@ -970,7 +972,7 @@ public partial class DnetMAP : UserControl
                     side = getIOSide(id, p);
 
                     // device exist, not R Right side
-                    if (side == IOside.R)
+                    if (side == IOside.TX)
                     {
                         // A right (transmit) port cannot connect to another right port, so it is
                         // not highlighted.
