@@ -247,6 +247,10 @@ namespace DSPstub
             catch (ObjectDisposedException)
             {
             }
+            catch (SocketException)
+            {
+                // The server is stopping; the answer is dropped as a real device's would be.
+            }
         }
 
         private void Ack(IPEndPoint to, StubDevice d, tag_Packet p)

@@ -134,6 +134,10 @@ namespace DSPstub
             catch (ObjectDisposedException)
             {
             }
+            catch (SocketException)
+            {
+                // The server is stopping; the answer is dropped as a real device's would be.
+            }
         }
 
         /// <summary>
