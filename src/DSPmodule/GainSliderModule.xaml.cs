@@ -111,6 +111,34 @@ namespace DSP.Controls.DSPmodule
             InitializeComponent();
         }
 
+        /// <summary>
+        /// Takes the channel (its side picks InputData or OutputData), the theme and the stored
+        /// gain.
+        /// </summary>
+        public void InitialModule(kStruct.tag_module_header hdr)
+        {
+            modData = hdr;
+            ThemeChange();
+            UpdateData();
+        }
+
+        public void ThemeChange()
+        {
+            Resources.MergedDictionaries.Clear();
+            Resources.MergedDictionaries.Add(ThemeControl.CurrentTheme);
+            Lang = pgmConfig.Lang;
+        }
+
+        public void UpdateGain()
+        {
+            UpdateData(chLink);
+        }
+
+        public void UpdateLink(int[] chli)
+        {
+            chLink = chli;
+        }
+
         public void UpdateData()
         {
             chLink = ManageDSP.GetChannelLink(modData);

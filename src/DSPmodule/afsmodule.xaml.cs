@@ -92,8 +92,8 @@ namespace DSP.Controls.DSPmodule
             tmrAFSvalue.Interval = kStruct.pgmConfig.FloodTime;
             // Knob range -1000..1000. It is shown divided by 10 with two decimals, e.g. 255 shows
             // "25.50%" and -1000 shows "-100.00%".
-            knbValue.MaximumValue = 1000;
-            knbValue.MinimumValue = -1000;
+            knbValue.MaxValue = 1000;
+            knbValue.MinValue = -1000;
 
         }
         public void UpdateData(int[] chli)

@@ -247,7 +247,7 @@ namespace DSP.Controls.Device
             else
                 borVUafl.Visibility = Visibility.Collapsed;
 
-            ctrGain.evnGainChange += new GainSlider.ctrDataChange(ctrGain_evnGainChange);
+            ctrGain.evnGainChange += new GainSliderModule.ctrDataChange(ctrGain_evnGainChange);
             ctrGain.InitialModule(moddata);
 
             kSt.ProcBar.INCtab();

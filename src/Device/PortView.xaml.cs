@@ -56,8 +56,8 @@ namespace DSP.Controls.Device
 
             DevicePort = new kStruct.tag_Device_Port(moddata);
 
-            if (DevicePort.PortInputDigitalType == DigitalPortType.DIGITAL_INPUT_4PIN) InputDigitalExtra = 4;
-            if (DevicePort.PortOutputDigitalType == DigitalPortType.DIGITAL_OUTPUT_4PIN) OutputDigitalExtra = 4;
+            if (DevicePort.PortInputDigitalType == kStruct.DigitalPortType.DIGITAL_INPUT_4PIN) InputDigitalExtra = 4;
+            if (DevicePort.PortOutputDigitalType == kStruct.DigitalPortType.DIGITAL_OUTPUT_4PIN) OutputDigitalExtra = 4;
             // Inputs go into stkPort and outputs into stkPortOut. Within each panel, analog blocks
             // are added before digital ones, which sets their on-screen order.
             stkPort.Children.Clear();

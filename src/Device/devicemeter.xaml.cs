@@ -41,7 +41,7 @@ namespace DSP.Controls.Device
             }
         }
 
-        private tag_status devStatus
+        private DSPdata.tag_status devStatus
         {
             get
             {

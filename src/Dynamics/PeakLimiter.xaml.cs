@@ -22,14 +22,14 @@ namespace DSP.Controls.Dynamics
 
             // The threshold range is -30 to 24. These values fit the Int16 that the threshold is
             // stored as.
-            this.knbThld.MinimumValue = -30;
-            this.knbThld.MaximumValue = 24;
+            this.knbThld.MinValue = -30;
+            this.knbThld.MaxValue = 24;
          
-            this.knbHold.MinimumValue = 0;
-            this.knbHold.MaximumValue = 202;       
+            this.knbHold.MinValue = 0;
+            this.knbHold.MaxValue = 202;       
 
-            this.knbRel.MinimumValue = 5;
-            this.knbRel.MaximumValue = 1000;     
+            this.knbRel.MinValue = 5;
+            this.knbRel.MaxValue = 1000;     
             
             tmrThresh.Tick += new EventHandler(tckThresh);
             tmrHold.Tick += new EventHandler(tckHold);

@@ -216,12 +216,12 @@ namespace DSP.Controls.Dynamics
             UpdateLang();
 
             // Knob ranges: threshold -30..24, time constant 1..500, decay 5..23.
-            knbThld.MinimumValue = -30;
-            knbThld.MaximumValue = 24;
-            knbTC.MinimumValue = 1;
-            knbTC.MaximumValue = 500;
-            knbDecay.MinimumValue = 5;
-            knbDecay.MaximumValue = 23;
+            knbThld.MinValue = -30;
+            knbThld.MaxValue = 24;
+            knbTC.MinValue = 1;
+            knbTC.MaxValue = 500;
+            knbDecay.MinValue = 5;
+            knbDecay.MaxValue = 23;
 
             tmrThresh.Tick += SendThresh;
             tmrTC.Tick += SendTC;

@@ -1,0 +1,41 @@
+using DSPcore.lib;
+using static DSPcore.lib.kStruct;
+
+namespace DSP.Controls.DSPmodule
+{
+    /// <summary>
+    /// Mute button of a channel; an unmuted channel offers "mute". A press toggles the mute
+    /// through ManageDSP and raises evnMuteChange.
+    /// </summary>
+    public class MuteModule : ChannelSwitch
+    {
+        public delegate void ctrDataChange(int[] link, MODULE_TYPE modType);
+        public event ctrDataChange evnMuteChange;
+
+        protected override void ShowState()
+        {
+            byte mute = isInput ? ManageDSP.InputStore(modData)[modData.chindex].Mute : ManageDSP.OutputStore(modData)[modData.chindex].Mute;
+            if ((kMUTE)mute == kMUTE.DSP_UNMUTE)
+            {
+                Show("mute", "mutMute");
+            }
+            else
+            {
+                Show("un_mute", "mutUN_Mute");
+            }
+        }
+
+        protected override void Switch()
+        {
+            if (isInput)
+            {
+                ManageDSP.INPUT_MUTE(modData);
+            }
+            else
+            {
+                ManageDSP.OUTPUT_MUTE(modData);
+            }
+            evnMuteChange?.Invoke(chLink, isInput ? MODULE_TYPE.INPUT_MUTE : MODULE_TYPE.MUTE);
+        }
+    }
+}
