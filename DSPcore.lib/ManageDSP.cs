@@ -762,6 +762,42 @@ namespace DSPcore.lib
             }
         }
 
+        /// <summary>
+        /// The EQ bands of every channel of one side (hdr.IOside) to a file, and back.
+        /// </summary>
+        public static void SaveEQFile(tag_module_header hdr, string path)
+        {
+            List<tag_eq_band[]> eq = new List<tag_eq_band[]>();
+            if (IsInput(hdr))
+            {
+                foreach (tag_InputData d in InputStore(hdr)) eq.Add(d.EQ);
+            }
+            else
+            {
+                foreach (tag_OutputData d in OutputStore(hdr)) eq.Add(d.EQ);
+            }
+            File.WriteAllText(path, ToJson(eq));
+        }
+
+        public static void LoadEQFile(tag_module_header hdr, string path)
+        {
+            List<tag_eq_band[]> eq = FromJson<List<tag_eq_band[]>>(File.ReadAllText(path));
+            bool input = IsInput(hdr);
+            int count = input ? InputStore(hdr).Length : OutputStore(hdr).Length;
+            for (int ch = 0; ch < count && ch < eq.Count; ch++)
+            {
+                if (input)
+                {
+                    InputStore(hdr)[ch].EQ = eq[ch];
+                }
+                else
+                {
+                    OutputStore(hdr)[ch].EQ = eq[ch];
+                }
+                SendRecord(hdr, input ? RAW_CMD.INPUT_EQ : RAW_CMD.OUTPUT_EQ, input ? "InputData" : "OutputData", ch, "EQ");
+            }
+        }
+
         private static void SetInput(tag_module_header hdr, tag_InputData src)
         {
             tag_InputData d = InputStore(hdr)[hdr.chindex];
