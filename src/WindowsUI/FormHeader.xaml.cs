@@ -208,7 +208,7 @@ namespace DSP.Controls.WindowsUI
         /// </summary>
         static SolidColorBrush DefaultBackGround = Brushes.Gray;
         public static readonly DependencyProperty cmdBackgroundProperty =
-            DependencyProperty.Register("KnobBackground", typeof(SolidColorBrush),
+            DependencyProperty.Register("cmdBackground", typeof(SolidColorBrush),
                 typeof(FormHeader),
                 new FrameworkPropertyMetadata(DefaultBackGround,
                     FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(onBackGround))

@@ -287,9 +287,20 @@ namespace DSP.Controls.WindowsUI
             }
         }
 
+        /// <summary>
+        /// Leaving the box commits like Enter. After Enter or a click the editor is already closed,
+        /// so the name is not sent twice.
+        /// </summary>
         private void txtEditName_LostFocus(object sender, RoutedEventArgs e)
         {
-
+            if (bEditName)
+            {
+                bDeviceName = txtEditName.Text;
+                OnPropertyChanged("bDeviceName");
+                bEditName = false;
+                OnPropertyChanged("bEditName");
+                DSPcore.lib.ManageDSP.SET_DEVICE_NAME(moddata, bDeviceName);
+            }
         }
     }
 }

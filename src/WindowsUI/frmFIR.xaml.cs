@@ -132,11 +132,12 @@ namespace DSP.Controls.WindowsUI
             txtCH.Text = (modData.chindex + 1).ToString();
             this.Title = "FIR CH " + txtCH.Text;
             // Works on a private copy so imports can change firData without touching the stored
-            // coefficients until Send.
+            // coefficients until Send. A store still empty (a group before its first Send) gives
+            // zeros.
             if (FIRtabs > 0)
             {
                 firData = new float[FIRtabs];
-                Array.Copy(fir_coefs, firData, FIRtabs);
+                Array.Copy(fir_coefs, firData, Math.Min(fir_coefs.Length, FIRtabs));
             }
         }
 
@@ -228,8 +229,9 @@ namespace DSP.Controls.WindowsUI
         private void cmdSendFIR_Click(object sender, RoutedEventArgs e)
         {
             // Stored coefficients are updated first because OUTPUT_FIR_SEND receives only the
-            // header.
-            Array.Copy(firData, fir_coefs, FIRtabs);
+            // header. The setter stores them for the linked channels too, which the send also
+            // reads.
+            fir_coefs = firData;
             DSPcore.lib.ManageDSP.OUTPUT_FIR_SEND(modData);
         }
 
@@ -267,9 +269,18 @@ namespace DSP.Controls.WindowsUI
             this.WindowState = WindowState.Minimized;
         }
 
+        /// <summary>
+        /// Export: writes the window's coefficients (imported or loaded, sent or not) one per line
+        /// in the current culture, the format importFIR reads back.
+        /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-
+            SaveFileDialog saveFileDlg = new SaveFileDialog();
+            saveFileDlg.Filter = "rePhase Text File (*.txt)|*.txt";
+            if (saveFileDlg.ShowDialog() == true)
+            {
+                File.WriteAllLines(saveFileDlg.FileName, firData.Select(c => c.ToString()), Encoding.UTF8);
+            }
         }
     }
 }

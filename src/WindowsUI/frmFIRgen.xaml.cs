@@ -12,14 +12,20 @@ namespace DSP.Controls.WindowsUI
         public event FIRdataEvent? evnFIRdata;
         public delegate void FIRdataEvent(double[] FirData);
 
+        /// <summary>
+        /// The header closes and minimizes the window; it has no maximize (NoResize).
+        /// </summary>
         public frmFIRgen()
         {
             InitializeComponent();
+            frmHeader.maxButton = CMDButtonType.Hidden;
+            frmHeader.evnExit += frmHeader_evnExit;
+            frmHeader.evnMinisize += frmHeader_evnMinisize;
         }
 
         /// <summary>
-        /// ResutData holds the first generator's output; resData's upper half (512 to 1023) holds
-        /// the sum, and its lower half is never written.
+        /// ResutData holds the first generator's output; resData's lower half (0 to 511) holds the
+        /// sum, and its upper half stays zero.
         /// </summary>
         private double[] ResutData = new double[512];
         private double[] resData = new double[1024];
@@ -58,8 +64,8 @@ namespace DSP.Controls.WindowsUI
             if (m > 512) m = 512;
             for (int i = 0; i < m; i++)
             {
-                // Example: ResutData[0] = 0.2 and Coef[0] = 0.1 give resData[512] of about 0.3.
-                resData[i + 512] = ResutData[i] + Coef[i];
+                // Example: ResutData[0] = 0.2 and Coef[0] = 0.1 give resData[0] of about 0.3.
+                resData[i] = ResutData[i] + Coef[i];
             }
             if (evnFIRdata != null)
                 evnFIRdata(resData);

@@ -281,7 +281,7 @@ namespace DSP.Controls.WindowsUI
             // The field is set directly, skipping the setter, so the reset cannot end the wait
             // state.
             _CreateOutputCount = 0;
-            kStruct.ProcBar.TabValue = (double)(subModel.StereoPort / 60 * 100f);
+            kStruct.ProcBar.TabValue = (double)(subModel.StereoPort / 60f * 100f);
 
             bool stereo = false;
             // The Link value of output 0 decides the layout: linked gives StereoPort panels,
@@ -350,6 +350,7 @@ namespace DSP.Controls.WindowsUI
                 ctrInput.SubModelName = subModel.ModelName;
             }
 
+            txtDevName.Text = DSPdata.arrDevice[moddata.DeviceID].devName;
             ctrInput.UpdateData(kStruct.MODULE_TYPE.ALL);
             kStruct.ProcBar.INCtab();
             for (byte i = 0; i < ctrOutput.Length; i++)
@@ -362,6 +363,7 @@ namespace DSP.Controls.WindowsUI
 
         private void UpdateVU()
         {
+            ellStatus.Tag = DSPdata.arrDevice[moddata.DeviceID].dev_Mode == kStruct.DEV_MODE.ONLINE ? "online" : "offline";
             ctrInput.UpdateVU();
             // Loops to StereoPort rather than ctrOutput.Length, so ctrOutput must hold at least
             // StereoPort editors.

@@ -712,7 +712,7 @@ namespace DSP.Controls.WindowsUI
         /// <summary>
         /// StateBlink errors are swallowed so meter updates still run. With no input tabs every
         /// output meter refreshes. Otherwise only the pair on the selected tab refreshes, matching
-        /// the two-channels-per-tab layout.
+        /// the two-channels-per-tab layout; with an odd count the last tab holds one channel.
         /// </summary>
         private void UpdateVU()
         {
@@ -740,32 +740,32 @@ namespace DSP.Controls.WindowsUI
                 if (tabIN12.IsSelected)
                 {
                     ctrInput[0].UpdateVU();
-                    ctrInput[1].UpdateVU();
+                    if (InputNum > 1) ctrInput[1].UpdateVU();
                 }
                 else if (tabIN34.IsSelected)
                 {
                     ctrInput[2].UpdateVU();
-                    ctrInput[3].UpdateVU();
+                    if (InputNum > 3) ctrInput[3].UpdateVU();
                 }
                 else if (tab12.IsSelected)
                 {
                     ctrOutput[0].UpdateVU();
-                    ctrOutput[1].UpdateVU();
+                    if (OutputNum > 1) ctrOutput[1].UpdateVU();
                 }
                 else if (tab34.IsSelected)
                 {
                     ctrOutput[2].UpdateVU();
-                    ctrOutput[3].UpdateVU();
+                    if (OutputNum > 3) ctrOutput[3].UpdateVU();
                 }
                 else if (tab56.IsSelected)
                 {
                     ctrOutput[4].UpdateVU();
-                    ctrOutput[5].UpdateVU();
+                    if (OutputNum > 5) ctrOutput[5].UpdateVU();
                 }
                 else if (tab78.IsSelected)
                 {
                     ctrOutput[6].UpdateVU();
-                    ctrOutput[7].UpdateVU();
+                    if (OutputNum > 7) ctrOutput[7].UpdateVU();
                 }
                 else if (tabRouting.IsSelected)
                 {
@@ -774,7 +774,7 @@ namespace DSP.Controls.WindowsUI
                 }
                 else if (tabPort.IsSelected)
                 {
-                    DevicePortView.UpdateVU();
+                    DevicePortView?.UpdateVU();
                 }
             }
 
