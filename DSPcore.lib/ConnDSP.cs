@@ -147,7 +147,7 @@ namespace DSPcore.lib
             DSPdata.arrDevice[DeviceID].dev_Mode = DEV_MODE.UPDATE;
             ProcBar.Header = "Firmware";
             ProcBar.Value = 0;
-            ProcBar.TabValue = 1.0 / Math.Max(1, count);
+            ProcBar.TabValue = 100.0 / Math.Max(1, count);
             for (int i = 0; i < count; i++)
             {
                 int len = Math.Min(block, file.Length - i * block);

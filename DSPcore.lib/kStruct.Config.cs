@@ -33,13 +33,13 @@ namespace DSPcore.lib
         public static tag_pgmConfig pgmConfig = new tag_pgmConfig();
 
         /// <summary>
-        /// Progress of a long job (window build, scene load). The UI reads Value, Header and
-        /// Content; Finish ends the job.
+        /// Progress of a long job (window build, scene load) in percent. The UI reads Value,
+        /// Header and Content; INCtab advances by TabValue; Finish ends the job.
         /// </summary>
         public class tag_ProcBar
         {
             public double Value;
-            public double TabValue = 0.05;
+            public double TabValue = 5;
             public string Header = "";
             public string Content = "";
             public bool Busy;
@@ -47,12 +47,12 @@ namespace DSPcore.lib
             public void INCtab()
             {
                 Busy = true;
-                Value = Math.Min(1, Value + TabValue);
+                Value = Math.Min(100, Value + TabValue);
             }
 
             public void Finish()
             {
-                Value = 1;
+                Value = 100;
                 Busy = false;
             }
         }
