@@ -25,6 +25,12 @@ namespace DSPcore.lib
     /// </summary>
     public static class FFTConstaint
     {
+        /// <summary>
+        /// Sample rate of the devices' DSP in Hz: the EQ curves and the FIR filters are computed
+        /// at it.
+        /// </summary>
+        public const double SampleRate = 48000;
+
         public static readonly double[] FreqTable = MakeFreqTable();
 
         private static double[] MakeFreqTable()
@@ -68,5 +74,48 @@ namespace DSPcore.lib
         public const ushort QMax = 2000;
         public static readonly string[] XoverType = new string[] { "BW 12", "BW 18", "BW 24", "LR 12", "LR 24", "LR 48" };
         public static readonly string[] EQType = new string[] { "PEQ", "LOW SHELF", "HIGH SHELF", "NOTCH" };
+
+        /// <summary>
+        /// The Q steps of the EQ knobs and of the graph's wheel: 69 even steps on a log scale from
+        /// QMin to QMax, rounded to the 1/100 the device keeps.
+        /// </summary>
+        public static readonly double[] QTable = MakeQTable();
+
+        /// <summary>
+        /// Centre frequencies in Hz of the 31 graphic EQ sections, a third of an octave apart, and
+        /// the Q of a section a third of an octave wide.
+        /// </summary>
+        public static readonly double[] GEQFreq = new double[]
+        {
+            20, 25, 31.5, 40, 50, 63, 80, 100, 125, 160, 200, 250, 315, 400, 500, 630,
+            800, 1000, 1250, 1600, 2000, 2500, 3150, 4000, 5000, 6300, 8000, 10000, 12500, 16000, 20000
+        };
+        public const double GEQ_Q = 4.32;
+
+        private static double[] MakeQTable()
+        {
+            double[] table = new double[69];
+            for (int i = 0; i < table.Length; i++)
+            {
+                table[i] = Math.Round(QMin * Math.Pow((double)QMax / QMin, i / (table.Length - 1.0))) / 100;
+            }
+            return table;
+        }
+
+        /// <summary>
+        /// Index of the QTable step nearest to q.
+        /// </summary>
+        public static int QIndex(double q)
+        {
+            int best = 0;
+            for (int i = 1; i < QTable.Length; i++)
+            {
+                if (Math.Abs(QTable[i] - q) < Math.Abs(QTable[best] - q))
+                {
+                    best = i;
+                }
+            }
+            return best;
+        }
     }
 }

@@ -60,13 +60,18 @@ namespace DSPcore.lib
     }
 
     /// <summary>
-    /// A filter's frequency as an index of FFTConstaint.FreqTable and in Hz, and its type.
+    /// A filter's frequency as an index of FFTConstaint.FreqTable and in Hz, and its type; for an
+    /// EQ band also its gain in dB and its Q. Bypass BYPASS_ON leaves the filter out of a drawn
+    /// response.
     /// </summary>
     public class EQbandParam
     {
         public byte FreqIndex;
         public byte TypeIndex;
         public double Freq = FFTConstaint.FreqTable[0];
+        public double Gain;
+        public double Q = 1;
+        public kBYPASS Bypass;
     }
 
     /// <summary>
@@ -75,7 +80,12 @@ namespace DSPcore.lib
     public class EQbandDSP
     {
         public EQbandParam param = new EQbandParam();
-        public kBYPASS Fbypass;
+
+        public kBYPASS Fbypass
+        {
+            get { return param.Bypass; }
+            set { param.Bypass = value; }
+        }
 
         public ushort Freq_DSP
         {

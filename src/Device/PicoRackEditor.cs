@@ -46,7 +46,7 @@ propertyName = "")
         ChannelEQknob8 ctrEQ;
         ChannelGEQ ctrGEQ;
         DelayKnob chDelay;
-        DynamicBlock blkLimit;
+        PeakLimiter blkLimit;
         FIRmodule BlockFIR;
 
         public event PicoRackEditor.ctrEQdataChange evnEQchange;
@@ -295,7 +295,7 @@ propertyName = "")
 
             // There are three limiter layouts. No limiter hides limiter and meter. Any PEAK_RMS
             // format adds one GraphLimiter per such format to stkLimit. Otherwise a single
-            // DynamicBlock goes into grdLimit.
+            // PeakLimiter goes into grdLimit.
             if ((DeviceModel.Output_limit_peak == LimiterFormat.NO_LIM) && (DeviceModel.Output_limit_rms == LimiterFormat.NO_LIM))
             {
                 bShowLimiter = false;
@@ -324,8 +324,8 @@ propertyName = "")
             {
                 bShowLimiter = true;
                 bShowVU = true;
-                blkLimit = new DynamicBlock();
-                blkLimit.evnDataChange += new DynamicBlock.LimitEvent(PeaklimitChange);
+                blkLimit = new PeakLimiter();
+                blkLimit.evnDataChange += new PeakLimiter.LimitEvent(PeaklimitChange);
                 blkLimit.CreateLimit(moddata);
                 grdLimit.Children.Add(blkLimit);
             }
@@ -692,7 +692,7 @@ propertyName = "")
             }
         }
         /// <summary>
-        /// DynamicBlock always does a full refresh. The graph limiters receive only the changed
+        /// PeakLimiter always does a full refresh. The graph limiters receive only the changed
         /// parameter.
         /// </summary>
         private void UpdateLimit(Limiter_Param_Type param)

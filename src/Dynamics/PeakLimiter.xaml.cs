@@ -128,6 +128,33 @@ namespace DSP.Controls.Dynamics
         }
 
         /// <summary>
+        /// Takes the output channel with its linked channels, the theme and the stored values.
+        /// </summary>
+        public void CreateLimit(tag_module_header hdr)
+        {
+            modData = hdr;
+            modData.IOside = IOside.Output;
+            chLink = ManageDSP.GetChannelLink(modData);
+            ThemeChange();
+            UpdateData();
+        }
+
+        /// <summary>
+        /// Shows the stored values again, for the linked channels the owner has set in chLink.
+        /// </summary>
+        public void UpdateData()
+        {
+            UpdateLimit(Limiter_Param_Type.ALL);
+        }
+
+        public void ThemeChange()
+        {
+            Resources.MergedDictionaries.Clear();
+            Resources.MergedDictionaries.Add(Themes.ThemeControl.CurrentTheme);
+            Lang = pgmConfig.Lang;
+        }
+
+        /// <summary>
         /// This overload sets chLink before refreshing, so later setter writes go to the new linked
         /// set.
         /// </summary>
@@ -149,6 +176,7 @@ namespace DSP.Controls.Dynamics
                 case Limiter_Param_Type.ALL:
                 case Limiter_Param_Type.LINK:
                     knbThld.Value = peakThresh;
+                    LimitGrid.ThresholdPos = peakThresh;
                     knbHold.Value = peakHold;
                     knbRel.Value = peakDecay;
 
@@ -182,6 +210,7 @@ namespace DSP.Controls.Dynamics
 
                 case Limiter_Param_Type.peakThreshold:
                     knbThld.Value = peakThresh;
+                    LimitGrid.ThresholdPos = peakThresh;
                     txtThld.Text = peakThresh.ToString();
                     break;
                 case Limiter_Param_Type.peakHold:
@@ -440,6 +469,7 @@ namespace DSP.Controls.Dynamics
             {
                 peakThresh = (Int16)knbThld.Value;
                 txtThld.Text = knbThld.Value.ToString();
+                LimitGrid.ThresholdPos = peakThresh;
                 if (evnDataChange != null)
                 {
                     // chLink is passed so listeners can refresh the linked channels, whose stored
