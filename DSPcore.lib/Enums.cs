@@ -21,7 +21,7 @@ namespace DSPcore.lib
     public enum kCOMMAND
     {
         NONE, OPEN, SET, RECALL, RESET, REFRESH, RELOAD,
-        COPY, PASTE, SAVE_DATA, LOAD_DATA,
+        PASTE, SAVE_DATA, LOAD_DATA,
         EQ_COPY, EQ_PASTE, EQ_SAVE, EQ_LOAD,
         SET_SCENE, POSITION_SET
     }

@@ -659,88 +659,131 @@ namespace DSPcore.lib
         #region Copy, paste, reset and files
 
         /// <summary>
-        /// The copy buffer of the channel tools: a whole channel, or a crossover side.
+        /// The copy buffer of the EQ tools: one part (a crossover side, the EQ or the GEQ) of a
+        /// channel, as the fields of that part.
         /// </summary>
         public class tag_DSP_Param
         {
-            public tag_InputData Input;
-            public tag_OutputData Output;
-            public tag_crossover Xover;
+            public MODULE_TYPE Part;
+            public string Data;
             public bool HPF_enable;
             public bool LPF_enable;
         }
 
         public static tag_DSP_Param tmp_DSP_Param = new tag_DSP_Param();
 
-        public static void CopyChannel(tag_module_header hdr)
+        private static string[] PartFields(MODULE_TYPE part)
         {
-            if (IsInput(hdr))
+            switch (part)
             {
-                tmp_DSP_Param.Input = TConvert.Clone(InputStore(hdr)[hdr.chindex]);
+                case MODULE_TYPE.HPF: return new string[] { "HPFfreq", "HPFtype", "HPFbypass" };
+                case MODULE_TYPE.LPF: return new string[] { "LPFfreq", "LPFtype", "LPFbypass" };
+                case MODULE_TYPE.MOD_GEQ: return new string[] { "GEQ", "GEQbypass" };
+                default: return new string[] { "EQ", "EQbypass" };
+            }
+        }
+
+        /// <summary>
+        /// The record a part lives in: the output's crossover for HPF and LPF, else the channel.
+        /// </summary>
+        private static object PartRecord(tag_module_header hdr, MODULE_TYPE part)
+        {
+            if (part == MODULE_TYPE.HPF || part == MODULE_TYPE.LPF)
+            {
+                return OutputStore(hdr)[hdr.chindex].xover;
+            }
+            return IsInput(hdr) ? (object)InputStore(hdr)[hdr.chindex] : OutputStore(hdr)[hdr.chindex];
+        }
+
+        /// <summary>
+        /// A part's fields into the channel and its linked channels, then sent.
+        /// </summary>
+        private static void SetPart(tag_module_header hdr, MODULE_TYPE part, string data)
+        {
+            if (part == MODULE_TYPE.HPF || part == MODULE_TYPE.LPF)
+            {
+                hdr.IOside = IOside.Output;
+            }
+            ApplyPatch(PartRecord(hdr, part), data);
+            foreach (int ch in GetChannelLink(hdr))
+            {
+                tag_module_header h = hdr;
+                h.chindex = ch;
+                ApplyPatch(PartRecord(h, part), data);
+            }
+            if (part == MODULE_TYPE.HPF || part == MODULE_TYPE.LPF)
+            {
+                OUTPUT_XOVER(hdr, part == MODULE_TYPE.HPF ? EQ_CMD.XOVER_HPF_FREQ : EQ_CMD.XOVER_LPF_FREQ);
             }
             else
             {
-                tmp_DSP_Param.Output = TConvert.Clone(OutputStore(hdr)[hdr.chindex]);
+                SEND_EQ(hdr, 0, part == MODULE_TYPE.MOD_GEQ ? EQ_CMD.GEQ_GAIN : EQ_CMD.EQ_ALL);
             }
+        }
+
+        public static void CopyPart(tag_module_header hdr, MODULE_TYPE part)
+        {
+            tmp_DSP_Param.Part = part;
+            tmp_DSP_Param.Data = MakePatch(PartRecord(hdr, part), PartFields(part));
+            tmp_DSP_Param.HPF_enable = part == MODULE_TYPE.HPF;
+            tmp_DSP_Param.LPF_enable = part == MODULE_TYPE.LPF;
         }
 
         /// <summary>
-        /// The copied channel's settings into this channel (its name, link and routing stay).
+        /// The copied part into the same part of this channel; nothing when another part was
+        /// copied.
         /// </summary>
-        public static void PasteChannel(tag_module_header hdr)
+        public static void PastePart(tag_module_header hdr, MODULE_TYPE part)
         {
-            if (IsInput(hdr) && tmp_DSP_Param.Input != null)
+            if (tmp_DSP_Param.Data != null && tmp_DSP_Param.Part == part)
             {
-                SetInput(hdr, tmp_DSP_Param.Input);
+                SetPart(hdr, part, tmp_DSP_Param.Data);
             }
-            else if (!IsInput(hdr) && tmp_DSP_Param.Output != null)
-            {
-                SetOutput(hdr, tmp_DSP_Param.Output);
-            }
+        }
+
+        public static void SavePartFile(tag_module_header hdr, MODULE_TYPE part, string path)
+        {
+            File.WriteAllText(path, MakePatch(PartRecord(hdr, part), PartFields(part)));
+        }
+
+        public static void LoadPartFile(tag_module_header hdr, MODULE_TYPE part, string path)
+        {
+            SetPart(hdr, part, File.ReadAllText(path));
         }
 
         /// <summary>
-        /// Factory settings into this channel.
+        /// An output's FIR coefficients to a text file, one per line, and back (the format the
+        /// FIR window imports).
         /// </summary>
-        public static void ResetChannel(tag_module_header hdr)
+        public static void SaveFIRFile(tag_module_header hdr, string path)
         {
-            if (IsInput(hdr))
+            DSPdata.tag_FIRdata fir = hdr.GroupID > 0 ? ManageGroup.arrFIRgroupData[hdr.GroupID] : DSPdata.arrFIRdata[hdr.DeviceID];
+            List<string> lines = new List<string>();
+            foreach (float c in fir.OutputFIRdata[hdr.chindex].fir_coefs)
             {
-                SetInput(hdr, new tag_InputData());
+                lines.Add(c.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
             }
-            else
-            {
-                SetOutput(hdr, new tag_OutputData());
-            }
+            File.WriteAllLines(path, lines);
         }
 
-        public static void CopyXover(tag_module_header hdr, MODULE_TYPE side)
+        public static void LoadFIRFile(tag_module_header hdr, string path)
         {
-            tmp_DSP_Param.Xover = TConvert.Clone(OutputStore(hdr)[hdr.chindex].xover);
-            tmp_DSP_Param.HPF_enable = side == MODULE_TYPE.HPF;
-            tmp_DSP_Param.LPF_enable = side == MODULE_TYPE.LPF;
-        }
-
-        /// <summary>
-        /// The copied crossover side into the same side of this output.
-        /// </summary>
-        public static void PasteXover(tag_module_header hdr)
-        {
-            tag_crossover s = tmp_DSP_Param.Xover;
-            tag_crossover d = OutputStore(hdr)[hdr.chindex].xover;
-            if (s == null)
+            DSPdata.tag_FIRdata fir = hdr.GroupID > 0 ? ManageGroup.arrFIRgroupData[hdr.GroupID] : DSPdata.arrFIRdata[hdr.DeviceID];
+            List<float> coefs = new List<float>();
+            foreach (string line in File.ReadAllLines(path))
             {
-                return;
+                if (line.Trim() != "")
+                {
+                    coefs.Add(float.Parse(line, System.Globalization.CultureInfo.InvariantCulture));
+                }
             }
-            if (tmp_DSP_Param.HPF_enable)
+            hdr.IOside = IOside.Output;
+            fir.OutputFIRdata[hdr.chindex].fir_coefs = coefs.ToArray();
+            foreach (int ch in GetChannelLink(hdr))
             {
-                d.HPFfreq = s.HPFfreq; d.HPFtype = s.HPFtype; d.HPFbypass = s.HPFbypass;
+                fir.OutputFIRdata[ch].fir_coefs = coefs.ToArray();
             }
-            if (tmp_DSP_Param.LPF_enable)
-            {
-                d.LPFfreq = s.LPFfreq; d.LPFtype = s.LPFtype; d.LPFbypass = s.LPFbypass;
-            }
-            OUTPUT_XOVER(hdr, EQ_CMD.XOVER_HPF_FREQ);
+            OUTPUT_FIR_SEND(hdr);
         }
 
         public static void SaveChannelFile(tag_module_header hdr, string path)

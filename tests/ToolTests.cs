@@ -33,25 +33,17 @@ namespace DSP.Tests
         }
 
         [Fact]
-        public void CopyPasteMovesSettingsButNotTheName()
+        public void EqCopyPasteReachesTheChannelAndItsLink()
         {
-            DSPdata.arrDevice[0].OutputData[0].Gain = -450;
             DSPdata.arrDevice[0].OutputData[0].EQ[2].gain = 300;
-            ManageDSP.CopyChannel(Out(0));
-            ManageDSP.PasteChannel(Out(5));
-            Stand.Wait(() => dev.Scene.OutputData[5].Gain == -450);
-            Assert.Equal(300, dev.Scene.OutputData[5].EQ[2].gain);
-            Assert.Equal("OUT 6", trimChartoString(dev.Scene.OutputData[5].name));
-        }
-
-        [Fact]
-        public void ResetRestoresTheDefaults()
-        {
-            DSPdata.arrDevice[0].InputData[1].gain = 600;
-            ManageDSP.GAIN_SEND(new tag_module_header(0, 1, 0, IOside.Input));
-            Stand.Wait(() => dev.Scene.InputData[1].gain == 600);
-            ManageDSP.ResetChannel(new tag_module_header(0, 1, 0, IOside.Input));
-            Stand.Wait(() => dev.Scene.InputData[1].gain == 0);
+            DSPdata.arrDevice[0].OutputData[4].Link = 2;
+            DSPdata.arrDevice[0].OutputData[5].Link = 2;
+            ManageDSP.CopyPart(Out(0), MODULE_TYPE.MOD_EQ);
+            ManageDSP.PastePart(Out(4), MODULE_TYPE.MOD_GEQ);
+            ManageDSP.PastePart(Out(4), MODULE_TYPE.MOD_EQ);
+            Stand.Wait(() => dev.Scene.OutputData[5].EQ[2].gain == 300);
+            Assert.Equal(300, dev.Scene.OutputData[4].EQ[2].gain);
+            Assert.Equal(0, dev.Scene.OutputData[4].Gain);
         }
 
         [Fact]
@@ -78,10 +70,24 @@ namespace DSP.Tests
         {
             DSPdata.arrDevice[0].OutputData[0].xover.HPFfreq = 80;
             DSPdata.arrDevice[0].OutputData[0].xover.LPFfreq = 2000;
-            ManageDSP.CopyXover(Out(0), MODULE_TYPE.HPF);
-            ManageDSP.PasteXover(Out(1));
+            ManageDSP.CopyPart(Out(0), MODULE_TYPE.HPF);
+            Assert.True(ManageDSP.tmp_DSP_Param.HPF_enable);
+            ManageDSP.PastePart(Out(1), MODULE_TYPE.HPF);
             Stand.Wait(() => dev.Scene.OutputData[1].xover.HPFfreq == 80);
             Assert.Equal(20000, dev.Scene.OutputData[1].xover.LPFfreq);
+        }
+
+        [Fact]
+        public void FirFileRoundTrip()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllLines(path, new[] { "0.5", "", "-0.25" });
+            ManageDSP.LoadFIRFile(Out(2), path);
+            Stand.Wait(() => dev.FIR[2].Length == 2);
+            Assert.Equal(-0.25f, dev.FIR[2][1]);
+            ManageDSP.SaveFIRFile(Out(2), path);
+            Assert.Equal(new[] { "0.5", "-0.25" }, File.ReadAllLines(path));
+            File.Delete(path);
         }
     }
 }
