@@ -17,9 +17,7 @@ namespace DSPcore.lib
 
         public enum PortType
         {
-            Analog, Dante, AES67, AESEBU, Bluetooth,
-            BLOCK_PORT_ANALOG, BLOCK_PORT_DANTE, BLOCK_PORT_AESEBU, BLOCK_PORT_BLUETOOTH, BLOCK_PORT_OPTICALL,
-            ANALOG
+            Analog, Dante, AES67, AESEBU, Bluetooth
         }
 
         public enum DynamicsCMD

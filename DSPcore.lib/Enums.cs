@@ -11,7 +11,6 @@ namespace DSPcore.lib
     {
         none, Input, Output, DSP, AMP, AUX, MIXER, GENERATOR, PanelEQ,
         INPUT_ANALOG, INPUT_DIGITAL, OUTPUT_ANALOG, OUTPUT_DIGITAL, INPUT_DSP, OUTPUT_DSP,
-        PORT_IN, EXT_PORT_IN, PORT_OUT, EXT_PORT_OUT,
         TX, RX
     }
 
@@ -35,8 +34,7 @@ namespace DSPcore.lib
     public enum kMUTE : byte
     {
         DSP_UNMUTE = 0,
-        DSP_MUTE = 1,
-        Power = 2
+        DSP_MUTE = 1
     }
 
     public enum kPHASE : byte

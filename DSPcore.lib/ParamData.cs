@@ -315,11 +315,12 @@ namespace DSPcore.lib
         private kMUTE mute;
 
         /// <summary>
-        /// Setting a new state mutes or unmutes the channel and its linked channels on the device.
+        /// The stored state. Setting a new state mutes or unmutes the channel and its linked
+        /// channels on the device.
         /// </summary>
         public kMUTE Mute
         {
-            get { return mute; }
+            get { UpdateData(); return mute; }
             set
             {
                 UpdateData();
@@ -344,7 +345,7 @@ namespace DSPcore.lib
         /// </summary>
         public string MuteStyle
         {
-            get { return mute == kMUTE.DSP_UNMUTE ? "mute" : "un_mute"; }
+            get { return Mute == kMUTE.DSP_UNMUTE ? "mute" : "un_mute"; }
         }
 
         public void UpdateData()

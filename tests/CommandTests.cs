@@ -59,6 +59,17 @@ namespace DSP.Tests
         }
 
         [Fact]
+        public void StripMuteFollowsTheStoreAndSwitchesBack()
+        {
+            HA_DATA strip = new HA_DATA(Out(2));
+            Answered(() => ManageDSP.OUTPUT_MUTE(Out(2)));
+            Assert.Equal(kMUTE.DSP_MUTE, strip.Mute);
+            Assert.Equal("un_mute", strip.MuteStyle);
+            Answered(() => strip.Mute = kMUTE.DSP_UNMUTE);
+            Assert.Equal((byte)kMUTE.DSP_UNMUTE, dev.Scene.OutputData[2].Mute);
+        }
+
+        [Fact]
         public void EqCrossoverAndDelayReachTheDevice()
         {
             DSPdata.arrDevice[0].InputData[0].EQ[3].gain = 450;

@@ -65,8 +65,10 @@ namespace DSP.Controls.ControlBlock
             }
         }
 
-
-        public static readonly DependencyProperty ChannelNumProperty = DependencyProperty.Register("ChannelNum", typeof(int), typeof(BlockModule), new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.AffectsRender, onChannelNumChange));
+        /// <summary>
+        /// The default -1 shows no number, so a first ChannelNum of 0 still reaches the callback.
+        /// </summary>
+        public static readonly DependencyProperty ChannelNumProperty = DependencyProperty.Register("ChannelNum", typeof(int), typeof(BlockModule), new FrameworkPropertyMetadata(-1, FrameworkPropertyMetadataOptions.AffectsRender, onChannelNumChange));
 
         public int ChannelNum
         {
@@ -263,7 +265,7 @@ namespace DSP.Controls.ControlBlock
             }
             else if (this.PortType == PortType.AES67)
             {
-                this.imgInputPort.Source = new BitmapImage(new Uri(@"/DSP.Controls;component/Images/xlrL.png", UriKind.Relative));
+                this.imgDest.Source = new BitmapImage(new Uri(@"/DSP.Controls;component/Images/xlrL.png", UriKind.Relative));
                 this.imgDante.Source = new BitmapImage(new Uri(@"/DSP.Controls;component/Images/aes67.png", UriKind.Relative));
                 this.imgDante.Visibility = Visibility.Visible;
                 this.ModuleContent = "";

@@ -53,7 +53,7 @@ Color[] SourceLineBrush;
                                                                      "PortType", 
                                                                       typeof(DataStruct.PortType),
                                                                       typeof(BlockPort),
-                                                                      new FrameworkPropertyMetadata(DataStruct.PortType.BLOCK_PORT_ANALOG,
+                                                                      new FrameworkPropertyMetadata(DataStruct.PortType.Analog,
                                                                       FrameworkPropertyMetadataOptions.AffectsRender,
                                                                       new PropertyChangedCallback(onPortTypeChange)));
         private static void onPortTypeChange(DependencyObject d,DependencyPropertyChangedEventArgs e)
@@ -105,12 +105,12 @@ Color[] SourceLineBrush;
             knbTrim.MinDBvalue = -80;
             knbTrim.MaxDBvalue = 0;
             PortType = typ;
-            // Extended ports map to the same module type as plain ports. Any other IOside leaves
+            // Digital ports map to the same module type as analog ports. Any other IOside leaves
             // ModuleType at its default, and then neither the port counts nor the block colour are
             // set.
-            if (modData.IOside==DSPcore.lib.IOside.PORT_IN || modData.IOside ==DSPcore.lib.IOside.EXT_PORT_IN)
+            if (modData.IOside==DSPcore.lib.IOside.INPUT_ANALOG || modData.IOside ==DSPcore.lib.IOside.INPUT_DIGITAL)
                 ModuleType = kStruct.MODULE_TYPE.MOD_INPUT_PORT;
-            else if (modData.IOside == DSPcore.lib.IOside.PORT_OUT || modData.IOside == DSPcore.lib.IOside.EXT_PORT_OUT)
+            else if (modData.IOside == DSPcore.lib.IOside.OUTPUT_ANALOG || modData.IOside == DSPcore.lib.IOside.OUTPUT_DIGITAL)
                 ModuleType = kStruct.MODULE_TYPE.MOD_OUTPUT_PORT;
 
             // This order matters: the port counts need ModuleType and PortType, and UpdateData
@@ -129,9 +129,9 @@ Color[] SourceLineBrush;
             knbTrim.MinDBvalue = -80;
             knbTrim.MaxDBvalue = 0;
             PortType = typ;
-            if (modData.IOside==DSPcore.lib.IOside.PORT_IN || modData.IOside ==DSPcore.lib.IOside.EXT_PORT_IN)
+            if (modData.IOside==DSPcore.lib.IOside.INPUT_ANALOG || modData.IOside ==DSPcore.lib.IOside.INPUT_DIGITAL)
                 ModuleType = kStruct.MODULE_TYPE.MOD_INPUT_PORT;
-            else if (modData.IOside == DSPcore.lib.IOside.PORT_OUT || modData.IOside == DSPcore.lib.IOside.EXT_PORT_OUT)
+            else if (modData.IOside == DSPcore.lib.IOside.OUTPUT_ANALOG || modData.IOside == DSPcore.lib.IOside.OUTPUT_DIGITAL)
                 ModuleType = kStruct.MODULE_TYPE.MOD_OUTPUT_PORT;
 
             CreatePortData();
@@ -178,7 +178,7 @@ Color[] SourceLineBrush;
         {
             if (ModuleType ==  kStruct.MODULE_TYPE.MOD_INPUT_PORT)
             {
-                if (PortType==DataStruct.PortType.BLOCK_PORT_ANALOG )
+                if (PortType==DataStruct.PortType.Analog )
                 {
                     Portnum= DeviceModel().input_port_analog;
                    
@@ -190,7 +190,7 @@ Color[] SourceLineBrush;
             }
             else if (ModuleType == kStruct.MODULE_TYPE.MOD_OUTPUT_PORT)
             {
-                if (PortType==DataStruct.PortType.BLOCK_PORT_ANALOG )
+                if (PortType==DataStruct.PortType.Analog )
                 {
                     Portnum= DeviceModel().output_port_analog;
                    
@@ -226,36 +226,36 @@ Color[] SourceLineBrush;
             {
                 case kStruct.MODULE_TYPE.MOD_INPUT_PORT:
                      clrBlock.Color =(Color)FindResource("BlockPORTinput");
-                     if (PortType==DataStruct.PortType.BLOCK_PORT_ANALOG)
+                     if (PortType==DataStruct.PortType.Analog)
                      {
                         imgInputPort.Source = new BitmapImage(new Uri("/DSP.Controls;component/Images/xlrF.png", UriKind.Relative));
                         imgDante.Visibility=Visibility.Collapsed; 
                         txtAnalog.Visibility=Visibility.Visible; 
                     }
-                    else if (PortType==DataStruct.PortType.BLOCK_PORT_DANTE)
+                    else if (PortType==DataStruct.PortType.Dante)
                     {
                         imgInputPort.Source = new BitmapImage(new Uri("/DSP.Controls;component/Images/xlrL.png", UriKind.Relative));
                         imgDante.Source=new BitmapImage(new Uri("/DSP.Controls;component/Images/Dante logo R white - red 300px.png", UriKind.Relative));
                         imgDante.Visibility=Visibility.Visible;
                         txtAnalog.Visibility=Visibility.Collapsed; 
                     }
-                    else if (PortType==DataStruct.PortType.BLOCK_PORT_AESEBU)
+                    else if (PortType==DataStruct.PortType.AES67)
                     {
                         imgInputPort.Source = new BitmapImage(new Uri("/DSP.Controls;component/Images/xlrL.png", UriKind.Relative));
                         imgDante.Source=new BitmapImage(new Uri("/DSP.Controls;component/Images/aes67.png", UriKind.Relative));
                         imgDante.Visibility=Visibility.Visible; 
                         txtAnalog.Visibility=Visibility.Collapsed; 
                     }
-                    else if (PortType==DataStruct.PortType.BLOCK_PORT_BLUETOOTH)
+                    else if (PortType==DataStruct.PortType.Bluetooth)
                     {
                         imgInputPort.Source = new BitmapImage(new Uri("/DSP.Controls;component/Images/bluetooth.png", UriKind.Relative));
                         imgDante.Source=new BitmapImage(new Uri("/DSP.Controls;component/Images/bllogo.png", UriKind.Relative));
                         imgDante.Visibility=Visibility.Visible; 
                         txtAnalog.Visibility=Visibility.Collapsed; 
                     }
-                    else if (PortType==DataStruct.PortType.BLOCK_PORT_OPTICALL)
+                    else if (PortType==DataStruct.PortType.AESEBU)
                     {
-                        // The optical port shows the male connector resource and relabels the text
+                        // The AES/EBU port shows the male connector resource and relabels the text
                         // as "AES/EBU". This label text is not reset if the port type changes
                         // later.
                         imgInputPort.Source = (ImageSource)FindResource("icnXLRm"); 
@@ -266,34 +266,34 @@ Color[] SourceLineBrush;
                 break;
                 case kStruct.MODULE_TYPE.MOD_OUTPUT_PORT:
                     clrBlock.Color=(Color)FindResource("BlockPORToutput");                                      
-                    if (PortType==DataStruct.PortType.BLOCK_PORT_ANALOG)
+                    if (PortType==DataStruct.PortType.Analog)
                     {
                         imgInputPort.Source = new BitmapImage(new Uri("/DSP.Controls;component/Images/xlrM.png", UriKind.Relative));
                         imgDante.Visibility=Visibility.Collapsed; 
                         txtAnalog.Visibility=Visibility.Visible; 
                     }
-                    else if (PortType==DataStruct.PortType.BLOCK_PORT_DANTE)
+                    else if (PortType==DataStruct.PortType.Dante)
                     {
                         imgInputPort.Source = new BitmapImage(new Uri("/DSP.Controls;component/Images/xlrL.png", UriKind.Relative));
                         imgDante.Source=new BitmapImage(new Uri("/DSP.Controls;component/Images/Dante logo R white - red 300px.png", UriKind.Relative));
                         imgDante.Visibility=Visibility.Visible;
                         txtAnalog.Visibility=Visibility.Collapsed; 
                     }
-                    else if (PortType==DataStruct.PortType.BLOCK_PORT_AESEBU)
+                    else if (PortType==DataStruct.PortType.AES67)
                     {
                         imgInputPort.Source = new BitmapImage(new Uri("/DSP.Controls;component/Images/xlrL.png", UriKind.Relative));
                         imgDante.Source=new BitmapImage(new Uri("/DSP.Controls;component/Images/aes67.png", UriKind.Relative));
                         imgDante.Visibility=Visibility.Visible; 
                         txtAnalog.Visibility=Visibility.Collapsed; 
                     }
-                    else if (PortType==DataStruct.PortType.BLOCK_PORT_BLUETOOTH)
+                    else if (PortType==DataStruct.PortType.Bluetooth)
                     {
                         imgInputPort.Source = new BitmapImage(new Uri("/DSP.Controls;component/Images/bluetooth.png", UriKind.Relative));
                         imgDante.Source= new BitmapImage(new Uri("/DSP.Controls;component/Images/bllogo.png", UriKind.Relative));
                         imgDante.Visibility=Visibility.Visible; 
                         txtAnalog.Visibility=Visibility.Collapsed; 
                     }
-                    else if (PortType==DataStruct.PortType.BLOCK_PORT_OPTICALL)
+                    else if (PortType==DataStruct.PortType.AESEBU)
                     {
                         imgInputPort.Source = (ImageSource)FindResource("icnXLRm"); 
                         imgDante.Visibility=Visibility.Collapsed;
@@ -351,9 +351,11 @@ Color[] SourceLineBrush;
                 else cmdPhase.Tag="inv";
                 break;
             // Both network types stand for a link change, matching what cboLink_DropDownClosed
-            // sends.
+            // sends; ALL and DEVICE reload the whole port the same way.
             case kStruct.MODULE_TYPE.MOD_DANTE_TX:
             case kStruct.MODULE_TYPE.MOD_DANTE_RX:
+            case kStruct.MODULE_TYPE.ALL:
+            case kStruct.MODULE_TYPE.DEVICE:
                     portData.UpdateLink();
                     UpdateData();
                 break;
@@ -388,7 +390,7 @@ Color[] SourceLineBrush;
         {
             if (portData == null) 
                 return;
-            portData.Mute = kMUTE.DSP_MUTE;
+            portData.Mute = portData.Mute == kMUTE.DSP_MUTE ? kMUTE.DSP_UNMUTE : kMUTE.DSP_MUTE;
             UpdateData(kStruct.MODULE_TYPE.MOD_MUTE);
             if (evnDataChange != null)
                 evnDataChange.Invoke(portData.chLink,  kStruct.MODULE_TYPE.MOD_MUTE, modData.IOside);
@@ -399,7 +401,7 @@ Color[] SourceLineBrush;
         {
             if (portData == null) 
                 return;
-            portData.Phase = (kPHASE.DSP_PHASE_REVERT);
+            portData.Phase = portData.Phase == kPHASE.DSP_PHASE_REVERT ? kPHASE.DSP_PHASE_NORMAL : kPHASE.DSP_PHASE_REVERT;
             UpdateData(kStruct.MODULE_TYPE.MOD_MIXER_MATRIX); 
             if (evnDataChange != null)
                 evnDataChange.Invoke(portData.chLink,kStruct.MODULE_TYPE.MOD_MIXER_MATRIX, modData.IOside);

@@ -59,7 +59,7 @@ namespace DSP.Controls.DSPmodule
 
         private kStruct.DstackModel DstackSubModel;
 
-        private kStruct.Device_SubModel SubModelData;
+        private kStruct.Device_SubModel SubModelData = kStruct.SubModelLIB[0];
         private kStruct.tag_module_header moddata;
 
         /// <summary>
@@ -278,7 +278,7 @@ namespace DSP.Controls.DSPmodule
                 ctrBattery.moddata = moddata;
                 ctrBattery.HighVolt = DSPdata.GetDstackHighVoltage(moddata);
                 ctrBattery.LowVolt = DSPdata.GetDstackLowVoltage(moddata);
-                ctrBattery.Volt = 1.11;
+                ctrBattery.UpdateVolt();
 
             }
             else
@@ -315,6 +315,7 @@ namespace DSP.Controls.DSPmodule
             {
                 bShowGPIO = false;
             }
+            OnPropertyChanged("bShowGPIO");
 
             CreateDevice = true;
             CreateSuccess = true;
@@ -892,7 +893,6 @@ namespace DSP.Controls.DSPmodule
             }
 
             ResUpdate = false;
-            cboGroup.SelectedIndex = DSPdata.arrDevice[DeviceID].Parameter.GroupID;
 
             // Editing is allowed only when the device is in no group (index 0) and is ONLINE; any
             // group selection disables it.
@@ -933,7 +933,7 @@ namespace DSP.Controls.DSPmodule
 
             if (DSPdata.arrDevice[DeviceID].dev_Mode != kStruct.DEV_MODE.ONLINE)
             {
-                UpdateStatus();
+                Dispatcher.Invoke(() => UpdateStatus());
                 return;
             }
 

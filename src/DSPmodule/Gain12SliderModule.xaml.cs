@@ -133,7 +133,7 @@ namespace DSP.Controls.DSPmodule
                 Gain = (short)(logValue * 100.0);
                 // The send follows the store write so that it carries the value just set, on this
                 // channel and on the linked ones.
-                ManageDSP.OUTPUT_GAIN(modData);
+                ManageDSP.GAIN_SEND(modData);
                 if (evnGainChange != null)
                 {
                     evnGainChange(chLink, kStruct.MODULE_TYPE.GAIN);

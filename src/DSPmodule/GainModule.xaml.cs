@@ -10,7 +10,7 @@ using static DSPcore.lib.kStruct;
 namespace DSP.Controls.DSPmodule;
 public partial class GainModule {
 
-	public static int DeviceID;
+	public int DeviceID;
 	public const double DefaultGain = 0d;
 	public delegate void GainEvent(int ID);
 	public event GainEvent? evnGainChange;
@@ -24,7 +24,7 @@ public partial class GainModule {
 		set { SetValue(GainProperty, value); }
 	}
 
-	public readonly DependencyProperty GainProperty = DependencyProperty.Register("GAIN", typeof(double), typeof(GainModule),
+	public static readonly DependencyProperty GainProperty = DependencyProperty.Register("GAIN", typeof(double), typeof(GainModule),
 		new FrameworkPropertyMetadata(DefaultGain, FrameworkPropertyMetadataOptions.AffectsRender, onGainChange));
 
 	public GainModule() {

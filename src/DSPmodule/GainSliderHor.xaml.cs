@@ -135,6 +135,7 @@ namespace DSP.Controls.DSPmodule
         }
         public void SetModdata(tag_module_header hdr)
         {
+            modData = hdr;
             devType = GETmodelData(hdr).DeviceTYPE;
             HAdata = new HA_DATA(hdr);
             HAdata.UpdateData();
@@ -219,8 +220,8 @@ namespace DSP.Controls.DSPmodule
         }
         private void cmdMute_Click(object sender, RoutedEventArgs e)
         {
-            // Each click sets kMUTE.Power; the button does not toggle.
-            HAdata.Mute = kMUTE.Power;
+            // Each click switches the channel between muted and unmuted.
+            HAdata.Mute = HAdata.Mute == kMUTE.DSP_MUTE ? kMUTE.DSP_UNMUTE : kMUTE.DSP_MUTE;
             bMuteTag = HAdata.MuteStyle;
             OnPropertyChanged("bMuteTag");
         }
@@ -309,17 +310,18 @@ namespace DSP.Controls.DSPmodule
 
         private void txtDB_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            // Arrow keys step the stored gain and redraw only. No SendCurrentGain or evnGainChange
-            // call is made here.
+            // Arrow keys step the stored gain, redraw, and send it as a slider move does.
             if (e.Key == Key.Up)
             {
                 HAdata.Gain.INCgain();
                 UpdateGain();
+                sliDB_evnValueChange(HAdata.Gain.Gain_db);
             }
             else if (e.Key == Key.Down)
             {
                 HAdata.Gain.DECgain();
                 UpdateGain();
+                sliDB_evnValueChange(HAdata.Gain.Gain_db);
             }
         }
         private void txtDB_LostFocus(object sender, RoutedEventArgs e)
@@ -334,11 +336,13 @@ namespace DSP.Controls.DSPmodule
             {
                 HAdata.Gain.INCgain();
                 UpdateGain();
+                sliDB_evnValueChange(HAdata.Gain.Gain_db);
             }
             else if(e.Delta < 0)
             {
                 HAdata.Gain.DECgain();
                 UpdateGain();
+                sliDB_evnValueChange(HAdata.Gain.Gain_db);
             }
         }
 

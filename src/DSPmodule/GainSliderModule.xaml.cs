@@ -162,7 +162,7 @@ namespace DSP.Controls.DSPmodule
             {
                 txtGain.Text = logValue.ToString("0.00 db");
                 Gain = (short)((logValue) * 100);
-                ManageDSP.OUTPUT_GAIN(modData);
+                ManageDSP.GAIN_SEND(modData);
                 if (evnGainChange != null)
                     evnGainChange(chLink, MODULE_TYPE.GRAPHIC_GAIN);
             }

@@ -11,11 +11,11 @@ namespace DSP.Controls.DSPmodule
         }
         public void UpdateVU(sbyte vuData)
         {
+            ctrVU.isLimit = false;
             ctrVU.posvalue = vuData;
         }
         public void UpdateVU(sbyte vuData, sbyte LimitData)
         {
-            // isLimit is only ever set here; the one-argument overload leaves it as it was.
             ctrVU.isLimit = true;
             ctrVU.LimitValue = LimitData;
             ctrVU.posvalue = vuData;

@@ -41,13 +41,13 @@ namespace DSP.Controls.DSPmodule
             }
         }
 
-        public static readonly DependencyProperty HightVoltProperty = DependencyProperty.Register("HightVolt", typeof(double), typeof(BatteryModule),
+        public static readonly DependencyProperty HighVoltProperty = DependencyProperty.Register("HighVolt", typeof(double), typeof(BatteryModule),
         new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.AffectsRender,
         new PropertyChangedCallback(onVoltHighChange)));
         public double HighVolt
         {
-            get { return (double)GetValue(HightVoltProperty); }
-            set { SetValue(HightVoltProperty, value); }
+            get { return (double)GetValue(HighVoltProperty); }
+            set { SetValue(HighVoltProperty, value); }
         }
         static void onVoltHighChange(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
@@ -115,8 +115,8 @@ namespace DSP.Controls.DSPmodule
         public BatteryModule()
         {
             InitializeComponent();
-            // Bindings in the XAML resolve against the control itself, so DisplayVolt and bVolt
-            // are bound directly.
+            // Bindings in the XAML resolve against the control itself, so the voltage text binds
+            // bVolt directly.
             this.DataContext = this;
         }
         public BatteryModule(kStruct.tag_module_header hdr)

@@ -339,7 +339,7 @@ namespace DSP.Controls.Device
                         inputSources[i].PortType = TConvert.PortTypeConverter(DevicePort.PortInputDigitalExtType);
                     }
 
-                    inputSources[i].ModuleType = MODULE_TYPE.AUDIO_INPUT_PORT;
+                    inputSources[i].ModuleType = MODULE_TYPE.MOD_INPUT_PORT;
 
                     grdRouting.Children.Add(inputSources[i]);
                     // ActualWidth is still 0 for a block just added and not yet measured. The loop
@@ -388,7 +388,7 @@ namespace DSP.Controls.Device
                     inputDSP[i].ChannelIndex = i;
                     inputDSP[i].ChannelNum = i;
 
-                    inputDSP[i].ModuleType = MODULE_TYPE.AUDIO_SOURCE;
+                    inputDSP[i].ModuleType = MODULE_TYPE.MOD_INPUT_SRC_MATRIX;
 
                     grdRouting.Children.Add(inputDSP[i]);
                     if (tWidth < inputDSP[i].ActualWidth) tWidth = inputDSP[i].ActualWidth;
@@ -432,7 +432,7 @@ namespace DSP.Controls.Device
                     outputDSP[i].ChannelIndex = i;
                     outputDSP[i].ChannelNum = i;
 
-                    outputDSP[i].ModuleType = MODULE_TYPE.AUDIO_OUTPUT;
+                    outputDSP[i].ModuleType = MODULE_TYPE.MOD_OUTPUT_DST_MATRIX;
 
                     grdRouting.Children.Add(outputDSP[i]);
                     if (tWidth < outputDSP[i].ActualWidth) tWidth = outputDSP[i].ActualWidth;
@@ -489,7 +489,7 @@ namespace DSP.Controls.Device
                         outputPort[i].PortType = TConvert.PortTypeConverter(DevicePort.PortOutputDigitalExtType);
                     }
 
-                    outputPort[i].ModuleType = MODULE_TYPE.AUDIO_PORT;
+                    outputPort[i].ModuleType = MODULE_TYPE.MOD_OUTPUT_PORT;
 
                     grdRouting.Children.Add(outputPort[i]);
                     if (tWidth < outputPort[i].ActualWidth) tWidth = outputPort[i].ActualWidth;
@@ -1314,7 +1314,7 @@ namespace DSP.Controls.Device
                     // conversion in GetDSPdata.
                     inputDSPsource[source2] = (byte)source1;
                     ManageDSP.INPUT_SOURCE(new tag_module_header(moddata.DeviceID, source2, 0, IOside.INPUT_DSP), (byte)(source1 + 1 + InputDigitalExtra));
-                    if (evnConnectChange != null) evnConnectChange(MODULE_TYPE.AUDIO_INPUT_PORT, source2);
+                    if (evnConnectChange != null) evnConnectChange(MODULE_TYPE.MOD_INPUT_PORT, source2);
                 }
             }
             else if (sel1 == BlockType.INPUT_DSP || sel1 == BlockType.INPUT_DSP_R)
@@ -1354,7 +1354,7 @@ namespace DSP.Controls.Device
                     // local mask bit stays at the panel index.
                     ManageDSP.OUTPUT_SEND_PORT(moddata, outputDSPsendTO[source1], source1, source2 + OutputDigitalExtra, !bRes);
                     tag_module_header modData = new tag_module_header(moddata.DeviceID, source2, 0, IOside.OUTPUT_DSP);
-                    if (evnConnectChange != null) evnConnectChange(MODULE_TYPE.AUDIO_PORT, source1);
+                    if (evnConnectChange != null) evnConnectChange(MODULE_TYPE.MOD_OUTPUT_PORT, source1);
                 }
             }
 
@@ -1539,7 +1539,7 @@ namespace DSP.Controls.Device
             ManageDSP.OUTPUT_SEND_PORT(moddata, outputDSPsendTO[tmpSourceIndex], tmpSourceIndex, tmpDestIndex, !bRes);
             tag_module_header modData = new tag_module_header(moddata.DeviceID, tmpDestIndex, 0, IOside.OUTPUT_DSP);
 
-            if (evnConnectChange != null) evnConnectChange(MODULE_TYPE.AUDIO_PORT, tmpSourceIndex);
+            if (evnConnectChange != null) evnConnectChange(MODULE_TYPE.MOD_OUTPUT_PORT, tmpSourceIndex);
             UpdateLine();
 
         }

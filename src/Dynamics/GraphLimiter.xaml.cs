@@ -28,6 +28,8 @@ namespace DSP.Controls.Dynamics
         {
             modData = hdr;
             this.InitializeComponent();
+            // The modes in the order of DynamicsType, so a list index is the stored type.
+            cboMode.ItemsSource = Enum.GetNames(typeof(DynamicsType));
 
             this.LimitType = typ;
             // UpdateType also refreshes the heading, so it runs after LimitType is set.
@@ -288,9 +290,9 @@ namespace DSP.Controls.Dynamics
 
         private void cmdBypass_Click(object sender, RoutedEventArgs e)
         {
-            // This handler only ever writes Bypass. The refresh and the report to the host follow
-            // from that value.
-            expData.bypass = kBYPASS.BYPASS_ON;
+            // Each click switches the stored bypass over. The refresh and the report to the host
+            // follow from the new value.
+            expData.bypass = expData.bypass == kBYPASS.BYPASS_OFF ? kBYPASS.BYPASS_ON : kBYPASS.BYPASS_OFF;
             UpdateData(kStruct.Limiter_Param_Type.bypass);
 
             if (evnDataChange != null)

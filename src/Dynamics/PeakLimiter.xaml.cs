@@ -45,7 +45,7 @@ namespace DSP.Controls.Dynamics
         }
 
         public tag_module_header modData;
-        public int[] chLink;
+        public int[] chLink = new int[0];
         public bool rmsLink = true;
 
         public bool RESupdate=false;
@@ -225,9 +225,9 @@ namespace DSP.Controls.Dynamics
                     return DSPdata.arrDevice[modData.DeviceID].OutputData[modData.chindex].peak_limit.bypass;
                 }               
             }
-            // The setter writes this channel and then every channel in chLink. chLink must be
-            // non-null; an empty array touches only this channel. With rmsLink, the RMS limiter's
-            // bypass follows each write.
+            // The setter writes this channel and then every channel in chLink; an empty array
+            // touches only this channel. With rmsLink, the RMS limiter's bypass follows each
+            // write.
             set
             {
                 if (modData.GroupID > 0)

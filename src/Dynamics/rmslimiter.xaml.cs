@@ -19,10 +19,9 @@ namespace DSP.Controls.Dynamics
         /// </summary>
         public DSPcore.lib.kStruct.tag_module_header modData = new();
         /// <summary>
-        /// Must be assigned before any parameter setter runs, with an empty array when nothing is
-        /// linked. A null here throws on chLink.Length in every setter.
+        /// Empty (nothing linked) until UpdateLimit(int[], ...) gives the linked channels.
         /// </summary>
-        public int[] chLink;
+        public int[] chLink = new int[0];
 
         /// <summary>
         /// Raised after the store is updated, with the linked channels and the parameter that

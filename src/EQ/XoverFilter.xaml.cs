@@ -80,7 +80,7 @@ namespace DSP.Controls.EQ
 		/// </summary>
 		private bool RESupdate = true;
 		private string bON  = "ON";
-		private string bOFF  = "ON";
+		private string bOFF  = "OFF";
 
 		private string bLPFheader = "LPF";
 		private string bHPFheader = "HPF";
@@ -157,6 +157,7 @@ namespace DSP.Controls.EQ
 		{
 			//update active channel
 			xovData.chLink = chLink;
+			xovData.UpdateContext();
 			isBypass =  xovData.xovBypass;
 			UpdateEQband();
 			UpdateBand();
@@ -167,10 +168,10 @@ namespace DSP.Controls.EQ
 		{
 			xovData.chLink = chLink;
 
+			// Refreshes xovData before its values are copied into isBypass and XoverParam.
+			xovData.UpdateContext();
 			isBypass =  xovData.xovBypass;
 
-			// Refreshes xovData before its values are copied into XoverParam.
-			xovData.UpdateContext();
 			UpdateEQband();
 			UpdateBand();
 			UpdateContent();
@@ -275,7 +276,7 @@ namespace DSP.Controls.EQ
 		private void cmdBypass_Click(object sender, RoutedEventArgs e)
 		{
 			UpdateEQband();
-			XoverParam.Fbypass = kBYPASS.BYPASS_ON;
+			XoverParam.Fbypass = XoverParam.Fbypass == kBYPASS.BYPASS_OFF ? kBYPASS.BYPASS_ON : kBYPASS.BYPASS_OFF;
 			isBypass = XoverParam.Fbypass;
 
 			if (xOverType == 0)
@@ -324,7 +325,7 @@ namespace DSP.Controls.EQ
 
 		private void knbFreq_evnValueChange(int DID, double Value)
 		{
-			XoverParam.param.FreqIndex = (byte)knbFreq.Value;
+			XoverParam.SetFind((int)knbFreq.Value);
 			displayTxt(XoverParam.param.FreqIndex);
 			if (evnEQfreqChange != null)
 			{
@@ -336,11 +337,13 @@ namespace DSP.Controls.EQ
 
 		}
 		/// <summary>
-		/// xovData is only updated when evnXover has a subscriber; the slot is written before the
-		/// event so the owner reads the new value.
+		/// Shows the frequency on the knob and in the text box. xovData is only updated when
+		/// evnXover has a subscriber; the slot is written before the event so the owner reads the
+		/// new value.
 		/// </summary>
 		private void SendFreq()
 		{
+			UpdateFreq(XoverParam.param.FreqIndex);
 			if (evnXover != null)
 			{
 				if (xOverType == 0)
