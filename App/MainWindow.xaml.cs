@@ -40,9 +40,15 @@ namespace DSP.App
         private static readonly string dnetPosFile = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "DSPcontrol", "dnetpos.json");
 
+        /// <summary>
+        /// Model and submodel each card was last built for; a change rebuilds it.
+        /// </summary>
+        private List<int> cardModel = new List<int>();
+
         public MainWindow()
         {
             InitializeComponent();
+            cboLang.SelectedIndex = (int)pgmConfig.Lang;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -71,6 +77,11 @@ namespace DSP.App
             bool full = tick++ % 10 == 0;
             for (int i = 0; i < cards.Count; i++)
             {
+                if (cardModel[i] != ModelKey(i))
+                {
+                    cardModel[i] = ModelKey(i);
+                    cards[i].UpdateDevice(i);
+                }
                 cards[i].UpdateVU(i);
                 meters[i].UpdateVU();
                 if (full)
@@ -113,6 +124,7 @@ namespace DSP.App
                 card.evnEQHLoadFile += LoadEQHFile;
                 card.UpdateDevice(i);
                 cards.Add(card);
+                cardModel.Add(ModelKey(i));
                 stkDevice.Children.Add(card);
 
                 DeviceColumn row = new DeviceColumn();
@@ -130,6 +142,11 @@ namespace DSP.App
                 stkList.Children.Add(meter);
             }
             ConnDSP.CreateDeviceModule = cards.Count > 0;
+        }
+
+        private static int ModelKey(int DeviceID)
+        {
+            return DSPdata.arrDevice[DeviceID].ModelData.ID * 256 + DSPdata.arrDevice[DeviceID].DeviceDetail.SubModel;
         }
 
         private void UpdatePCList()
@@ -436,6 +453,35 @@ namespace DSP.App
         #endregion
 
         #region Window
+
+        /// <summary>
+        /// The program's language: the theme's strings change and every open window is told.
+        /// </summary>
+        private void cboLang_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (!IsLoaded || (int)pgmConfig.Lang == cboLang.SelectedIndex)
+            {
+                return;
+            }
+            ThemeControl.SetLanguage((Language)cboLang.SelectedIndex);
+            Application.Current.Resources.MergedDictionaries.Clear();
+            Application.Current.Resources.MergedDictionaries.Add(ThemeControl.CurrentTheme);
+            foreach (Window w in editors)
+            {
+                if (w is frmPicoRACK pico)
+                {
+                    pico.cmdUpdate(MODULE_TYPE.UPDATE_LANGUAGE);
+                }
+                else if (w is frmNorneRo norneRo)
+                {
+                    norneRo.cmdUpdate(MODULE_TYPE.THEME);
+                }
+                else if (w is frmAudioInterface ai)
+                {
+                    ai.cmdUpdate(MODULE_TYPE.ThemeChanged);
+                }
+            }
+        }
 
         private void cmdHeader_evnSearchDevice()
         {
