@@ -19,7 +19,7 @@ namespace DSPcore.lib
     /// </summary>
     public enum kCOMMAND
     {
-        NONE, OPEN, SET, RECALL, RESET, REFRESH, RELOAD,
+        OPEN, SET, RECALL, RESET, REFRESH, RELOAD,
         PASTE, SAVE_DATA, LOAD_DATA,
         EQ_COPY, EQ_PASTE, EQ_SAVE, EQ_LOAD,
         SET_SCENE, POSITION_SET
@@ -93,7 +93,7 @@ namespace DSPcore.lib
 
     public enum EQcmdType
     {
-        FreqIndex, Gain, Q
+        FreqIndex
     }
 
     #endregion

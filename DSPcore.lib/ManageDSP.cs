@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using static DSPcore.lib.BaseRawLib;
 using static DSPcore.lib.DataStruct;
@@ -310,42 +311,45 @@ namespace DSPcore.lib
         }
 
         /// <summary>
-        /// Mute toggles: the channel and its linked channels take the flipped value.
+        /// Mute and polarity toggles: the channel's value (0 or 1) flips, its linked channels
+        /// take the same, and all are sent.
         /// </summary>
+        private static void Toggle(tag_module_header hdr, string field, RAW_CMD code)
+        {
+            string target = IsInput(hdr) ? "InputData" : "OutputData";
+            object rec = LocalRecord(hdr.DeviceID, hdr.GroupID, target, hdr.chindex);
+            FieldInfo f = rec.GetType().GetField(field);
+            byte v = (byte)((byte)f.GetValue(rec) == 0 ? 1 : 0);
+            f.SetValue(rec, v);
+            foreach (int ch in GetChannelLink(hdr))
+            {
+                f.SetValue(LocalRecord(hdr.DeviceID, hdr.GroupID, target, ch), v);
+            }
+            SendLinked(hdr, code, target, field);
+        }
+
         public static void INPUT_MUTE(tag_module_header hdr)
         {
             hdr.IOside = IOside.Input;
-            byte v = (byte)(InputStore(hdr)[hdr.chindex].Mute == (byte)kMUTE.DSP_UNMUTE ? kMUTE.DSP_MUTE : kMUTE.DSP_UNMUTE);
-            InputStore(hdr)[hdr.chindex].Mute = v;
-            foreach (int ch in GetChannelLink(hdr)) InputStore(hdr)[ch].Mute = v;
-            SendLinked(hdr, RAW_CMD.INPUT_MUTE, "InputData", "Mute");
+            Toggle(hdr, "Mute", RAW_CMD.INPUT_MUTE);
         }
 
         public static void OUTPUT_MUTE(tag_module_header hdr)
         {
             hdr.IOside = IOside.Output;
-            byte v = (byte)(OutputStore(hdr)[hdr.chindex].Mute == (byte)kMUTE.DSP_UNMUTE ? kMUTE.DSP_MUTE : kMUTE.DSP_UNMUTE);
-            OutputStore(hdr)[hdr.chindex].Mute = v;
-            foreach (int ch in GetChannelLink(hdr)) OutputStore(hdr)[ch].Mute = v;
-            SendLinked(hdr, RAW_CMD.OUTPUT_MUTE, "OutputData", "Mute");
+            Toggle(hdr, "Mute", RAW_CMD.OUTPUT_MUTE);
         }
 
         public static void INPUT_PHASE(tag_module_header hdr)
         {
             hdr.IOside = IOside.Input;
-            byte v = (byte)(InputStore(hdr)[hdr.chindex].pol == (byte)kPHASE.DSP_PHASE_NORMAL ? kPHASE.DSP_PHASE_REVERT : kPHASE.DSP_PHASE_NORMAL);
-            InputStore(hdr)[hdr.chindex].pol = v;
-            foreach (int ch in GetChannelLink(hdr)) InputStore(hdr)[ch].pol = v;
-            SendLinked(hdr, RAW_CMD.INPUT_PHASE, "InputData", "pol");
+            Toggle(hdr, "pol", RAW_CMD.INPUT_PHASE);
         }
 
         public static void OUTPUT_PHASE(tag_module_header hdr)
         {
             hdr.IOside = IOside.Output;
-            byte v = (byte)(OutputStore(hdr)[hdr.chindex].pol == (byte)kPHASE.DSP_PHASE_NORMAL ? kPHASE.DSP_PHASE_REVERT : kPHASE.DSP_PHASE_NORMAL);
-            OutputStore(hdr)[hdr.chindex].pol = v;
-            foreach (int ch in GetChannelLink(hdr)) OutputStore(hdr)[ch].pol = v;
-            SendLinked(hdr, RAW_CMD.OUTPUT_PHASE, "OutputData", "pol");
+            Toggle(hdr, "pol", RAW_CMD.OUTPUT_PHASE);
         }
 
         /// <summary>

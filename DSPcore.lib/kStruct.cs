@@ -134,7 +134,7 @@ namespace DSPcore.lib
 
         public enum DSP_Responce
         {
-            NONE, OK, ERROR
+            NONE
         }
 
         public enum GROUP_STATUS

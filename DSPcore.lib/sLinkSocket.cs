@@ -19,11 +19,6 @@ namespace DSPcore.lib
         private static Thread rxThread;
         private static readonly object lockOpen = new object();
 
-        public static bool IsOpen
-        {
-            get { return udp != null; }
-        }
-
         /// <summary>
         /// Opens the link once; later calls do nothing.
         /// </summary>
