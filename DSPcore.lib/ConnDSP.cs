@@ -343,6 +343,10 @@ namespace DSPcore.lib
             {
                 res.Response.DevResNameCount++;
             }
+            if (code == RAW_CMD.INPUT_GAIN)
+            {
+                res.Response.DevResInputGain++;
+            }
             res.Response.RESupdate++;
         }
 
