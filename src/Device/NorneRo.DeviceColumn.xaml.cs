@@ -23,6 +23,7 @@ public partial class DeviceColumn : UserControl, INotifyPropertyChanged
     private bool FirstUpdate;
     private readonly System.Timers.Timer ckTimer = new();
     private int ck = 0;
+    private bool isPressed;
     #endregion
 
     public event PropertyChangedEventHandler PropertyChanged;
@@ -187,14 +188,16 @@ public partial class DeviceColumn : UserControl, INotifyPropertyChanged
     }
 
     /// <summary>
-    /// Runs one second after the first press. It clears the click count and sets
-    /// ConnDSP.DeviceIdentity to this device, so holding the press identifies it.
+    /// Runs one second after the first press. It clears the click count and, while the press
+    /// is still held, sets ConnDSP.DeviceIdentity to this device, so holding the press identifies
+    /// it.
     /// </summary>
     private void Timer_Tick(object sender, EventArgs e)
     {
         ck = 0;
         ckTimer.Stop();
-        ConnDSP.DeviceIdentity = DeviceID;
+        if (isPressed)
+            ConnDSP.DeviceIdentity = DeviceID;
     }
 
     /// <summary>
@@ -203,6 +206,7 @@ public partial class DeviceColumn : UserControl, INotifyPropertyChanged
     /// </summary>
     private void borCol_MouseDown(object sender, MouseButtonEventArgs e)
     {
+        isPressed = true;
         if (!ckTimer.Enabled)
             ckTimer.Start();
         ck++;
@@ -217,11 +221,13 @@ public partial class DeviceColumn : UserControl, INotifyPropertyChanged
     {
         // byte.MaxValue ends the identify request set by Timer_Tick. Leaving the row does the
         // same.
+        isPressed = false;
         ConnDSP.DeviceIdentity = byte.MaxValue;
     }
 
     private void borCol_MouseLeave(object sender, MouseEventArgs e)
     {
+        isPressed = false;
         ConnDSP.DeviceIdentity = byte.MaxValue;
     }
 }

@@ -173,6 +173,7 @@ public partial class NorneRoOutputEditor : UserControl, INotifyPropertyChanged
 
         chLink = ManageDSP.GetChannelLink(moddata);
         xovData = new XoverView(moddata);
+        xovData.chLink = chLink;
         subModel = new DstackModel(chModel);
 
         ctrHPF.chLink = chLink;
@@ -236,9 +237,9 @@ public partial class NorneRoOutputEditor : UserControl, INotifyPropertyChanged
 
     public void UpdateData(kStruct.MODULE_TYPE mtype)
     {
-        // Each OUTPUT refresh steps the progress bar four times. Any other module type only
-        // redraws the graph.
-        if (mtype == kStruct.MODULE_TYPE.OUTPUT)
+        // Each OUTPUT or ALL refresh steps the progress bar four times. Any other module type
+        // only redraws the graph.
+        if (mtype == kStruct.MODULE_TYPE.OUTPUT || mtype == kStruct.MODULE_TYPE.ALL)
         {
             ctrHPF.GetDSPdata();
             ProcBar.INCtab();
@@ -395,6 +396,10 @@ public partial class NorneRoOutputEditor : UserControl, INotifyPropertyChanged
     private void ctr_evnTools(kStruct.tag_module_header hdr, kStruct.MODULE_TYPE mod, kCOMMAND cmd)
     {
         evnTools?.Invoke(moddata, mod, cmd);
+        // A paste or load has changed the stored crossover, so both panels and the graph reload.
+        ctrHPF.GetDSPdata();
+        ctrLPF.GetDSPdata();
+        SelfDrawEQ();
     }
     #endregion
 }

@@ -137,10 +137,9 @@ propertyName = "")
 
                 if (DeviceModel.StereoLinkOutput > 0)
                 {
-                    // With stereo-linked outputs, channels 0, 2 and 4 are labelled L and all
-                    // others R. Otherwise the label is the 1-based number, so chindex 3 gives "CH
-                    // 4".
-                    if ((moddata.chindex == 0) || (moddata.chindex == 2) || (moddata.chindex == 4))
+                    // With stereo-linked outputs, even channels are labelled L and odd ones R.
+                    // Otherwise the label is the 1-based number, so chindex 3 gives "CH 4".
+                    if (moddata.chindex % 2 == 0)
                     {
                         bCHlabel = "ช่อง L";
                     }
@@ -160,7 +159,7 @@ propertyName = "")
                 bLinkStr = "LINK";
                 if (DeviceModel.StereoLinkOutput > 0)
                 {
-                    if ((moddata.chindex == 0) || (moddata.chindex == 2) || (moddata.chindex == 4))
+                    if (moddata.chindex % 2 == 0)
                     {
                         bCHlabel = "CH L";
                     }
@@ -543,7 +542,7 @@ propertyName = "")
             {
                 UpdateMatrix();
             }
-            else if ((mtype == MODULE_TYPE.CHANNEL_LINK) || (mtype == MODULE_TYPE.CH_LEVEL_LOAD_SAVE))
+            else if ((mtype == MODULE_TYPE.CHANNEL_LINK) || (mtype == MODULE_TYPE.CH_LEVEL_LOAD_SAVE) || (mtype == MODULE_TYPE.ALL) || (mtype == MODULE_TYPE.OP))
             {
                 // UpdateLINK must run first. It reloads chLink, and every refresh after it hands
                 // that array to its child controls.
@@ -565,8 +564,10 @@ propertyName = "")
             {
                 xovHPF.UpdateDSPdata(moddata);
                 xovLPF.UpdateDSPdata(moddata);
+                ctrEQ?.UpdateEQ();
+                ctrGEQ?.UpdateEQ();
             }
-            else if (mtype == MODULE_TYPE.THEME)
+            else if (mtype == MODULE_TYPE.UPDATE_LANGUAGE)
             {
                 ThemeChange();
             }
@@ -760,7 +761,7 @@ propertyName = "")
             }
             else if (DeviceModel.SelInputSource == 1)
             {
-                for (int i = 0; i < OutputNum; i++)
+                for (int i = 0; i < cmdInputSource.Length; i++)
                 {
                     // SourceSEL 0 matches no index, so every button stays grey.
                     if (sourceDATA.SourceSEL - 1 == i)
@@ -786,7 +787,7 @@ propertyName = "")
                 {
                     if (moddata.GroupID > 0)
                     {
-                        LimitBypass = (kBYPASS)ManageGroup.arrGroupDevice[moddata.DeviceID].Output_Dynamic_RMS[moddata.chindex].bypass;
+                        LimitBypass = (kBYPASS)ManageGroup.arrGroupDevice[moddata.GroupID].Output_Dynamic_RMS[moddata.chindex].bypass;
                     }
                     else
                     {
@@ -801,7 +802,7 @@ propertyName = "")
                     {
                         if (moddata.GroupID > 0)
                         {
-                            LimitBypass = (kBYPASS)ManageGroup.arrGroupDevice[moddata.DeviceID].Output_Dynamic_Peak[moddata.chindex].bypass;
+                            LimitBypass = (kBYPASS)ManageGroup.arrGroupDevice[moddata.GroupID].Output_Dynamic_Peak[moddata.chindex].bypass;
                         }
                         else
                         {
@@ -815,7 +816,7 @@ propertyName = "")
             {
                 if (moddata.GroupID > 0)
                 {
-                    LimitBypass = (kBYPASS)ManageGroup.arrGroupDevice[moddata.DeviceID].OutputData[moddata.chindex].peak_limit.bypass;
+                    LimitBypass = (kBYPASS)ManageGroup.arrGroupDevice[moddata.GroupID].OutputData[moddata.chindex].peak_limit.bypass;
                 }
                 else
                 {
@@ -904,8 +905,8 @@ propertyName = "")
         }
         private void OutputSingleLink_Click(object sender, RoutedEventArgs e)
         {
-            // Linking stores this channel's own number plus one. Clicking again stores 0, so the
-            // button toggles.
+            // Linking pairs the outputs (the core stores pair group 1 on both), the other taking
+            // the settings of this channel, named by its number plus one. Clicking again unlinks.
             if (LinkData == 0)
             {
                 ManageDSP.OUTPUT_LINK_PARAM(moddata, moddata.chindex + 1, true);
@@ -990,6 +991,7 @@ propertyName = "")
         }
         private void XoverEVN(kStruct.EQ_CMD cmd)
         {
+            ManageDSP.OUTPUT_XOVER(moddata, cmd);
             if (ctrEQ != null)
             {
                 ctrEQ.SetXover(cmd);

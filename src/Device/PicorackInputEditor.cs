@@ -67,7 +67,7 @@ namespace DSP.Controls.Device
             get
             {
                 if (moddata.GroupID > 0)
-                    return DG.arrGroupDevice[moddata.DeviceID].SubModel;
+                    return DG.arrGroupDevice[moddata.GroupID].SubModel;
                 else
                     return DB.arrDevice[moddata.DeviceID].DeviceDetail.SubModel;
             }
@@ -121,11 +121,11 @@ namespace DSP.Controls.Device
         {
             if (Lang == kSt.Language.Thai)
             {
-                // On stereo-link models, channel indices 0 and 2 are labelled left and every other
-                // index right.
+                // On stereo-link models, even channel indices are labelled left and odd ones
+                // right.
                 if (DeviceModel.StereoLinkInput > 0)
                 {
-                    if (moddata.chindex == 0 || moddata.chindex == 2)
+                    if (moddata.chindex % 2 == 0)
                         bCHlabel = "ช่อง L";
                     else
                         bCHlabel = "ช่อง R";
@@ -138,7 +138,7 @@ namespace DSP.Controls.Device
             {
                 if (DeviceModel.StereoLinkInput > 0)
                 {
-                    if (moddata.chindex == 0 || moddata.chindex == 2)
+                    if (moddata.chindex % 2 == 0)
                         bCHlabel = "INPUT L";
                     else
                         bCHlabel = "INPUT R";
@@ -252,7 +252,7 @@ namespace DSP.Controls.Device
 
             kSt.ProcBar.INCtab();
 
-            UpdateLang();
+            Lang = kSt.pgmConfig.Lang;
             Resources.Clear();
             Resources.MergedDictionaries.Add(ThemeControl.CurrentTheme);
         }
@@ -261,6 +261,7 @@ namespace DSP.Controls.Device
         {
             Resources.Clear();
             Resources.MergedDictionaries.Add(ThemeControl.CurrentTheme);
+            Lang = kSt.pgmConfig.Lang;
             if (ctrEQ != null)
                 ctrEQ.ThemeChange();
             ctrGain.ThemeChange();
@@ -306,7 +307,7 @@ namespace DSP.Controls.Device
             {
                 UpdateButton();
             }
-            else if (mtype == MOD.INPUT_STRIP || mtype == MOD.PEAK)
+            else if (mtype == MOD.INPUT_STRIP || mtype == MOD.PEAK || mtype == MOD.ALL)
             {
                 updateLINK();
                 UpdateButton();
@@ -324,7 +325,7 @@ namespace DSP.Controls.Device
             {
                 UpdateName();
             }
-            else if (mtype == MOD.MAX)
+            else if (mtype == MOD.UPDATE_LANGUAGE)
             {
                 ThemeChange();
             }
@@ -405,7 +406,7 @@ namespace DSP.Controls.Device
         {
             byte inputSel = 0;
             if (moddata.GroupID > 0)
-                inputSel = DG.arrGroupDevice[moddata.DeviceID].InputData[moddata.chindex].input_select;
+                inputSel = DG.arrGroupDevice[moddata.GroupID].InputData[moddata.chindex].input_select;
             else
                 inputSel = DB.arrDevice[moddata.DeviceID].InputData[moddata.chindex].input_select;
 
@@ -498,7 +499,7 @@ namespace DSP.Controls.Device
         }
         private void cmdLink_Click(object sender, RoutedEventArgs e)
         {
-            // Toggles the link. Turning it on stores chindex + 1, so channel index 0 stores 1.
+            // Toggles the pair link; chindex + 1 names the channel whose settings the other takes.
             if (LinkValue > 0)
                 MDSP.INPUT_LINK_PARAM(moddata, 0, true);
             else

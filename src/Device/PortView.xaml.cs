@@ -15,7 +15,7 @@ namespace DSP.Controls.Device
 
         /// <summary>
         /// The sub-model is read from the group table when the header carries a group, otherwise
-        /// from the device table. Both are indexed by DeviceID.
+        /// from the device table, indexed by GroupID and DeviceID.
         /// </summary>
         private byte subModel
         {
@@ -24,7 +24,7 @@ namespace DSP.Controls.Device
                 if (moddata.GroupID > 0)
                 {
                     //کنترل های گروه بندی شده
-                    return ManageGroup.arrGroupDevice[moddata.DeviceID].SubModel;
+                    return ManageGroup.arrGroupDevice[moddata.GroupID].SubModel;
                 }
                 else
                 {
@@ -281,18 +281,18 @@ namespace DSP.Controls.Device
                     {
                         for (int i = 0; i < chl.Length; i++)
                         {
-                            if (chl[i] < DevicePort.PortInputAnalogNum)
+                            if (side == IOside.INPUT_ANALOG)
                             {
                                 PortBlockInputAnalog[chl[i]].UpdateData(mod);
                             }
                             else
                             {
-                                // A channel index past the analog ports refers to a digital port.
-                                // The analog count and the 4-pin offset are taken off to get the
-                                // digital block index. For example, with 8 analog inputs and an
-                                // offset of 4, channel 12 maps to digital block 0. Digital blocks
-                                // are only refreshed when subModel is above 0.
-                                if (subModel > 0) PortBlockInputDante[chl[i] - DevicePort.PortInputAnalogNum - InputDigitalExtra].UpdateData(mod);
+                                // A port's links are indexes of its own side's store, so a digital
+                                // index includes the 4-pin offset, which is taken off to get the
+                                // digital block index. For example, with an offset of 4, channel 4
+                                // maps to digital block 0. Digital blocks are only refreshed when
+                                // subModel is above 0.
+                                if (subModel > 0) PortBlockInputDante[chl[i] - InputDigitalExtra].UpdateData(mod);
                             }
                         }
                     }
@@ -300,17 +300,16 @@ namespace DSP.Controls.Device
                     {
                         for (int i = 0; i < chl.Length; i++)
                         {
-                            if (chl[i] < DevicePort.PortOutputAnalogNum)
+                            if (side == IOside.OUTPUT_ANALOG)
                             {
                                 PortBlockOutputAnalog[chl[i]].UpdateData(mod);
                             }
                             else
                             {
-                                // Same mapping as the input side. Channel index minus the analog
-                                // output count minus the output offset gives the digital output
-                                // block. For example, with 4 analog outputs and an offset of 4,
-                                // channel 9 maps to digital block 1.
-                                if (subModel > 0) PortBlockOutputDante[chl[i] - DevicePort.PortOutputAnalogNum - OutputDigitalExtra].UpdateData(mod);
+                                // Same mapping as the input side. Channel index minus the output
+                                // offset gives the digital output block. For example, with an
+                                // offset of 4, channel 5 maps to digital block 1.
+                                if (subModel > 0) PortBlockOutputDante[chl[i] - OutputDigitalExtra].UpdateData(mod);
                             }
                         }
                     }

@@ -186,7 +186,7 @@ namespace DSP.Controls.Device
         {
             get
             {
-                if (moddata.GroupID > 0) return ManageGroup.arrGroupDevice[moddata.DeviceID].SubModel;
+                if (moddata.GroupID > 0) return ManageGroup.arrGroupDevice[moddata.GroupID].SubModel;
                 else return DSPcore.lib.DSPdata.arrDevice[moddata.DeviceID].DeviceDetail.SubModel;
             }
         }
@@ -1334,7 +1334,7 @@ namespace DSP.Controls.Device
                     }
                     ManageDSP.OUTPUT_MATRIX(moddata, inputDSPsendTO[source1], source1, source2, !bRes);
                     tag_module_header modData = new tag_module_header(moddata.DeviceID, source2, 0, IOside.OUTPUT_DSP);
-                    if (evnConnectChange != null) evnConnectChange(MODULE_TYPE.AUDIO_MATRIX, source2);
+                    if (evnConnectChange != null) evnConnectChange(MODULE_TYPE.MOD_OUTPUT_DST_MATRIX, source2);
                 }
             }
             else if (sel1 == BlockType.OUTPUT_DSP || sel1 == BlockType.OUTPUT_DSP_R)
@@ -1513,7 +1513,7 @@ namespace DSP.Controls.Device
             ManageDSP.OUTPUT_MATRIX(moddata, inputDSPsendTO[tmpDestIndex], tmpDestIndex, tmpSourceIndex, !bRes);
             tag_module_header modData = new tag_module_header(moddata.DeviceID, tmpSourceIndex, 0, IOside.INPUT_DSP);
 
-            if (evnConnectChange != null) evnConnectChange(MODULE_TYPE.AUDIO_MATRIX, tmpSourceIndex);
+            if (evnConnectChange != null) evnConnectChange(MODULE_TYPE.MOD_OUTPUT_DST_MATRIX, tmpSourceIndex);
             UpdateLine();
         }
 
@@ -1536,7 +1536,7 @@ namespace DSP.Controls.Device
             {
                 outputDSPsendTO[tmpSourceIndex] = DSPcore.lib.TConvert.SetUBit(outputDSPsendTO[tmpSourceIndex], (byte)tmpDestIndex, true);
             }
-            ManageDSP.OUTPUT_SEND_PORT(moddata, outputDSPsendTO[tmpSourceIndex], tmpSourceIndex, tmpDestIndex, !bRes);
+            ManageDSP.OUTPUT_SEND_PORT(moddata, outputDSPsendTO[tmpSourceIndex], tmpSourceIndex, tmpDestIndex + OutputDigitalExtra, !bRes);
             tag_module_header modData = new tag_module_header(moddata.DeviceID, tmpDestIndex, 0, IOside.OUTPUT_DSP);
 
             if (evnConnectChange != null) evnConnectChange(MODULE_TYPE.MOD_OUTPUT_PORT, tmpSourceIndex);
@@ -1551,6 +1551,7 @@ namespace DSP.Controls.Device
 
         private void UserControl_SizeChanged(object sender, SizeChangedEventArgs e)
         {
+            UpdateBlock();
         }
 
         /// <summary>

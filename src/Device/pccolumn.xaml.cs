@@ -21,8 +21,8 @@ namespace DSP.Controls.Device
             this.ROW = ind;
             // For example, ind 3 shows "3#".
             tbxNo.Text = this.ROW.ToString() + "#";
-            // PCid here is whatever the last UpdateData stored. The two-argument overload calls
-            // this before updating it.
+            // PCid here is whatever the last UpdateData stored. The two-argument overload stores
+            // it first.
             tbxNo.ToolTip = "PC Index = " + this.PCid.ToString();
         }
 
@@ -69,8 +69,8 @@ namespace DSP.Controls.Device
 
         public void UpdateData(int pcID, int ind)
         {
-            RowIND(ind);
             UpdateData(pcID);
+            RowIND(ind);
         }
     }
 }

@@ -1520,7 +1520,7 @@ namespace DSP.Controls.WindowsUI
         /// </summary>
         private void routingEdit(MODULE_TYPE mod, int chindex)
         {
-            if (mod == MODULE_TYPE.ROUTING_INPUT)
+            if (mod == MODULE_TYPE.MOD_INPUT_SRC_MATRIX)
             {
                 if (chindex < InputNum)
                 {
@@ -1530,7 +1530,7 @@ namespace DSP.Controls.WindowsUI
                         tabIN34.Focus();
                 }
             }
-            else if (mod == MODULE_TYPE.ROUTING_OUTPUT)
+            else if (mod == MODULE_TYPE.MOD_OUTPUT_DST_MATRIX)
             {
                 if (chindex < OutputNum)
                 {
@@ -1544,27 +1544,27 @@ namespace DSP.Controls.WindowsUI
                         tab78.Focus();
                 }
             }
-            else if (mod == MODULE_TYPE.LIMIT || mod == MODULE_TYPE.PORTS)
+            else if (mod == MODULE_TYPE.MOD_INPUT_PORT || mod == MODULE_TYPE.MOD_OUTPUT_PORT)
             {
                 tabPort.Focus();
             }
         }
 
         /// <summary>
-        /// LIMIT refreshes the input control and SIGNAL_ROUTER the output control, each only within
-        /// range.
+        /// A new source (MOD_INPUT_PORT) refreshes the input control's selector and a matrix change
+        /// (MOD_OUTPUT_DST_MATRIX) the output control's matrix, each only within range.
         /// </summary>
         private void RoutingConnectChange(MODULE_TYPE mod, int chindex)
         {
-            if (mod == MODULE_TYPE.LIMIT)
+            if (mod == MODULE_TYPE.MOD_INPUT_PORT)
             {
                 if (chindex < InputNum)
-                    ctrInput[chindex].UpdateData(mod);
+                    ctrInput[chindex].UpdateData(MODULE_TYPE.INPUT_SELECTOR);
             }
-            else if (mod == MODULE_TYPE.SIGNAL_ROUTER)
+            else if (mod == MODULE_TYPE.MOD_OUTPUT_DST_MATRIX)
             {
                 if (chindex < OutputNum)
-                    ctrOutput[chindex].UpdateData(mod);
+                    ctrOutput[chindex].UpdateData(MODULE_TYPE.MATRIX_GAIN);
             }
         }
 
