@@ -57,9 +57,7 @@ namespace DSP.App
             {
                 Dnet.DevicePos = BaseRawLib.FromJson<List<Dnet.tag_DnetPos>>(File.ReadAllText(dnetPosFile));
             }
-            ConnDSP.Start();
             ConnPC.Start();
-            Dnet.Start();
             ConnDSP.Search();
             Dnet.Search();
             UpdateGroupList();
@@ -455,7 +453,8 @@ namespace DSP.App
         #region Window
 
         /// <summary>
-        /// The program's language: the theme's strings change and every open window is told.
+        /// The program's language: the theme's strings change, and SetLanguage tells every open
+        /// editor through evnThemeChangeX.
         /// </summary>
         private void cboLang_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -466,21 +465,6 @@ namespace DSP.App
             ThemeControl.SetLanguage((Language)cboLang.SelectedIndex);
             Application.Current.Resources.MergedDictionaries.Clear();
             Application.Current.Resources.MergedDictionaries.Add(ThemeControl.CurrentTheme);
-            foreach (Window w in editors)
-            {
-                if (w is frmPicoRACK pico)
-                {
-                    pico.cmdUpdate(MODULE_TYPE.UPDATE_LANGUAGE);
-                }
-                else if (w is frmNorneRo norneRo)
-                {
-                    norneRo.cmdUpdate(MODULE_TYPE.THEME);
-                }
-                else if (w is frmAudioInterface ai)
-                {
-                    ai.cmdUpdate(MODULE_TYPE.ThemeChanged);
-                }
-            }
         }
 
         private void cmdHeader_evnSearchDevice()

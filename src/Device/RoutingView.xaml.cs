@@ -1313,7 +1313,7 @@ namespace DSP.Controls.Device
                     // 1-based offset and the Tributary offset. This is the inverse of the
                     // conversion in GetDSPdata.
                     inputDSPsource[source2] = (byte)source1;
-                    ManageDSP.INPUT_SOURCE(new tag_module_header(moddata.DeviceID, source2, 0, IOside.INPUT_DSP), (byte)(source1 + 1 + InputDigitalExtra));
+                    ManageDSP.INPUT_SOURCE(new tag_module_header(moddata.DeviceID, source2, moddata.GroupID, IOside.INPUT_DSP), (byte)(source1 + 1 + InputDigitalExtra));
                     if (evnConnectChange != null) evnConnectChange(MODULE_TYPE.MOD_INPUT_PORT, source2);
                 }
             }

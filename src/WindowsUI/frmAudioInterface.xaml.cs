@@ -67,7 +67,8 @@ namespace DSP.Controls.WindowsUI
 
         /// <summary>
         /// This only records the request; the next tick does the work. A second call before that
-        /// tick replaces the first.
+        /// tick replaces the first, except the owner's meter refresh, which leaves a waiting
+        /// command in place.
         /// </summary>
         public void cmdUpdate(DSP_Responce res)
         {
@@ -76,7 +77,8 @@ namespace DSP.Controls.WindowsUI
 
         public void cmdUpdate(MODULE_TYPE modType)
         {
-            DSP_MODULE = modType;
+            if (modType != MODULE_TYPE.UpdateVUmeter || DSP_MODULE == MODULE_TYPE.NONE)
+                DSP_MODULE = modType;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

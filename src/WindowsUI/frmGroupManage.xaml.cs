@@ -181,7 +181,7 @@ namespace DSP.Controls.WindowsUI
                 }
                 else
                 {
-                    memberID[x].Text = sID.ToString() + "#";
+                    memberID[x].Text = (sID + 1).ToString() + "#";
                 }
                 memberID[x].VerticalAlignment = VerticalAlignment.Center;
                 memberID[x].Width = 30;

@@ -365,11 +365,11 @@ namespace DSP.Controls.WindowsUI
         {
             ellStatus.Tag = DSPdata.arrDevice[moddata.DeviceID].dev_Mode == kStruct.DEV_MODE.ONLINE ? "online" : "offline";
             ctrInput.UpdateVU();
-            // Loops to StereoPort rather than ctrOutput.Length, so ctrOutput must hold at least
-            // StereoPort editors.
-            for (byte i = 0; i < subModel.StereoPort; i++)
+            // Every panel of the current layout (StereoPort or OutputPort of them); a slot still
+            // being built is skipped.
+            for (byte i = 0; i < ctrOutput.Length; i++)
             {
-                ctrOutput[i].UpdateVU();
+                ctrOutput[i]?.UpdateVU();
             }
         }
 
