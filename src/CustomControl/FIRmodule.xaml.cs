@@ -57,9 +57,13 @@ namespace DSP.Controls.CustomControl
             UpdateBypass();
         }
 
+        /// <summary>
+        /// A FirBypass of 0 shows the switch off, as the editor's FIR button and the FIR window
+        /// read it.
+        /// </summary>
         public void UpdateBypass()
         {
-            cmdBypass.Tag = ManageDSP.OutputStore(moddata)[moddata.chindex].FirBypass == 0 ? "eq_on_small" : "eq_off_small";
+            cmdBypass.Tag = ManageDSP.OutputStore(moddata)[moddata.chindex].FirBypass == 0 ? "eq_off_small" : "eq_on_small";
         }
 
         private void cmdBypass_Click(object sender, RoutedEventArgs e)
