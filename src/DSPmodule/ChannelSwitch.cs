@@ -9,11 +9,13 @@ namespace DSP.Controls.DSPmodule
     /// <summary>
     /// A button for a two-state setting of one input or output channel (by the header's side),
     /// in the device or group store: MuteModule and PhaseModule. A press switches the channel
-    /// and its linked channels, then shows the stored state again.
+    /// and its linked channels, then shows the stored state again; the theme gives the button
+    /// the look and text of its Tag.
     /// </summary>
     public abstract class ChannelSwitch : UserControl
     {
         #region PROPERTY
+        public delegate void ctrDataChange(int[] link, MODULE_TYPE modType);
         protected tag_module_header modData;
         protected Button cmdSwitch = new Button();
         /// <summary>
@@ -53,7 +55,7 @@ namespace DSP.Controls.DSPmodule
         }
 
         /// <summary>
-        /// Sets the button's Tag (its look) and its text, a theme string, from the store.
+        /// Sets the button's Tag from the store.
         /// </summary>
         protected abstract void ShowState();
 
@@ -61,12 +63,6 @@ namespace DSP.Controls.DSPmodule
         /// Switches the setting through ManageDSP and raises the change event.
         /// </summary>
         protected abstract void Switch();
-
-        protected void Show(string tag, string textKey)
-        {
-            cmdSwitch.Tag = tag;
-            cmdSwitch.SetResourceReference(ContentProperty, textKey);
-        }
 
         private void cmdSwitch_Click(object sender, RoutedEventArgs e)
         {

@@ -9,20 +9,12 @@ namespace DSP.Controls.DSPmodule
     /// </summary>
     public class MuteModule : ChannelSwitch
     {
-        public delegate void ctrDataChange(int[] link, MODULE_TYPE modType);
         public event ctrDataChange evnMuteChange;
 
         protected override void ShowState()
         {
             byte mute = isInput ? ManageDSP.InputStore(modData)[modData.chindex].Mute : ManageDSP.OutputStore(modData)[modData.chindex].Mute;
-            if ((kMUTE)mute == kMUTE.DSP_UNMUTE)
-            {
-                Show("mute", "mutMute");
-            }
-            else
-            {
-                Show("un_mute", "mutUN_Mute");
-            }
+            cmdSwitch.Tag = (kMUTE)mute == kMUTE.DSP_UNMUTE ? "mute" : "un_mute";
         }
 
         protected override void Switch()

@@ -9,20 +9,12 @@ namespace DSP.Controls.DSPmodule
     /// </summary>
     public class PhaseModule : ChannelSwitch
     {
-        public delegate void ctrDataChange(int[] link, MODULE_TYPE modType);
         public event ctrDataChange evnPhaseChange;
 
         protected override void ShowState()
         {
             byte pol = isInput ? ManageDSP.InputStore(modData)[modData.chindex].pol : ManageDSP.OutputStore(modData)[modData.chindex].pol;
-            if ((kPHASE)pol == kPHASE.DSP_PHASE_NORMAL)
-            {
-                Show("phase_nor", "phaNormal");
-            }
-            else
-            {
-                Show("phase_inv", "phaInvert");
-            }
+            cmdSwitch.Tag = (kPHASE)pol == kPHASE.DSP_PHASE_NORMAL ? "phase_nor" : "phase_inv";
         }
 
         protected override void Switch()
