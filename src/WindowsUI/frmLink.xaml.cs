@@ -15,7 +15,6 @@ namespace DSP.Controls.WindowsUI
         public frmLink()
         {
             InitializeComponent();
-            setCHname("CH1", "CH2");
         }
 
         /// <summary>
