@@ -10,7 +10,7 @@ using static DSPcore.lib.kStruct;
 namespace DSP.Controls.WindowsUI
 {
     /// <summary>
-    /// The panel EQ of a device: every band of every output EQ (the model's Output_EQ bands),
+    /// The EQH editor of a device: every band of every output EQ (the model's Output_EQ bands),
     /// with frequency, gain, Q and on/off. Each edit is stored for the channel and its linked
     /// channels, then sent with SEND_EQ. Save and load of the EQ to a file are the owner's.
     /// </summary>
@@ -186,8 +186,7 @@ namespace DSP.Controls.WindowsUI
             UpdateBand(ch, band);
             for (int i = 0; i < chLink.Length; i++)
             {
-                if (chLink[i] < txtFreq.Length)
-                    UpdateBand(chLink[i], band);
+                UpdateBand(chLink[i], band);
             }
         }
 
