@@ -22,14 +22,13 @@ namespace DSP.Controls.EQ
     /// raises evnChangeXoverValue, a side switched in or out evnChangeEQlink (EQ_CMD XOVER_*).
     /// The whole EQ switched on or off comes as EQ_ALL.
     /// </summary>
-    public partial class ChannelEQknob8 : UserControl
+    public partial class ChannelEQknob8 : ChannelEQbase
     {
         #region PROPERTY
         public delegate void EQvalueChange(int band, EQ_CMD paraChange);
         public event EQvalueChange EvnChangeEQvalue;
         public event EQvalueChange evnChangeXoverValue;
         public event EQvalueChange evnChangeEQlink;
-        public event ToolsCommand evnTools;
 
         /// <summary>
         /// Set before CreateEQ.
@@ -38,16 +37,12 @@ namespace DSP.Controls.EQ
         public bool LPF { get; set; }
         public bool TypeFilter { get; set; }
 
-        private tag_module_header moddata;
-        private int[] chLink = new int[0];
         private int bandNum;
         private bool RESupdate;
         private EQfftGenerator fftGen;
         private Column[] colBand = new Column[0];
         private Column colHPF;
         private Column colLPF;
-        private const int HPFband = (int)tag_OutXover.XOVER_2P2_FREQUENCY;
-        private const int LPFband = (int)tag_OutXover.XOVER_2P4_FREQUENCY;
 
         /// <summary>
         /// The controls of a band or a crossover side; a side has no gain and no Q.
@@ -70,20 +65,15 @@ namespace DSP.Controls.EQ
             InitializeComponent();
         }
 
-        #region Store
-        private bool isInput
+        protected override MODULE_TYPE ToolPart
         {
-            get { return moddata.IOside == IOside.Input; }
+            get { return MODULE_TYPE.MOD_EQ; }
         }
 
+        #region Store
         private tag_eq_band Band(int ch, int band)
         {
             return isInput ? ManageDSP.InputStore(moddata)[ch].EQ[band] : ManageDSP.OutputStore(moddata)[ch].EQ[band];
-        }
-
-        private tag_crossover Xover(int ch)
-        {
-            return ManageDSP.OutputStore(moddata)[ch].xover;
         }
 
         private byte EQbypass
@@ -273,14 +263,6 @@ namespace DSP.Controls.EQ
             EvnChangeEQvalue?.Invoke(0, EQ_CMD.EQ_ALL);
         }
 
-        private int[] Channels()
-        {
-            int[] chs = new int[chLink.Length + 1];
-            chs[0] = moddata.chindex;
-            chLink.CopyTo(chs, 1);
-            return chs;
-        }
-
         /// <summary>
         /// A drag writes only what moved, so a still pointer sends nothing.
         /// </summary>
@@ -318,7 +300,7 @@ namespace DSP.Controls.EQ
             Resources.MergedDictionaries.Add(ThemeControl.CurrentTheme);
         }
 
-        public void UpdateEQ()
+        public override void UpdateEQ()
         {
             for (int b = 0; b < bandNum; b++)
             {
@@ -351,11 +333,6 @@ namespace DSP.Controls.EQ
         {
             ShowBypass();
             Redraw();
-        }
-
-        public void UpdateLink(int[] link)
-        {
-            chLink = link;
         }
 
         /// <summary>
@@ -438,44 +415,14 @@ namespace DSP.Controls.EQ
             }
             if (colHPF != null)
             {
-                tag_crossover x = Xover(moddata.chindex);
-                fftGen.setEQParam(new EQbandParam() { Freq = x.HPFfreq, TypeIndex = x.HPFtype, Bypass = (kBYPASS)x.HPFbypass }, HPFband, userfft);
+                fftGen.setEQParam(XoverParam(true), HPFband, userfft);
             }
             if (colLPF != null)
             {
-                tag_crossover x = Xover(moddata.chindex);
-                fftGen.setEQParam(new EQbandParam() { Freq = x.LPFfreq, TypeIndex = x.LPFtype, Bypass = (kBYPASS)x.LPFbypass }, LPFband, userfft);
+                fftGen.setEQParam(XoverParam(false), LPFband, userfft);
             }
             fftGen.setFFTAdapter(userfft);
             userfft.Redraw();
-        }
-        #endregion
-
-        #region Tools
-        /// <summary>
-        /// The owner copies, pastes, saves or loads the EQ (MOD_EQ) of this header; after a paste
-        /// or load the stored EQ is shown again.
-        /// </summary>
-        private void cmdCopy_Click(object sender, RoutedEventArgs e)
-        {
-            evnTools?.Invoke(moddata, MODULE_TYPE.MOD_EQ, kCOMMAND.EQ_COPY);
-        }
-
-        private void cmdPaste_Click(object sender, RoutedEventArgs e)
-        {
-            evnTools?.Invoke(moddata, MODULE_TYPE.MOD_EQ, kCOMMAND.EQ_PASTE);
-            UpdateEQ();
-        }
-
-        private void cmdSave_Click(object sender, RoutedEventArgs e)
-        {
-            evnTools?.Invoke(moddata, MODULE_TYPE.MOD_EQ, kCOMMAND.EQ_SAVE);
-        }
-
-        private void cmdLoad_Click(object sender, RoutedEventArgs e)
-        {
-            evnTools?.Invoke(moddata, MODULE_TYPE.MOD_EQ, kCOMMAND.EQ_LOAD);
-            UpdateEQ();
         }
         #endregion
     }

@@ -19,20 +19,15 @@ namespace DSP.Controls.EQ
     /// sends (SEND_EQ with GEQ_GAIN or GEQ_BYPASS, OUTPUT_XOVER for a side), then raises
     /// evnSectionValueChanged with the section (31 HPF, 32 LPF).
     /// </summary>
-    public partial class ChannelGEQ : UserControl
+    public partial class ChannelGEQ : ChannelEQbase
     {
         #region PROPERTY
         public delegate void SectionValueChange(tag_module_header hdr, EQ_CMD cmd, int Section);
         public event SectionValueChange evnSectionValueChanged;
-        public event ToolsCommand evnTools;
 
-        private tag_module_header moddata;
-        private int[] chLink = new int[0];
         private readonly bool xover;
         private readonly EQfftGenerator fftGen = new EQfftGenerator(EQconstaint.GEQFreq.Length);
         private readonly KnobSlider[] sldSection = new KnobSlider[EQconstaint.GEQFreq.Length];
-        private const int HPFband = (int)tag_OutXover.XOVER_2P2_FREQUENCY;
-        private const int LPFband = (int)tag_OutXover.XOVER_2P4_FREQUENCY;
         #endregion
 
         public ChannelGEQ(tag_module_header hdr) : this(hdr, false)
@@ -59,12 +54,12 @@ namespace DSP.Controls.EQ
             UpdateEQ();
         }
 
-        #region Store
-        private bool isInput
+        protected override MODULE_TYPE ToolPart
         {
-            get { return moddata.IOside == IOside.Input; }
+            get { return MODULE_TYPE.MOD_GEQ; }
         }
 
+        #region Store
         private short[] GEQ(int ch)
         {
             return isInput ? ManageDSP.InputStore(moddata)[ch].GEQ : ManageDSP.OutputStore(moddata)[ch].GEQ;
@@ -73,19 +68,6 @@ namespace DSP.Controls.EQ
         private byte GEQbypass
         {
             get { return isInput ? ManageDSP.InputStore(moddata)[moddata.chindex].GEQbypass : ManageDSP.OutputStore(moddata)[moddata.chindex].GEQbypass; }
-        }
-
-        private tag_crossover Xover(int ch)
-        {
-            return ManageDSP.OutputStore(moddata)[ch].xover;
-        }
-
-        private int[] Channels()
-        {
-            int[] chs = new int[chLink.Length + 1];
-            chs[0] = moddata.chindex;
-            chLink.CopyTo(chs, 1);
-            return chs;
         }
         #endregion
 
@@ -152,7 +134,7 @@ namespace DSP.Controls.EQ
         #endregion
 
         #region Show
-        public void UpdateEQ()
+        public override void UpdateEQ()
         {
             short[] geq = GEQ(moddata.chindex);
             for (int i = 0; i < sldSection.Length; i++)
@@ -190,11 +172,6 @@ namespace DSP.Controls.EQ
             Redraw();
         }
 
-        public void UpdateLink(int[] link)
-        {
-            chLink = link;
-        }
-
         /// <summary>
         /// A crossover panel changed a side: the graph shows it.
         /// </summary>
@@ -221,40 +198,11 @@ namespace DSP.Controls.EQ
             }
             if (xover)
             {
-                tag_crossover x = Xover(moddata.chindex);
-                fftGen.setEQParam(new EQbandParam() { Freq = x.HPFfreq, TypeIndex = x.HPFtype, Bypass = (kBYPASS)x.HPFbypass }, HPFband, userfft);
-                fftGen.setEQParam(new EQbandParam() { Freq = x.LPFfreq, TypeIndex = x.LPFtype, Bypass = (kBYPASS)x.LPFbypass }, LPFband, userfft);
+                fftGen.setEQParam(XoverParam(true), HPFband, userfft);
+                fftGen.setEQParam(XoverParam(false), LPFband, userfft);
             }
             fftGen.setFFTAdapter(userfft);
             userfft.Redraw();
-        }
-        #endregion
-
-        #region Tools
-        /// <summary>
-        /// The owner copies, pastes, saves or loads the graphic EQ (MOD_GEQ) of this header; after
-        /// a paste or load the stored EQ is shown again.
-        /// </summary>
-        private void cmdCopy_Click(object sender, RoutedEventArgs e)
-        {
-            evnTools?.Invoke(moddata, MODULE_TYPE.MOD_GEQ, kCOMMAND.EQ_COPY);
-        }
-
-        private void cmdPaste_Click(object sender, RoutedEventArgs e)
-        {
-            evnTools?.Invoke(moddata, MODULE_TYPE.MOD_GEQ, kCOMMAND.EQ_PASTE);
-            UpdateEQ();
-        }
-
-        private void cmdSave_Click(object sender, RoutedEventArgs e)
-        {
-            evnTools?.Invoke(moddata, MODULE_TYPE.MOD_GEQ, kCOMMAND.EQ_SAVE);
-        }
-
-        private void cmdLoad_Click(object sender, RoutedEventArgs e)
-        {
-            evnTools?.Invoke(moddata, MODULE_TYPE.MOD_GEQ, kCOMMAND.EQ_LOAD);
-            UpdateEQ();
         }
         #endregion
     }
