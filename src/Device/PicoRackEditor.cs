@@ -960,6 +960,7 @@ propertyName = "")
         }
         private void ctrEQ_evnChangeEQlink(int evnBand, kStruct.EQ_CMD paraChange)
         {
+            UpdateXoverByCMD(paraChange);
 
         }
         private void ctrGEQ_evnSectionValueChanged(tag_module_header hdr, EQ_CMD cmd, int Section)
@@ -1131,6 +1132,7 @@ propertyName = "")
         }
         private void FirChange(int[] link, kStruct.MODULE_TYPE modType)
         {
+            UpdateData(modType);
             if (evnDataChange != null)
             {
                 evnDataChange(chLink, modType);

@@ -299,7 +299,7 @@ namespace DSP.Controls.Device
                     return;
                 ctrGain.UpdateGain();
             }
-            else if (mtype == MOD.INPUT_DELAY)//imput delay
+            else if (mtype == MOD.INPUT_DELAY || mtype == MOD.INPUT_DELAY_BYP)//imput delay
             {
                 UpdateDelay();
             }

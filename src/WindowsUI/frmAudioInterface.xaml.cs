@@ -157,6 +157,14 @@ namespace DSP.Controls.WindowsUI
                 case MODULE_TYPE.ThemeChanged:
                     Resources.Clear();
                     Resources.MergedDictionaries.Add(ThemeControl.CurrentTheme);
+                    for (int x = 0; x < ModelData.Input_port; x++)
+                    {
+                        haInput[x].UpdateData(MODULE_TYPE.THEME);
+                    }
+                    for (int y = 0; y < ModelData.Output_port; y++)
+                    {
+                        gainOutput[y].ThemeChange();
+                    }
                     break;
             }
             DSP_MODULE = MODULE_TYPE.NONE;
