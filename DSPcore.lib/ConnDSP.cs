@@ -82,10 +82,21 @@ namespace DSPcore.lib
             }
         }
 
+        /// <summary>
+        /// Stops the poll and returns once a poll that was running has ended, so nothing polls
+        /// the tables after this.
+        /// </summary>
         public static void Stop()
         {
-            pollTimer?.Dispose();
-            pollTimer = null;
+            if (pollTimer != null)
+            {
+                using (ManualResetEvent done = new ManualResetEvent(false))
+                {
+                    pollTimer.Dispose(done);
+                    done.WaitOne();
+                }
+                pollTimer = null;
+            }
             sLinkSocket.evnReceive -= Receive;
         }
 
@@ -247,7 +258,8 @@ namespace DSPcore.lib
             lock (lockTable)
             {
                 int id = DSPdata.SearchIDFromMAC(ident.MAC);
-                if (id < 0)
+                bool added = id < 0;
+                if (added)
                 {
                     if (DSPdata.DeviceCount >= DSPdata.MaxDevice)
                     {
@@ -256,7 +268,6 @@ namespace DSPcore.lib
                     id = DSPdata.DeviceCount;
                     DSPdata.arrDevice[id].devMACstring = ident.MAC;
                     DSPdata.SetModel(id, ModelByID(ident.ModelID), ident.SubModel);
-                    DSPdata.DeviceCount++;
                 }
                 else if (DSPdata.arrDevice[id].ModelData.ID != ident.ModelID || DSPdata.arrDevice[id].DeviceDetail.SubModel != ident.SubModel)
                 {
@@ -272,6 +283,12 @@ namespace DSPcore.lib
                 DSPdata.DeviceAr[id].strFirmwareVersion = ident.Firmware;
                 DSPdata.DeviceAr[id].GroupCheck = ident.GroupID;
                 DSPdata.DeviceAr[id].LastAnswer = DateTime.Now;
+                if (added)
+                {
+                    // Counted last: the poll reads the entries below DeviceCount from its own
+                    // thread, so a new entry must be complete before it is counted.
+                    DSPdata.DeviceCount++;
+                }
             }
         }
 

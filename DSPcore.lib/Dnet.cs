@@ -364,28 +364,33 @@ namespace DSPcore.lib
             return BitConverter.ToString(mac).Replace('-', ':');
         }
 
-        private static int SearchMAC(string mac)
+        private static int SearchMAC(tag_DnetDevice[] list, string mac)
         {
-            return Array.FindIndex(DnetDevices, d => d.MacString == mac);
+            return Array.FindIndex(list, d => d.MacString == mac);
         }
 
         #endregion
 
         #region Answers
 
+        /// <summary>
+        /// An answer, on the link's receive thread. The table is read once: a Clear on another
+        /// thread swaps DnetDevices, not this copy of it.
+        /// </summary>
         private static void Receive(tag_Packet p, IPEndPoint from)
         {
+            tag_DnetDevice[] list = DnetDevices;
+            int id = SearchMAC(list, p.MAC);
             switch (p.Cmd)
             {
                 case RAW_CMD.DNET_INFO:
                     SetInfo(FromJson<tag_DnetInfo>(p.Data), from);
                     break;
                 case RAW_CMD.DNET_LEVEL:
-                    int id = SearchMAC(p.MAC);
                     if (id >= 0)
                     {
                         tag_DnetLevel lv = FromJson<tag_DnetLevel>(p.Data);
-                        tag_DnetDevice dev = DnetDevices[id];
+                        tag_DnetDevice dev = list[id];
                         dev.WaitingCount = 0;
                         for (int i = 0; i < lv.TX.Length && i < dev.txChanData.Length; i++)
                         {
@@ -398,7 +403,10 @@ namespace DSPcore.lib
                     }
                     break;
                 case RAW_CMD.DNET_SUBSCRIPTION:
-                    SetSubscription(SearchMAC(p.MAC), FromJson<tag_DnetSubscription[]>(p.Data));
+                    if (id >= 0)
+                    {
+                        SetSubscription(list[id], id, FromJson<tag_DnetSubscription[]>(p.Data));
+                    }
                     break;
             }
         }
@@ -414,7 +422,7 @@ namespace DSPcore.lib
             tag_DnetDevice dev;
             lock (lockTable)
             {
-                id = SearchMAC(MacText(info.MAC));
+                id = SearchMAC(DnetDevices, MacText(info.MAC));
                 if (id >= 0)
                 {
                     dev = DnetDevices[id];
@@ -470,19 +478,15 @@ namespace DSPcore.lib
             return ch;
         }
 
-        private static void SetSubscription(int id, tag_DnetSubscription[] sub)
+        private static void SetSubscription(tag_DnetDevice dev, int id, tag_DnetSubscription[] sub)
         {
-            if (id < 0)
-            {
-                return;
-            }
-            tag_RXchannel[] rx = DnetDevices[id].rxChanData;
+            tag_RXchannel[] rx = dev.rxChanData;
             for (int i = 0; i < rx.Length && i < sub.Length; i++)
             {
                 rx[i].ReciveDevice = sub[i].Device;
                 rx[i].ReciveFromCH = sub[i].Channel;
             }
-            if (DnetDevices[id].CheckList.CreateUI)
+            if (dev.CheckList.CreateUI)
             {
                 evnDnetData?.Invoke(DeviceStatus.ReSetSubscribe, id);
             }
