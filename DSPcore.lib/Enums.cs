@@ -117,7 +117,7 @@ namespace DSPcore.lib
     }
 
     /// <summary>
-    /// The last command a device acknowledged: its protocol code and the channel it addressed.
+    /// The last command a device acknowledged, by its protocol code.
     /// </summary>
     public struct tag_Device_RES
     {

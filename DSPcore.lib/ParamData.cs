@@ -365,8 +365,8 @@ namespace DSPcore.lib
     }
 
     /// <summary>
-    /// A physical port of a device. Every setter writes the port and the ports linked to it and
-    /// sends them.
+    /// A physical port of a device. Every setter writes the port and sends it; gain, mute and
+    /// phase also go to the ports linked to it.
     /// </summary>
     public class Port_DATA
     {

@@ -146,8 +146,7 @@ namespace DSPcore.lib
         }
 
         /// <summary>
-        /// Port counts of a device as the port and routing views draw them. A 4-pin digital port
-        /// adds 4 leading entries to the digital side.
+        /// Port counts of a device as the port and routing views draw them.
         /// </summary>
         public class tag_Device_Port
         {
