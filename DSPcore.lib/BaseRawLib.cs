@@ -130,11 +130,11 @@ namespace DSPcore.lib
         /// <summary>
         /// The packet in data, null when data is not one.
         /// </summary>
-        public static tag_Packet Decode(byte[] data, int length)
+        public static tag_Packet Decode(byte[] data)
         {
             try
             {
-                return JsonSerializer.Deserialize<tag_Packet>(Encoding.UTF8.GetString(data, 0, length), TConvert.JsonOption);
+                return JsonSerializer.Deserialize<tag_Packet>(Encoding.UTF8.GetString(data), TConvert.JsonOption);
             }
             catch (JsonException)
             {
@@ -222,7 +222,6 @@ namespace DSPcore.lib
         public class tag_System
         {
             public kMUTE sys_mute;
-            public byte AmpMode = (byte)InputMode.Normal;
             public byte GroupID;
             public byte Identify;
             public kSTATE PanelEQenable;

@@ -49,7 +49,8 @@ namespace DSPcore.lib
             udp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             udp.Client.Bind(new IPEndPoint(IPAddress.Any, pgmConfig.PCport));
             udp.EnableBroadcast = true;
-            new Thread(ReceiveLoop) { IsBackground = true, Name = "ConnPC" }.Start(udp);
+            UdpClient client = udp;
+            new Thread(() => sLinkSocket.ReceivePackets(client, Receive)) { IsBackground = true, Name = "ConnPC" }.Start();
             timer = new Timer(Announce, null, 0, 1000);
         }
 
@@ -62,17 +63,11 @@ namespace DSPcore.lib
 
         private static void Announce(object state)
         {
-            tag_Packet p = new tag_Packet() { Cmd = RAW_CMD.PC_HELLO, Data = MyPCdata.Name, Time = MyPCdata.StartTicks };
-            byte[] data = Encode(p);
-            try
+            UdpClient client = udp;
+            if (client != null)
             {
-                udp?.Send(data, data.Length, new IPEndPoint(IPAddress.Parse(pgmConfig.SearchIP), pgmConfig.PCport));
-            }
-            catch (SocketException)
-            {
-            }
-            catch (ObjectDisposedException)
-            {
+                tag_Packet p = new tag_Packet() { Cmd = RAW_CMD.PC_HELLO, Data = MyPCdata.Name, Time = MyPCdata.StartTicks };
+                sLinkSocket.SendPacket(client, p, new IPEndPoint(IPAddress.Parse(pgmConfig.SearchIP), pgmConfig.PCport));
             }
             lock (lockList)
             {
@@ -99,37 +94,18 @@ namespace DSPcore.lib
             }
         }
 
-        private static void ReceiveLoop(object state)
+        private static void Receive(tag_Packet p, IPEndPoint from)
         {
-            UdpClient client = (UdpClient)state;
-            while (true)
+            if (p.Cmd == RAW_CMD.PC_HELLO && p.Time != MyPCdata.StartTicks)
             {
-                IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
-                byte[] data;
-                try
-                {
-                    data = client.Receive(ref from);
-                }
-                catch (SocketException)
-                {
-                    return;
-                }
-                catch (ObjectDisposedException)
-                {
-                    return;
-                }
-                tag_Packet p = Decode(data, data.Length);
-                if (p != null && p.Cmd == RAW_CMD.PC_HELLO && p.Time != MyPCdata.StartTicks)
-                {
-                    Heard(p.Data, from.Address.ToString(), p.Time);
-                }
+                Heard(p.Data, from.Address.ToString(), p.Time);
             }
         }
 
         /// <summary>
         /// An announcement: a PC not heard before is added to PCdata.
         /// </summary>
-        public static void Heard(string name, string ip, long startTicks)
+        private static void Heard(string name, string ip, long startTicks)
         {
             lock (lockList)
             {

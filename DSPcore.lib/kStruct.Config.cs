@@ -42,18 +42,15 @@ namespace DSPcore.lib
             public double TabValue = 5;
             public string Header = "";
             public string Content = "";
-            public bool Busy;
 
             public void INCtab()
             {
-                Busy = true;
                 Value = Math.Min(100, Value + TabValue);
             }
 
             public void Finish()
             {
                 Value = 100;
-                Busy = false;
             }
         }
 

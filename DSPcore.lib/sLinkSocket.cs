@@ -8,7 +8,7 @@ namespace DSPcore.lib
 {
     /// <summary>
     /// The UDP link to the devices. One socket on a free local port sends every command and
-    /// receives every answer; the receive thread hands each packet on by its command.
+    /// receives every answer; its receive thread hands each packet to evnReceive.
     /// </summary>
     public static class sLinkSocket
     {
@@ -16,8 +16,9 @@ namespace DSPcore.lib
         public static event PacketReceive evnReceive;
 
         private static UdpClient udp;
-        private static Thread rxThread;
         private static readonly object lockOpen = new object();
+
+        #region Link
 
         /// <summary>
         /// Opens the link once; later calls do nothing.
@@ -32,23 +33,21 @@ namespace DSPcore.lib
                 }
                 udp = new UdpClient(new IPEndPoint(IPAddress.Any, 0));
                 udp.EnableBroadcast = true;
-                rxThread = new Thread(ReceiveLoop) { IsBackground = true, Name = "sLinkSocket" };
-                rxThread.Start(udp);
+                UdpClient client = udp;
+                new Thread(() => ReceivePackets(client, (p, from) => evnReceive?.Invoke(p, from))) { IsBackground = true, Name = "sLinkSocket" }.Start();
             }
         }
 
-        public static void Close()
-        {
-            lock (lockOpen)
-            {
-                udp?.Close();
-                udp = null;
-            }
-        }
+        #endregion
 
-        private static void ReceiveLoop(object state)
+        #region Packets on a socket
+
+        /// <summary>
+        /// Hands every packet that arrives on client to handle until client is closed. A failed
+        /// receive (an unreachable port reported back) loses that call only.
+        /// </summary>
+        public static void ReceivePackets(UdpClient client, PacketReceive handle)
         {
-            UdpClient client = (UdpClient)state;
             while (true)
             {
                 IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
@@ -59,41 +58,50 @@ namespace DSPcore.lib
                 }
                 catch (SocketException)
                 {
-                    if (client.Client == null)
-                    {
-                        return;
-                    }
                     continue;
                 }
                 catch (ObjectDisposedException)
                 {
                     return;
                 }
-                tag_Packet p = Decode(data, data.Length);
+                tag_Packet p = Decode(data);
                 if (p != null)
                 {
-                    evnReceive?.Invoke(p, from);
+                    handle(p, from);
                 }
             }
         }
 
         /// <summary>
-        /// Sending helpers.
+        /// Sends p from client to to. An unreachable address, or client closed under it, loses
+        /// this packet only.
+        /// </summary>
+        public static void SendPacket(UdpClient client, tag_Packet p, IPEndPoint to)
+        {
+            byte[] data = Encode(p);
+            try
+            {
+                client.Send(data, data.Length, to);
+            }
+            catch (SocketException)
+            {
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Sending on the link.
         /// </summary>
         public static class SnapUdpFunc
         {
             public static void SendPacket(tag_Packet p, string ip, int port)
             {
                 Open();
-                byte[] data = Encode(p);
-                try
-                {
-                    udp.Send(data, data.Length, new IPEndPoint(IPAddress.Parse(ip), port));
-                }
-                catch (SocketException)
-                {
-                    // An unreachable address loses this packet only; the poll notices the device.
-                }
+                sLinkSocket.SendPacket(udp, p, new IPEndPoint(IPAddress.Parse(ip), port));
             }
         }
     }

@@ -4,8 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using DSPcore.lib;
 using static DSPcore.lib.BaseRawLib;
 using static DSPcore.lib.DataStruct;
@@ -163,30 +161,16 @@ namespace DSPstub
     /// <summary>
     /// The devices on one UDP port; a packet is for the device whose MAC it names.
     /// </summary>
-    public class DeviceServer
+    public class DeviceServer : StubServer
     {
         public List<StubDevice> Devices = new List<StubDevice>();
-        public int Port;
-        private UdpClient udp;
 
-        public DeviceServer(int port, IList<(ushort model, byte sub)> models)
+        public DeviceServer(int port, IList<(ushort model, byte sub)> models) : base(port)
         {
             for (int i = 0; i < models.Count; i++)
             {
                 Devices.Add(new StubDevice(i, models[i].model, models[i].sub));
             }
-            udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
-            Port = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
-        }
-
-        public void Start()
-        {
-            new Thread(Loop) { IsBackground = true, Name = "DeviceServer" }.Start();
-        }
-
-        public void Stop()
-        {
-            udp.Close();
         }
 
         public StubDevice Find(string mac)
@@ -194,63 +178,29 @@ namespace DSPstub
             return Devices.Find(d => d.Scene.Identity.MAC == mac);
         }
 
-        private void Loop()
+        protected override void Receive(tag_Packet p, IPEndPoint from)
         {
-            while (true)
+            if (p.Cmd == RAW_CMD.SEARCH)
             {
-                IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
-                byte[] data;
-                try
+                foreach (StubDevice d in Devices)
                 {
-                    data = udp.Receive(ref from);
+                    Reply(from, d, new tag_Packet() { Cmd = RAW_CMD.SEARCH_ACK, Data = ToJson(d.Scene.Identity) });
                 }
-                catch (SocketException)
+                return;
+            }
+            StubDevice dev = Find(p.MAC);
+            if (dev != null)
+            {
+                lock (dev)
                 {
-                    continue;
-                }
-                catch (ObjectDisposedException)
-                {
-                    return;
-                }
-                tag_Packet p = Decode(data, data.Length);
-                if (p == null)
-                {
-                    continue;
-                }
-                if (p.Cmd == RAW_CMD.SEARCH)
-                {
-                    foreach (StubDevice d in Devices)
-                    {
-                        Reply(from, d, new tag_Packet() { Cmd = RAW_CMD.SEARCH_ACK, Data = ToJson(d.Scene.Identity) });
-                    }
-                    continue;
-                }
-                StubDevice dev = Find(p.MAC);
-                if (dev != null)
-                {
-                    lock (dev)
-                    {
-                        Handle(dev, p, from);
-                    }
+                    Handle(dev, p, from);
                 }
             }
         }
 
         private void Reply(IPEndPoint to, StubDevice d, tag_Packet p)
         {
-            p.MAC = d.Scene.Identity.MAC;
-            byte[] data = Encode(p);
-            try
-            {
-                udp.Send(data, data.Length, to);
-            }
-            catch (ObjectDisposedException)
-            {
-            }
-            catch (SocketException)
-            {
-                // The server is stopping; the answer is dropped as a real device's would be.
-            }
+            Reply(to, d.Scene.Identity.MAC, p);
         }
 
         private void Ack(IPEndPoint to, StubDevice d, tag_Packet p)
@@ -261,7 +211,7 @@ namespace DSPstub
         /// <summary>
         /// Applies one command to the device's scene and answers it.
         /// </summary>
-        public void Handle(StubDevice d, tag_Packet p, IPEndPoint from)
+        private void Handle(StubDevice d, tag_Packet p, IPEndPoint from)
         {
             tag_Scene sc = d.Scene;
             switch (p.Cmd)
@@ -301,7 +251,6 @@ namespace DSPstub
                     sc.GPO = FromJson<byte[]>(p.Data);
                     break;
                 case RAW_CMD.AMP_MODE:
-                    sc.System.AmpMode = p.Code;
                     if (sc.InputData.Length > 0)
                     {
                         sc.InputData[0].input_select = p.Code;

@@ -5,8 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using DSPcore.lib;
 using static DSPcore.lib.BaseRawLib;
 using static DSPcore.lib.Dnet;
@@ -55,88 +53,35 @@ namespace DSPstub
     /// <summary>
     /// The Dnet devices on one UDP port; a packet is for the device whose MAC it names.
     /// </summary>
-    public class DnetServer
+    public class DnetServer : StubServer
     {
         public List<StubDnetDevice> Devices = new List<StubDnetDevice>();
-        public int Port;
-        private UdpClient udp;
 
-        public DnetServer(int port, int count)
+        public DnetServer(int port, int count) : base(port)
         {
             for (int i = 0; i < count; i++)
             {
                 Devices.Add(new StubDnetDevice(i));
             }
-            udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
-            Port = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
         }
 
-        public void Start()
+        protected override void Receive(tag_Packet p, IPEndPoint from)
         {
-            new Thread(Loop) { IsBackground = true, Name = "DnetServer" }.Start();
-        }
-
-        public void Stop()
-        {
-            udp.Close();
-        }
-
-        private void Loop()
-        {
-            while (true)
+            lock (Devices)
             {
-                IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
-                byte[] data;
-                try
+                if (p.Cmd == RAW_CMD.DNET_SEARCH)
                 {
-                    data = udp.Receive(ref from);
-                }
-                catch (SocketException)
-                {
-                    continue;
-                }
-                catch (ObjectDisposedException)
-                {
+                    foreach (StubDnetDevice d in Devices)
+                    {
+                        Reply(from, d.MAC, new tag_Packet() { Cmd = RAW_CMD.DNET_INFO, Data = ToJson(d.Info) });
+                    }
                     return;
                 }
-                tag_Packet p = Decode(data, data.Length);
-                if (p == null)
+                StubDnetDevice dev = Devices.Find(d => d.MAC == p.MAC);
+                if (dev != null)
                 {
-                    continue;
+                    Handle(dev, p, from);
                 }
-                lock (Devices)
-                {
-                    if (p.Cmd == RAW_CMD.DNET_SEARCH)
-                    {
-                        foreach (StubDnetDevice d in Devices)
-                        {
-                            Reply(from, d, new tag_Packet() { Cmd = RAW_CMD.DNET_INFO, Data = ToJson(d.Info) });
-                        }
-                        continue;
-                    }
-                    StubDnetDevice dev = Devices.Find(d => d.MAC == p.MAC);
-                    if (dev != null)
-                    {
-                        Handle(dev, p, from);
-                    }
-                }
-            }
-        }
-
-        private void Reply(IPEndPoint to, StubDnetDevice d, tag_Packet p)
-        {
-            p.MAC = d.MAC;
-            byte[] data = Encode(p);
-            try
-            {
-                udp.Send(data, data.Length, to);
-            }
-            catch (ObjectDisposedException)
-            {
-            }
-            catch (SocketException)
-            {
-                // The server is stopping; the answer is dropped as a real device's would be.
             }
         }
 
@@ -148,7 +93,7 @@ namespace DSPstub
             switch (p.Cmd)
             {
                 case RAW_CMD.DNET_LEVEL:
-                    Reply(from, d, new tag_Packet() { Cmd = RAW_CMD.DNET_LEVEL, Time = p.Time, Data = ToJson(Levels(d)) });
+                    Reply(from, d.MAC, new tag_Packet() { Cmd = RAW_CMD.DNET_LEVEL, Time = p.Time, Data = ToJson(Levels(d)) });
                     return;
                 case RAW_CMD.DNET_QUERY:
                     break;
@@ -168,12 +113,12 @@ namespace DSPstub
                     Rename(p.Data, (p.Ch - 1).ToString(), n => d.Info.RXname[p.Ch - 1] = n);
                     goto case RAW_CMD.DNET_INFO;
                 case RAW_CMD.DNET_INFO:
-                    Reply(from, d, new tag_Packet() { Cmd = RAW_CMD.DNET_INFO, Data = ToJson(d.Info) });
+                    Reply(from, d.MAC, new tag_Packet() { Cmd = RAW_CMD.DNET_INFO, Data = ToJson(d.Info) });
                     return;
                 default:
                     return;
             }
-            Reply(from, d, new tag_Packet() { Cmd = RAW_CMD.DNET_SUBSCRIPTION, Data = ToJson(d.Subscriptions) });
+            Reply(from, d.MAC, new tag_Packet() { Cmd = RAW_CMD.DNET_SUBSCRIPTION, Data = ToJson(d.Subscriptions) });
         }
 
         /// <summary>

@@ -2,7 +2,11 @@
 // devices, played on this machine's loopback.
 using System;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
+using DSPcore.lib;
+using static DSPcore.lib.BaseRawLib;
 
 namespace DSPstub
 {
@@ -49,6 +53,44 @@ namespace DSPstub
                 Console.WriteLine("Dnet devices on 127.0.0.1:" + dnet.Port + ": " + dnetCount);
             }
             Thread.Sleep(Timeout.Infinite);
+        }
+    }
+
+    /// <summary>
+    /// A UDP port on 127.0.0.1 (port 0 takes a free one) that a stand-in answers on: its
+    /// receive thread hands each packet to Receive.
+    /// </summary>
+    public abstract class StubServer
+    {
+        public int Port;
+        private UdpClient udp;
+
+        protected StubServer(int port)
+        {
+            udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
+            Port = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+        }
+
+        public void Start()
+        {
+            new Thread(() => sLinkSocket.ReceivePackets(udp, Receive)) { IsBackground = true, Name = GetType().Name }.Start();
+        }
+
+        public void Stop()
+        {
+            udp.Close();
+        }
+
+        protected abstract void Receive(tag_Packet p, IPEndPoint from);
+
+        /// <summary>
+        /// Answers as the device with this MAC; once the server is stopping the answer is
+        /// dropped, as a real device's would be.
+        /// </summary>
+        protected void Reply(IPEndPoint to, string mac, tag_Packet p)
+        {
+            p.MAC = mac;
+            sLinkSocket.SendPacket(udp, p, to);
         }
     }
 }
