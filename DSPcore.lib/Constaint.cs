@@ -50,10 +50,18 @@ namespace DSPcore.lib
         /// </summary>
         public static int GetIndex(double freq)
         {
+            return NearestIndex(FreqTable, freq);
+        }
+
+        /// <summary>
+        /// Index of the entry of table nearest to value.
+        /// </summary>
+        internal static int NearestIndex(double[] table, double value)
+        {
             int best = 0;
-            for (int i = 1; i < FreqTable.Length; i++)
+            for (int i = 1; i < table.Length; i++)
             {
-                if (Math.Abs(FreqTable[i] - freq) < Math.Abs(FreqTable[best] - freq))
+                if (Math.Abs(table[i] - value) < Math.Abs(table[best] - value))
                 {
                     best = i;
                 }
@@ -107,15 +115,7 @@ namespace DSPcore.lib
         /// </summary>
         public static int QIndex(double q)
         {
-            int best = 0;
-            for (int i = 1; i < QTable.Length; i++)
-            {
-                if (Math.Abs(QTable[i] - q) < Math.Abs(QTable[best] - q))
-                {
-                    best = i;
-                }
-            }
-            return best;
+            return FFTConstaint.NearestIndex(QTable, q);
         }
     }
 }

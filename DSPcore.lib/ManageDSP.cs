@@ -269,23 +269,27 @@ namespace DSPcore.lib
         /// </summary>
         private static void CopyChannelSettings(tag_module_header hdr, int from, int to)
         {
+            ApplyPatch(ChannelRecord(hdr, to), MakePatch(ChannelRecord(hdr, from), SettingFields(hdr)));
+        }
+
+        /// <summary>
+        /// The fields of a channel's settings: all but its name, link and routing.
+        /// </summary>
+        private static string[] SettingFields(tag_module_header hdr)
+        {
             if (IsInput(hdr))
             {
-                tag_InputData s = InputStore(hdr)[from];
-                tag_InputData d = InputStore(hdr)[to];
-                d.gain = s.gain; d.Mute = s.Mute; d.pol = s.pol;
-                d.EQ = TConvert.Clone(s.EQ); d.EQbypass = s.EQbypass; d.GEQ = TConvert.Clone(s.GEQ); d.GEQbypass = s.GEQbypass;
-                d.delay = TConvert.Clone(s.delay);
+                return new string[] { "gain", "Mute", "pol", "EQ", "EQbypass", "GEQ", "GEQbypass", "delay" };
             }
-            else
-            {
-                tag_OutputData s = OutputStore(hdr)[from];
-                tag_OutputData d = OutputStore(hdr)[to];
-                d.Gain = s.Gain; d.Mute = s.Mute; d.pol = s.pol; d.FirBypass = s.FirBypass;
-                d.EQ = TConvert.Clone(s.EQ); d.EQbypass = s.EQbypass; d.GEQ = TConvert.Clone(s.GEQ); d.GEQbypass = s.GEQbypass;
-                d.delay = TConvert.Clone(s.delay); d.xover = TConvert.Clone(s.xover);
-                d.peak_limit = TConvert.Clone(s.peak_limit); d.rms_limit = TConvert.Clone(s.rms_limit);
-            }
+            return new string[] { "Gain", "Mute", "pol", "FirBypass", "EQ", "EQbypass", "GEQ", "GEQbypass", "delay", "xover", "peak_limit", "rms_limit" };
+        }
+
+        /// <summary>
+        /// Channel ch of the header's side, in the header's store.
+        /// </summary>
+        private static object ChannelRecord(tag_module_header hdr, int ch)
+        {
+            return IsInput(hdr) ? (object)InputStore(hdr)[ch] : OutputStore(hdr)[ch];
         }
 
         #endregion
@@ -696,7 +700,7 @@ namespace DSPcore.lib
             {
                 return OutputStore(hdr)[hdr.chindex].xover;
             }
-            return IsInput(hdr) ? (object)InputStore(hdr)[hdr.chindex] : OutputStore(hdr)[hdr.chindex];
+            return ChannelRecord(hdr, hdr.chindex);
         }
 
         /// <summary>
@@ -792,21 +796,19 @@ namespace DSPcore.lib
 
         public static void SaveChannelFile(tag_module_header hdr, string path)
         {
-            object rec = IsInput(hdr) ? (object)InputStore(hdr)[hdr.chindex] : OutputStore(hdr)[hdr.chindex];
-            File.WriteAllText(path, ToJson(rec));
+            File.WriteAllText(path, ToJson(ChannelRecord(hdr, hdr.chindex)));
         }
 
+        /// <summary>
+        /// The settings of a channel file (not its name, link or routing) into the channel, then
+        /// sent.
+        /// </summary>
         public static void LoadChannelFile(tag_module_header hdr, string path)
         {
             string json = File.ReadAllText(path);
-            if (IsInput(hdr))
-            {
-                SetInput(hdr, FromJson<tag_InputData>(json));
-            }
-            else
-            {
-                SetOutput(hdr, FromJson<tag_OutputData>(json));
-            }
+            object file = IsInput(hdr) ? (object)FromJson<tag_InputData>(json) : FromJson<tag_OutputData>(json);
+            ApplyPatch(ChannelRecord(hdr, hdr.chindex), MakePatch(file, SettingFields(hdr)));
+            SendChannel(hdr);
         }
 
         /// <summary>
@@ -845,39 +847,13 @@ namespace DSPcore.lib
             }
         }
 
-        private static void SetInput(tag_module_header hdr, tag_InputData src)
-        {
-            tag_InputData d = InputStore(hdr)[hdr.chindex];
-            d.gain = src.gain; d.Mute = src.Mute; d.pol = src.pol;
-            d.EQ = TConvert.Clone(src.EQ); d.EQbypass = src.EQbypass; d.GEQ = TConvert.Clone(src.GEQ); d.GEQbypass = src.GEQbypass;
-            d.delay = TConvert.Clone(src.delay);
-            SendChannel(hdr);
-        }
-
-        private static void SetOutput(tag_module_header hdr, tag_OutputData src)
-        {
-            tag_OutputData d = OutputStore(hdr)[hdr.chindex];
-            d.Gain = src.Gain; d.Mute = src.Mute; d.pol = src.pol; d.FirBypass = src.FirBypass;
-            d.EQ = TConvert.Clone(src.EQ); d.EQbypass = src.EQbypass; d.GEQ = TConvert.Clone(src.GEQ); d.GEQbypass = src.GEQbypass;
-            d.delay = TConvert.Clone(src.delay); d.xover = TConvert.Clone(src.xover);
-            d.peak_limit = TConvert.Clone(src.peak_limit); d.rms_limit = TConvert.Clone(src.rms_limit);
-            SendChannel(hdr);
-        }
-
         /// <summary>
         /// Every setting of one channel.
         /// </summary>
         private static void SendChannel(tag_module_header hdr)
         {
-            if (IsInput(hdr))
-            {
-                SendRecord(hdr, RAW_CMD.INPUT_GAIN, "InputData", hdr.chindex, "gain", "Mute", "pol", "EQ", "EQbypass", "GEQ", "GEQbypass", "delay");
-            }
-            else
-            {
-                SendRecord(hdr, RAW_CMD.OUTPUT_GAIN, "OutputData", hdr.chindex, "Gain", "Mute", "pol", "FirBypass", "EQ", "EQbypass",
-                    "GEQ", "GEQbypass", "delay", "xover", "peak_limit", "rms_limit");
-            }
+            bool input = IsInput(hdr);
+            SendRecord(hdr, input ? RAW_CMD.INPUT_GAIN : RAW_CMD.OUTPUT_GAIN, input ? "InputData" : "OutputData", hdr.chindex, SettingFields(hdr));
         }
 
         #endregion
