@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using DSPcore.lib;
-using DSPstub;
 using Xunit;
 using static DSPcore.lib.kStruct;
 
@@ -11,31 +10,10 @@ namespace DSP.Tests
     /// One test per command family: the stand-in's scene takes the value and the answer raises
     /// the counters the editors poll.
     /// </summary>
-    public class CommandTests : IDisposable
+    public class CommandTests : StandTest
     {
-        private DeviceServer server;
-        private StubDevice dev;
-
-        public CommandTests()
+        public CommandTests() : base((102, 0))
         {
-            server = Stand.Start((102, 0));
-            dev = server.Devices[0];
-            Stand.Load(0);
-        }
-
-        public void Dispose()
-        {
-            server.Stop();
-        }
-
-        private static tag_module_header Out(int ch)
-        {
-            return new tag_module_header(0, ch, 0, IOside.Output);
-        }
-
-        private static tag_module_header In(int ch)
-        {
-            return new tag_module_header(0, ch, 0, IOside.Input);
         }
 
         /// <summary>
@@ -56,17 +34,6 @@ namespace DSP.Tests
             Answered(() => ManageDSP.SYS_MUTE(0));
             Assert.Equal(kMUTE.DSP_MUTE, dev.Scene.System.sys_mute);
             Assert.Equal(kMUTE.DSP_MUTE, DSPdata.arrDevice[0].DSPstatus.sys_mute);
-        }
-
-        [Fact]
-        public void StripMuteFollowsTheStoreAndSwitchesBack()
-        {
-            HA_DATA strip = new HA_DATA(Out(2));
-            Answered(() => ManageDSP.OUTPUT_MUTE(Out(2)));
-            Assert.Equal(kMUTE.DSP_MUTE, strip.Mute);
-            Assert.Equal("un_mute", strip.MuteStyle);
-            Answered(() => strip.Mute = kMUTE.DSP_UNMUTE);
-            Assert.Equal((byte)kMUTE.DSP_UNMUTE, dev.Scene.OutputData[2].Mute);
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using System;
 using DSPcore.lib;
-using DSPstub;
 using Xunit;
 using static DSPcore.lib.kStruct;
 
@@ -9,18 +8,10 @@ namespace DSP.Tests
     /// <summary>
     /// The core against the device stand-in on loopback.
     /// </summary>
-    public class DeviceLinkTests : IDisposable
+    public class DeviceLinkTests : StandTest
     {
-        private DeviceServer server;
-
-        public DeviceLinkTests()
+        public DeviceLinkTests() : base((101, 0), (102, 0))
         {
-            server = Stand.Start((101, 0), (102, 0));
-        }
-
-        public void Dispose()
-        {
-            server.Stop();
         }
 
         [Fact]
@@ -44,27 +35,27 @@ namespace DSP.Tests
         [Fact]
         public void GainSendChangesTheDeviceAndRaisesTheResponse()
         {
-            Stand.Load(0);
             int res = DSPdata.DeviceAr[0].Response.RESupdate;
             tag_module_header hdr = new tag_module_header(0, 2, 0, IOside.Output);
             DSPdata.arrDevice[0].OutputData[2].Gain = -1200;
             ManageDSP.GAIN_SEND(hdr);
             Stand.Wait(() => DSPdata.DeviceAr[0].Response.RESupdate != res);
-            Assert.Equal(-1200, server.Devices[0].Scene.OutputData[2].Gain);
+            Assert.Equal(-1200, dev.Scene.OutputData[2].Gain);
             Assert.Equal(MODULE_TYPE.GAIN, ModuleTypeConverter(DSPdata.DeviceAr[0].REScmd));
             Assert.Equal(2, DSPdata.DeviceAr[0].Response.RESch);
         }
 
         [Fact]
-        public void MuteTogglesTheChannelAndItsLinkedChannels()
+        public void StripMuteTogglesTheChannelAndItsLinkedChannels()
         {
-            Stand.Load(0);
             DSPdata.arrDevice[0].OutputData[0].Link = 1;
             DSPdata.arrDevice[0].OutputData[1].Link = 1;
-            ManageDSP.OUTPUT_MUTE(new tag_module_header(0, 0, 0, IOside.Output));
-            Stand.Wait(() => server.Devices[0].Scene.OutputData[1].Mute == (byte)kMUTE.DSP_MUTE);
-            Assert.Equal((byte)kMUTE.DSP_MUTE, server.Devices[0].Scene.OutputData[0].Mute);
-            Assert.Equal((byte)kMUTE.DSP_UNMUTE, server.Devices[0].Scene.OutputData[2].Mute);
+            HA_DATA strip = new HA_DATA(Out(0));
+            strip.Mute = kMUTE.DSP_MUTE;
+            Stand.Wait(() => dev.Scene.OutputData[1].Mute == (byte)kMUTE.DSP_MUTE);
+            Assert.Equal((byte)kMUTE.DSP_MUTE, dev.Scene.OutputData[0].Mute);
+            Assert.Equal((byte)kMUTE.DSP_UNMUTE, dev.Scene.OutputData[2].Mute);
+            Assert.Equal("un_mute", strip.MuteStyle);
         }
 
         [Fact]
@@ -96,23 +87,22 @@ namespace DSP.Tests
         public void IdentifyAndGpoReachTheDevice()
         {
             ConnDSP.DeviceIdentity = 0;
-            Stand.Wait(() => server.Devices[0].Scene.System.Identify == 1);
+            Stand.Wait(() => dev.Scene.System.Identify == 1);
             ConnDSP.DeviceIdentity = 255;
-            Stand.Wait(() => server.Devices[0].Scene.System.Identify == 0);
+            Stand.Wait(() => dev.Scene.System.Identify == 0);
 
             DSPdata.arrDevice[0].GPO[1] = 255;
             ManageDSP.SYS_SEND_GPO(0);
-            Stand.Wait(() => server.Devices[0].Scene.GPO[1] == 255);
+            Stand.Wait(() => dev.Scene.GPO[1] == 255);
         }
 
         [Fact]
         public void PresetRecallReloadsTheScene()
         {
-            Stand.Load(0);
             ManageDSP.PRESET_SAVE(0, 3, "Show");
             DSPdata.arrDevice[0].OutputData[0].Gain = -300;
             ManageDSP.GAIN_SEND(new tag_module_header(0, 0, 0, IOside.Output));
-            Stand.Wait(() => server.Devices[0].Scene.OutputData[0].Gain == -300);
+            Stand.Wait(() => dev.Scene.OutputData[0].Gain == -300);
 
             byte scene = DSPdata.arrDevice[0].SceneLoaded;
             ManageDSP.PRESET_RECALL(0, 3);

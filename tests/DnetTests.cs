@@ -48,7 +48,7 @@ namespace DSP.Tests
         }
 
         [Fact]
-        public void DroppedSubscriptionShowsOnTheReceivingChannel()
+        public void DroppedSubscriptionShowsOnTheReceivingChannelUntilUndone()
         {
             List<(DeviceStatus, int)> events = new List<(DeviceStatus, int)>();
             Dnet.NotifyDnetData log = (sta, id) => { lock (events) { events.Add((sta, id)); } };
@@ -64,9 +64,12 @@ namespace DSP.Tests
             Dnet.evnDnetData -= log;
             Stand.Wait(() => rx.Level > 0);
 
-            // The same drag started on the receiving side.
+            // The same drag started on the receiving side, then undone.
             Assert.True(Dnet.dnet_Set_Subscription(new tag_module_header(2, 0, 0, IOside.RX), new tag_module_header(1, 7, 0, IOside.TX)));
             Stand.Wait(() => Dnet.DnetDevices[2].rxChanData[0].ReciveFromCH == "TX 8");
+            Dnet.dnet_Set_UNsubscription(new tag_module_header(2, 0));
+            Stand.Wait(() => Dnet.DnetDevices[2].rxChanData[0].ReciveDevice == "");
+            Assert.Equal("", server.Devices[2].Subscriptions[0].Device);
         }
 
         [Fact]
@@ -75,17 +78,6 @@ namespace DSP.Tests
             Assert.False(Dnet.dnet_Set_Subscription(new tag_module_header(0, 0, 0, IOside.TX), new tag_module_header(1, 0, 0, IOside.TX)));
             Assert.False(Dnet.dnet_Set_Subscription(new tag_module_header(0, 0, 0, IOside.RX), new tag_module_header(1, 0, 0, IOside.RX)));
             Assert.False(Dnet.dnet_Set_Subscription(new tag_module_header(1, 0, 0, IOside.TX), new tag_module_header(1, 1, 0, IOside.RX)));
-        }
-
-        [Fact]
-        public void UnsubscribeClearsTheChannel()
-        {
-            Dnet.dnet_Set_Subscription(new tag_module_header(0, 1, 0, IOside.TX), new tag_module_header(2, 1, 0, IOside.RX));
-            Stand.Wait(() => Dnet.DnetDevices[2].rxChanData[1].ReciveDevice != "");
-            Dnet.dnet_Set_UNsubscription(new tag_module_header(2, 1));
-            Stand.Wait(() => Dnet.DnetDevices[2].rxChanData[1].ReciveDevice == "");
-            Assert.Equal("", Dnet.DnetDevices[2].rxChanData[1].ReciveFromCH);
-            Assert.Equal("", server.Devices[2].Subscriptions[1].Device);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Threading;
 using DSPcore.lib;
 using DSPstub;
 using Xunit;
+using static DSPcore.lib.kStruct;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -49,6 +50,37 @@ namespace DSP.Tests
             byte scene = DSPdata.arrDevice[id].SceneLoaded;
             ConnDSP.LoadScene(id);
             Wait(() => DSPdata.arrDevice[id].SceneLoaded != scene);
+        }
+    }
+
+    /// <summary>
+    /// A test against the device stand-in playing models, with device 0's scene loaded.
+    /// </summary>
+    public abstract class StandTest : IDisposable
+    {
+        protected DeviceServer server;
+        protected StubDevice dev;
+
+        protected StandTest(params (ushort, byte)[] models)
+        {
+            server = Stand.Start(models);
+            dev = server.Devices[0];
+            Stand.Load(0);
+        }
+
+        public void Dispose()
+        {
+            server.Stop();
+        }
+
+        protected static tag_module_header In(int ch)
+        {
+            return new tag_module_header(0, ch, 0, IOside.Input);
+        }
+
+        protected static tag_module_header Out(int ch)
+        {
+            return new tag_module_header(0, ch, 0, IOside.Output);
         }
     }
 }

@@ -1,7 +1,5 @@
-using System;
 using System.IO;
 using DSPcore.lib;
-using DSPstub;
 using Xunit;
 using static DSPcore.lib.kStruct;
 
@@ -10,26 +8,10 @@ namespace DSP.Tests
     /// <summary>
     /// The editors' tool commands as the main window runs them, against the stand-in.
     /// </summary>
-    public class ToolTests : IDisposable
+    public class ToolTests : StandTest
     {
-        private DeviceServer server;
-        private StubDevice dev;
-
-        public ToolTests()
+        public ToolTests() : base((101, 0))
         {
-            server = Stand.Start((101, 0));
-            dev = server.Devices[0];
-            Stand.Load(0);
-        }
-
-        public void Dispose()
-        {
-            server.Stop();
-        }
-
-        private static tag_module_header Out(int ch)
-        {
-            return new tag_module_header(0, ch, 0, IOside.Output);
         }
 
         [Fact]
