@@ -222,7 +222,6 @@ namespace DSPcore.lib
         public class tag_System
         {
             public kMUTE sys_mute;
-            public byte GroupID;
             public byte Identify;
             public kSTATE PanelEQenable;
         }

@@ -305,8 +305,8 @@ namespace DSPcore.lib
             dev.GPO = sc.GPO;
             dev.devName = sc.Identity.Name;
             dev.DSPstatus.sys_mute = sc.System.sys_mute;
-            dev.Parameter.GroupID = sc.System.GroupID;
-            DSPdata.DeviceAr[id].GroupCheck = sc.System.GroupID;
+            dev.Parameter.GroupID = (byte)sc.Identity.GroupID;
+            DSPdata.DeviceAr[id].GroupCheck = sc.Identity.GroupID;
             DSPdata.DeviceAr[id].PanelEQenable = sc.System.PanelEQenable;
             det.Output_Dynamic_RMS = sc.Output_Dynamic_RMS;
             det.Output_Dynamic_Peak = sc.Output_Dynamic_Peak;

@@ -241,7 +241,6 @@ namespace DSPstub
                     Firmware(d, p, from);
                     return;
                 case RAW_CMD.GROUP_SET:
-                    sc.System.GroupID = p.Code;
                     sc.Identity.GroupID = p.Code;
                     break;
                 case RAW_CMD.SYS_MUTE:

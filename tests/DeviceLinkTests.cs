@@ -70,7 +70,7 @@ namespace DSP.Tests
             ManageDSP.OUTPUT_XOVER(new tag_module_header(0, 3, g, IOside.Output), EQ_CMD.XOVER_HPF_FREQ);
             Stand.Wait(() => server.Devices[1].Scene.OutputData[3].xover.HPFfreq == 120);
             Assert.Equal(120, server.Devices[0].Scene.OutputData[3].xover.HPFfreq);
-            Assert.Equal(g, server.Devices[1].Scene.System.GroupID);
+            Assert.Equal(g, server.Devices[1].Scene.Identity.GroupID);
             Assert.Equal(20, server.Devices[2].Scene.OutputData[3].xover.HPFfreq);
         }
 
