@@ -14,6 +14,8 @@ namespace DSPcore.lib
     /// </summary>
     public static class ConnPC
     {
+        #region State
+
         public class tag_PCdata
         {
             public string Name = "";
@@ -30,6 +32,10 @@ namespace DSPcore.lib
         private static UdpClient udp;
         private static Timer timer;
         private static readonly object lockList = new object();
+
+        #endregion
+
+        #region Announcements
 
         /// <summary>
         /// Whether this PC's configuration holds the setting.
@@ -131,5 +137,6 @@ namespace DSPcore.lib
                 pc.pcMode = startTicks < MyPCdata.StartTicks ? PC_MODE.MASTER : PC_MODE.SLAVE;
             }
         }
+        #endregion
     }
 }
