@@ -277,11 +277,11 @@ namespace DSPcore.lib
                 dev.devName = ident.Name;
                 dev.devIPstring = from.Address.ToString();
                 dev.devPort = from.Port;
-                dev.Parameter.GroupID = (byte)ident.GroupID;
-                dev.devGroupName = ident.GroupID > 0 ? ManageGroup.arrGroupDevice[ident.GroupID].Name : "";
+                dev.Parameter.GroupID = (byte)ManageGroup.GroupOfMAC(ident.MAC);
+                dev.devGroupName = dev.Parameter.GroupID > 0 ? ManageGroup.arrGroupDevice[dev.Parameter.GroupID].Name : "";
                 dev.dev_Mode = ident.Mode;
                 DSPdata.DeviceAr[id].strFirmwareVersion = ident.Firmware;
-                DSPdata.DeviceAr[id].GroupCheck = ident.GroupID;
+                DSPdata.DeviceAr[id].GroupCheck = ManageGroup.ReportedGroup(id, ident.GroupID);
                 DSPdata.DeviceAr[id].LastAnswer = DateTime.Now;
                 if (added)
                 {
@@ -305,8 +305,7 @@ namespace DSPcore.lib
             dev.GPO = sc.GPO;
             dev.devName = sc.Identity.Name;
             dev.DSPstatus.sys_mute = sc.System.sys_mute;
-            dev.Parameter.GroupID = (byte)sc.Identity.GroupID;
-            DSPdata.DeviceAr[id].GroupCheck = sc.Identity.GroupID;
+            DSPdata.DeviceAr[id].GroupCheck = ManageGroup.ReportedGroup(id, sc.Identity.GroupID);
             DSPdata.DeviceAr[id].PanelEQenable = sc.System.PanelEQenable;
             det.Output_Dynamic_RMS = sc.Output_Dynamic_RMS;
             det.Output_Dynamic_Peak = sc.Output_Dynamic_Peak;

@@ -853,7 +853,7 @@ namespace DSPcore.lib
         private static void SendChannel(tag_module_header hdr)
         {
             bool input = IsInput(hdr);
-            SendRecord(hdr, input ? RAW_CMD.INPUT_GAIN : RAW_CMD.OUTPUT_GAIN, input ? "InputData" : "OutputData", hdr.chindex, SettingFields(hdr));
+            SendRecord(hdr, input ? RAW_CMD.INPUT_CHANNEL : RAW_CMD.OUTPUT_CHANNEL, input ? "InputData" : "OutputData", hdr.chindex, SettingFields(hdr));
         }
 
         #endregion

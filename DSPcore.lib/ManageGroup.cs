@@ -162,6 +162,34 @@ namespace DSPcore.lib
             groupCount = 1;
         }
 
+        /// <summary>
+        /// The group that has a MAC among its members, 0 none.
+        /// </summary>
+        public static int GroupOfMAC(string mac)
+        {
+            for (int g = 1; g < MaxGroup; g++)
+            {
+                if (MemberIndex(g, mac) >= 0)
+                {
+                    return g;
+                }
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// The group a device reports being in, when this program has that group; else the
+        /// device's group here. A difference offers the device to join it.
+        /// </summary>
+        public static int ReportedGroup(int dev, int reported)
+        {
+            if (reported < MaxGroup && arrGroupDevice[reported].Status == GROUP_STATUS.ENABLE)
+            {
+                return reported;
+            }
+            return DSPdata.arrDevice[dev].Parameter.GroupID;
+        }
+
         private static int MemberIndex(int group, string mac)
         {
             for (int i = 0; i < arrGroupDevice[group].MemberCount; i++)
@@ -299,7 +327,8 @@ namespace DSPcore.lib
             UpdateCount();
             for (int i = 0; i < DSPdata.DeviceCount; i++)
             {
-                int g = DSPdata.arrDevice[i].Parameter.GroupID;
+                int g = GroupOfMAC(DSPdata.arrDevice[i].devMACstring);
+                DSPdata.arrDevice[i].Parameter.GroupID = (byte)g;
                 DSPdata.arrDevice[i].devGroupName = g > 0 ? arrGroupDevice[g].Name : "";
             }
         }

@@ -120,15 +120,15 @@ namespace DSPcore.lib
                 {
                     case 1:
                         ModelName = "DSTACK 2 CH STEREO"; ModelNameTH = "DSTACK 2 ช่อง สเตอริโอ";
-                        InputPort = 2; OutputPort = 2; StereoPort = 2; OutputAMP = 2;
+                        InputPort = 2; OutputPort = 2; StereoPort = 1; OutputAMP = 2;
                         break;
                     case 2:
                         ModelName = "DSTACK 4 CH + AUX"; ModelNameTH = "DSTACK 4 ช่อง + AUX";
-                        InputPort = 2; OutputPort = 4; StereoPort = 0; OutputAMP = 2;
+                        InputPort = 2; OutputPort = 4; StereoPort = 2; OutputAMP = 2;
                         break;
                     default:
                         ModelName = "DSTACK 4 CH"; ModelNameTH = "DSTACK 4 ช่อง";
-                        InputPort = 2; OutputPort = 4; StereoPort = 0; OutputAMP = 4;
+                        InputPort = 2; OutputPort = 4; StereoPort = 2; OutputAMP = 4;
                         break;
                 }
             }

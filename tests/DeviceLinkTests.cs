@@ -75,6 +75,21 @@ namespace DSP.Tests
         }
 
         [Fact]
+        public void DeviceInAGroupOfThisProgramIsOfferedToJoinIt()
+        {
+            int g = ManageGroup.AddNewGroup("Hall", "", "", 101);
+            server.Devices[0].Scene.Identity.GroupID = g;
+            server.Devices[1].Scene.Identity.GroupID = 9;
+            ConnDSP.Search();
+            Stand.Wait(() => DSPdata.DeviceAr[0].GroupCheck == g);
+            Assert.Equal(0, DSPdata.arrDevice[0].Parameter.GroupID);
+            Assert.Equal(0, DSPdata.DeviceAr[1].GroupCheck);
+
+            ManageGroup.editDeviceGroupSelect(DSPdata.arrDevice[0].devMACstring, g, Transfer_TYPE.SYSTEM_BUFFER);
+            Assert.Equal(g, DSPdata.arrDevice[0].Parameter.GroupID);
+        }
+
+        [Fact]
         public void StoppedDeviceGoesOffline()
         {
             ConnDSP.OfflineTime = TimeSpan.FromMilliseconds(500);
