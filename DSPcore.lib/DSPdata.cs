@@ -175,7 +175,7 @@ namespace DSPcore.lib
             dev.DeviceDetail.SubModel = subModel;
             int inNum = GetInputPort(new tag_module_header(id));
             int outNum = GetOutputPort(new tag_module_header(id));
-            dev.InputData = NewArray<tag_InputData>(inNum);
+            dev.InputData = NewArray<tag_InputData>(InputRecords(inNum));
             dev.OutputData = NewArray<tag_OutputData>(outNum);
             dev.AFS = NewArray<tag_afs>(Math.Max(inNum, outNum));
             dev.GPI = new byte[model.GPI];
@@ -185,6 +185,7 @@ namespace DSPcore.lib
             dev.DSPstatus.clip = new byte[outNum];
             dev.DSPstatus.protec = new byte[outNum];
             dev.DSPstatus.temp = new byte[outNum];
+            dev.EXTmodule.protecModule = model.protecModule;
             dev.EXTmodule.protecChannel = outNum;
             dev.DSPlevel = NewLevel(model, inNum, outNum);
             tag_Detail det = arrDetail[id];
@@ -197,6 +198,16 @@ namespace DSPcore.lib
             det.PortOutputAnalog = NewArray<tag_port>(model.output_port_analog);
             det.PortOutputDigital = NewArray<tag_port>(model.output_port_digital);
             arrFIRdata[id].OutputFIRdata = NewArray<tag_fir>(outNum);
+        }
+
+        /// <summary>
+        /// Input records a device or group keeps: one per input strip, and input 0 always, whose
+        /// input_select holds an amplifier's mode (1 normal, 2 parallel, 3 bridge) also on models
+        /// without input strips.
+        /// </summary>
+        public static int InputRecords(int inNum)
+        {
+            return Math.Max(inNum, 1);
         }
 
         public static tag_level NewLevel(Device_Model model, int inNum, int outNum)

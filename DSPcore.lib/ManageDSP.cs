@@ -588,13 +588,13 @@ namespace DSPcore.lib
 
         /// <summary>
         /// Amplifier input mode of the device or of every group member; the device keeps it as
-        /// input 1's selector.
+        /// input 1's selector, which every model has (DSPdata.InputRecords).
         /// </summary>
         public static void AMP_MODE(tag_module_header hdr, InputMode mode)
         {
             foreach (int id in Targets(hdr))
             {
-                if (hdr.GroupID > 0 && DSPdata.arrDevice[id].InputData.Length > 0)
+                if (hdr.GroupID > 0)
                 {
                     DSPdata.arrDevice[id].InputData[0].input_select = (byte)mode;
                 }

@@ -61,7 +61,7 @@ namespace DSPcore.lib
                     return;
                 }
                 ModelData = ModelByID(modelID);
-                InputData = DSPdata.NewArray<tag_InputData>(ModelData.Input_port);
+                InputData = DSPdata.NewArray<tag_InputData>(DSPdata.InputRecords(ModelData.Input_port));
                 OutputData = DSPdata.NewArray<tag_OutputData>(ModelData.Output_port);
                 AFS = DSPdata.NewArray<tag_afs>(Math.Max(ModelData.Input_port, ModelData.Output_port));
                 Output_Dynamic_RMS = DSPdata.NewArray<tag_dynamic>(ModelData.Output_port);

@@ -39,6 +39,7 @@ namespace DSPcore.lib
             public int StereoLinkOutput;
             public int Matrix;
             public int SelInputSource;
+            public int protecModule;
             public LimiterFormat Output_limit_peak;
             public LimiterFormat Output_limit_rms;
             public int input_port_analog;
@@ -62,18 +63,21 @@ namespace DSPcore.lib
             new Device_Model() { ID = 101, ModelName = "DSP48", ProductName = "DSP 4x8", DeviceTYPE = Device_TYPE.PicoRACK,
                 Input_port = 4, Output_port = 8, Input_EQ = 8, Output_EQ = 8, Input_Delay = 1, Output_Delay = 1,
                 Input_VU = 4, Output_VU = 8, Output_VU_afl = 8, GPI = 2, GPO = 2, group_device = 1, SubModelEnable = 1,
-                StereoLinkInput = 1, StereoLinkOutput = 1, Matrix = 1, Output_limit_peak = LimiterFormat.PeakLimit,
+                StereoLinkInput = 1, StereoLinkOutput = 1, Matrix = 1, SelInputSource = 1, Output_limit_peak = LimiterFormat.PeakLimit,
                 Output_limit_rms = LimiterFormat.NO_LIM, input_port_analog = 4, input_port_digital = 2, output_port_analog = 8, output_port_digital = 2 },
             new Device_Model() { ID = 102, ModelName = "DSP24D", ProductName = "DSP-D 2x4 FIR", DeviceTYPE = Device_TYPE.PICO_RACK_D,
                 Input_port = 2, Output_port = 4, Input_EQ = 8, Output_EQ = 8, Output_GEQ = 0, Input_Delay = 1, Output_Delay = 1, Output_FIR = 512,
-                Input_VU = 2, Output_VU = 4, Output_VU_afl = 4, group_device = 1, StereoLinkInput = 1, StereoLinkOutput = 1, Matrix = 1,
+                Input_VU = 2, Output_VU = 4, Output_VU_afl = 4, group_device = 1, StereoLinkInput = 1, StereoLinkOutput = 1,
                 Output_limit_peak = LimiterFormat.PEAK_RMS, Output_limit_rms = LimiterFormat.PEAK_RMS, input_port_analog = 2, output_port_analog = 4 },
             new Device_Model() { ID = 112, ModelName = "AMP2", ProductName = "AMP 2", DeviceTYPE = Device_TYPE.SIGNAL_CONDITIONER,
                 Input_port = 0, Output_port = 2, Output_EQ = 8, Output_Delay = 1, Output_VU = 2, Output_VU_afl = 2, group_device = 1,
-                SelInputSource = 1, Output_limit_peak = LimiterFormat.DynamicLimit, Output_limit_rms = LimiterFormat.NO_LIM },
+                SelInputSource = 1, protecModule = 1, Output_limit_peak = LimiterFormat.DynamicLimit, Output_limit_rms = LimiterFormat.NO_LIM },
+            new Device_Model() { ID = 113, ModelName = "AMP22G", ProductName = "AMP 2x2 GEQ", DeviceTYPE = Device_TYPE.SIGNAL_CONDITIONER,
+                Input_port = 2, Output_port = 2, Input_GEQ = 31, Output_GEQ = 31, Input_Delay = 1, Output_Delay = 1, Input_VU = 2, Output_VU = 2,
+                Output_VU_afl = 2, group_device = 1, protecModule = 1, Output_limit_peak = LimiterFormat.PeakLimit, Output_limit_rms = LimiterFormat.NO_LIM },
             new Device_Model() { ID = 120, ModelName = "DSTACK", ProductName = "DSTACK", DeviceTYPE = Device_TYPE.DSTACK,
                 Input_port = 2, Output_port = 4, Output_EQ = 2, Input_VU_afl = 2, Output_VU = 4, Output_VU_afl = 4, group_device = 0,
-                Panel_EQ = 1, StereoLinkOutput = 1, Output_limit_peak = LimiterFormat.PeakLimit, Output_limit_rms = LimiterFormat.NO_LIM },
+                Panel_EQ = 1, StereoLinkOutput = 1, protecModule = 1, Output_limit_peak = LimiterFormat.PeakLimit, Output_limit_rms = LimiterFormat.NO_LIM },
             new Device_Model() { ID = 130, ModelName = "MIXER", ProductName = "Interface 4x4", DeviceTYPE = Device_TYPE.MIXER,
                 Input_port = 4, Output_port = 4, Input_VU = 4, Output_VU = 4, Output_VU_afl = 4, Output_limit_peak = LimiterFormat.NO_LIM,
                 Output_limit_rms = LimiterFormat.NO_LIM }

@@ -20,11 +20,12 @@ namespace DSPstub
         public float[][] FIR;
         public tag_Scene[] Presets;
         public int FirmwareBlocks;
+        private int inNum;
 
         public StubDevice(int index, ushort modelID, byte subModel)
         {
             Device_Model model = ModelByID(modelID);
-            int inNum = model.Input_port;
+            inNum = model.Input_port;
             int outNum = model.Output_port;
             if (model.DeviceTYPE == Device_TYPE.DSTACK)
             {
@@ -41,9 +42,9 @@ namespace DSPstub
                 Firmware = "1.0." + index,
                 Mode = DEV_MODE.ONLINE
             };
-            Scene.InputData = DSPdata.NewArray<tag_InputData>(inNum);
+            Scene.InputData = DSPdata.NewArray<tag_InputData>(DSPdata.InputRecords(inNum));
             Scene.OutputData = DSPdata.NewArray<tag_OutputData>(outNum);
-            for (int i = 0; i < inNum; i++)
+            for (int i = 0; i < Scene.InputData.Length; i++)
             {
                 Scene.InputData[i].name = ("IN " + (i + 1)).PadRight(16, '\0').ToCharArray();
                 Scene.InputData[i].input_select = (byte)(i + 1);
@@ -89,7 +90,6 @@ namespace DSPstub
         public tag_Status Status()
         {
             Device_Model model = ModelByID(Scene.Identity.ModelID);
-            int inNum = Scene.InputData.Length;
             int outNum = Scene.OutputData.Length;
             tag_Status st = new tag_Status();
             st.Level = DSPdata.NewLevel(model, inNum, outNum);
@@ -250,10 +250,7 @@ namespace DSPstub
                     sc.GPO = FromJson<byte[]>(p.Data);
                     break;
                 case RAW_CMD.AMP_MODE:
-                    if (sc.InputData.Length > 0)
-                    {
-                        sc.InputData[0].input_select = p.Code;
-                    }
+                    sc.InputData[0].input_select = p.Code;
                     break;
                 case RAW_CMD.DEVICE_NAME:
                     sc.Identity.Name = p.Data;

@@ -125,11 +125,23 @@ namespace DSP.Tests
         }
 
         [Fact]
-        public void AmpModeAndWholeDataReachTheDevice()
+        public void AmplifierWithoutInputStripsKeepsItsModeInInputZero()
         {
-            Answered(() => ManageDSP.AMP_MODE(new tag_module_header(0), InputMode.Bridge));
-            Assert.Equal((byte)InputMode.Bridge, dev.Scene.InputData[0].input_select);
+            server.Stop();
+            server = Stand.Start((112, 0));
+            tag_module_header amp = new tag_module_header(0);
+            ManageDSP.InputStore(amp)[0].input_select = (byte)InputMode.Parallel;
+            Answered(() => ManageDSP.AMP_MODE(amp, InputMode.Parallel));
+            Assert.Equal((byte)InputMode.Parallel, server.Devices[0].Scene.InputData[0].input_select);
+            ManageDSP.InputStore(amp)[0].input_select = (byte)InputMode.Bridge;
+            Answered(() => ManageDSP.AMP_MODE(amp, InputMode.Bridge));
+            Stand.Load(0);
+            Assert.Equal((byte)InputMode.Bridge, DSPdata.arrDevice[0].InputData[0].input_select);
+        }
 
+        [Fact]
+        public void WholeDataReachesTheDevice()
+        {
             DSPdata.arrDevice[0].OutputData[3].peak_limit.threshold = -6;
             DSPdata.arrDevice[0].InputData[1].gain = 300;
             Answered(() => ManageDSP.SendCurrentDataToDevice(new tag_module_header(0)));

@@ -1081,7 +1081,7 @@ namespace DSP.Controls.WindowsUI
             if (!StartingUP)
                 kStruct.ProcBar.INCtab();
 
-            if (DeviceModel.DeviceTYPE == Device_TYPE.PicoRACK)
+            if (InputNum > 0)
             {
                     for (int i = 0; i < InputNum; i++)
                     {
@@ -1099,7 +1099,7 @@ namespace DSP.Controls.WindowsUI
                     }
                 
             }
-            else
+            if (DeviceModel.DeviceTYPE != Device_TYPE.PicoRACK)
             {
                 UpdateHeader();
             }
@@ -1319,6 +1319,7 @@ namespace DSP.Controls.WindowsUI
                 frmlink.evnDirection += new frmLink.ValueDirection(LinkParam);
                 frmlink.setCHname(ch1name, ch2name);
                 frmlink.ShowDialog();
+                UpdateHeader();
             }
             else
             {
