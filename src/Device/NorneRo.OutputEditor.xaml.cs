@@ -145,7 +145,7 @@ public partial class NorneRoOutputEditor : UserControl, INotifyPropertyChanged
         moddata = hdr;
         isStereo = stereo;
         // In stereo mode each channel takes two indices, so chNum 1 gives chindex 2; chNumber
-        // always stays the channel's own number.
+        // always stays the panel's own number.
         if (isStereo)
         {
             moddata.chindex = (byte)(chNum * 2);
@@ -208,7 +208,7 @@ public partial class NorneRoOutputEditor : UserControl, INotifyPropertyChanged
     {
         // Channels below OutputAMP are amplifier outputs with limiter TYPE3; the rest are AUX with
         // TYPE1.
-        if (chNumber < subModel.OutputAMP)
+        if (moddata.chindex < subModel.OutputAMP)
         {
             ChannelType = IOside.AMP;
             ChannelDescription = bAmpTypeIN;

@@ -48,8 +48,9 @@ namespace DSP.Controls.WindowsUI
         private void FIRgen_evnDataChange(double[] genData)
         {
             int m = genData.Length;
-            // Input is capped at 512; a shorter input leaves older values past its end.
+            // Input is capped at 512; a shorter input leaves zeros past its end.
             if (m > 512) m = 512;
+            System.Array.Clear(ResutData);
             for (int i = 0; i < m; i++)
             {
                 ResutData[i] = genData[i];
@@ -62,6 +63,7 @@ namespace DSP.Controls.WindowsUI
         {
             int m = Coef.Length;
             if (m > 512) m = 512;
+            ResutData.CopyTo(resData, 0);
             for (int i = 0; i < m; i++)
             {
                 // Example: ResutData[0] = 0.2 and Coef[0] = 0.1 give resData[0] of about 0.3.

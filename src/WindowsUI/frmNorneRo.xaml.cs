@@ -463,6 +463,7 @@ namespace DSP.Controls.WindowsUI
             // Zeroing CurrentScene makes the timer's scene checks treat the loaded scene as new
             // once the panels are rebuilt.
             CurrentScene = 0;
+            SEQ = StartSEQ.CREATEOUTPUT_wait;
             CreateOutputCtr();
         }
 
