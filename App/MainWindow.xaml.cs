@@ -97,11 +97,23 @@ namespace DSP.App
                 }
             }
             ctrDnet.UpdateVU();
+            UpdateProgress();
             if (full)
             {
                 ctrDnet.UpdateBlockData();
                 UpdatePCList();
             }
+        }
+
+        /// <summary>
+        /// The job that runs (kStruct.ProcBar): its header, content and value, hidden once it
+        /// finishes.
+        /// </summary>
+        private void UpdateProgress()
+        {
+            pnlProgress.Visibility = ProcBar.Value > 0 || ProcBar.Header != "" ? Visibility.Visible : Visibility.Collapsed;
+            txtProgress.Text = ProcBar.Header + "  " + ProcBar.Content;
+            prgProgress.Value = ProcBar.Value;
         }
 
         /// <summary>

@@ -242,6 +242,11 @@ namespace DSPcore.lib
                     break;
                 case RAW_CMD.FIRMWARE_STATE:
                     DSPdata.arrDevice[id].dev_Mode = (DEV_MODE)p.Code;
+                    if (DSPdata.arrDevice[id].dev_Mode == DEV_MODE.ONLINE)
+                    {
+                        // Back from an update: the scene brings the new firmware version.
+                        LoadScene(id);
+                    }
                     break;
                 case RAW_CMD.ACK:
                     Answered(id, (RAW_CMD)p.Code, p.Ch);
@@ -251,7 +256,8 @@ namespace DSPcore.lib
 
         /// <summary>
         /// A device's answer to a search: a new MAC takes the next table entry, a known one is
-        /// refreshed and set ONLINE again.
+        /// refreshed and set ONLINE again. A new device, or one that is now another model, is
+        /// asked for its scene.
         /// </summary>
         private static void AddDevice(tag_Identity ident, IPEndPoint from)
         {
@@ -259,6 +265,7 @@ namespace DSPcore.lib
             {
                 int id = DSPdata.SearchIDFromMAC(ident.MAC);
                 bool added = id < 0;
+                bool newModel = added || DSPdata.arrDevice[id].ModelData.ID != ident.ModelID || DSPdata.arrDevice[id].DeviceDetail.SubModel != ident.SubModel;
                 if (added)
                 {
                     if (DSPdata.DeviceCount >= DSPdata.MaxDevice)
@@ -267,9 +274,8 @@ namespace DSPcore.lib
                     }
                     id = DSPdata.DeviceCount;
                     DSPdata.arrDevice[id].devMACstring = ident.MAC;
-                    DSPdata.SetModel(id, ModelByID(ident.ModelID), ident.SubModel);
                 }
-                else if (DSPdata.arrDevice[id].ModelData.ID != ident.ModelID || DSPdata.arrDevice[id].DeviceDetail.SubModel != ident.SubModel)
+                if (newModel)
                 {
                     DSPdata.SetModel(id, ModelByID(ident.ModelID), ident.SubModel);
                 }
@@ -289,6 +295,11 @@ namespace DSPcore.lib
                     // thread, so a new entry must be complete before it is counted.
                     DSPdata.DeviceCount++;
                 }
+                if (newModel)
+                {
+                    // Its channel data are the model's defaults until its scene is in.
+                    LoadScene(id);
+                }
             }
         }
 
@@ -304,6 +315,7 @@ namespace DSPcore.lib
             dev.AFS = sc.AFS;
             dev.GPO = sc.GPO;
             dev.devName = sc.Identity.Name;
+            DSPdata.DeviceAr[id].strFirmwareVersion = sc.Identity.Firmware;
             dev.DSPstatus.sys_mute = sc.System.sys_mute;
             DSPdata.DeviceAr[id].GroupCheck = ManageGroup.ReportedGroup(id, sc.Identity.GroupID);
             DSPdata.DeviceAr[id].PanelEQenable = sc.System.PanelEQenable;

@@ -606,7 +606,7 @@ namespace DSPcore.lib
         {
             if (hdr.GroupID > 0)
             {
-                ManageGroup.arrGroupDevice[hdr.GroupID].Name = name;
+                ManageGroup.arrGroupDevice[hdr.GroupID].SetGroupName(name);
                 return;
             }
             DSPdata.arrDevice[hdr.DeviceID].devName = name;

@@ -41,9 +41,19 @@ namespace DSPcore.lib
             public tag_dynamic[] Output_Dynamic_Peak;
             public DSPdata.tag_Parameter Parameter;
 
+            /// <summary>
+            /// The members' rows show the new name too.
+            /// </summary>
             public void SetGroupName(string name)
             {
                 Name = name;
+                for (int i = 0; i < DSPdata.DeviceCount; i++)
+                {
+                    if (DSPdata.arrDevice[i].Parameter.GroupID == ID)
+                    {
+                        DSPdata.arrDevice[i].devGroupName = name;
+                    }
+                }
             }
 
             public void SetGroupDetail(string detail)
@@ -93,6 +103,7 @@ namespace DSPcore.lib
                     {
                         arrGroupDevice[ID].MemberData[arrGroupDevice[ID].MemberCount].MACstring = DSPdata.arrDevice[i].devMACstring;
                         arrGroupDevice[ID].MemberCount++;
+                        DSPdata.arrDevice[i].devGroupName = arrGroupDevice[ID].Name;
                     }
                 }
                 MemberCount = arrGroupDevice[ID].MemberCount;
@@ -313,7 +324,8 @@ namespace DSPcore.lib
         }
 
         /// <summary>
-        /// Replaces the group table with a file written by SaveGroupFile.
+        /// Replaces the group table with a file written by SaveGroupFile. Each device's scene is
+        /// read again, so the group it reports is weighed against the loaded groups (GroupCheck).
         /// </summary>
         public static void LoadGroupFile(string path)
         {
@@ -330,6 +342,7 @@ namespace DSPcore.lib
                 int g = GroupOfMAC(DSPdata.arrDevice[i].devMACstring);
                 DSPdata.arrDevice[i].Parameter.GroupID = (byte)g;
                 DSPdata.arrDevice[i].devGroupName = g > 0 ? arrGroupDevice[g].Name : "";
+                ConnDSP.LoadScene(i);
             }
         }
 

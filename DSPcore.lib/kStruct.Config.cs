@@ -34,7 +34,8 @@ namespace DSPcore.lib
 
         /// <summary>
         /// Progress of a long job (window build, scene load) in percent. The UI reads Value,
-        /// Header and Content; INCtab advances by TabValue; Finish ends the job.
+        /// Header and Content; INCtab advances by TabValue; Finish ends the job and clears it for
+        /// the next one.
         /// </summary>
         public class tag_ProcBar
         {
@@ -50,7 +51,9 @@ namespace DSPcore.lib
 
             public void Finish()
             {
-                Value = 100;
+                Value = 0;
+                Header = "";
+                Content = "";
             }
         }
 

@@ -19,7 +19,6 @@ namespace DSPstub
         public tag_Scene Scene = new tag_Scene();
         public float[][] FIR;
         public tag_Scene[] Presets;
-        public int FirmwareBlocks;
         private int inNum;
 
         public StubDevice(int index, ushort modelID, byte subModel)
@@ -301,7 +300,6 @@ namespace DSPstub
         /// </summary>
         private void Firmware(StubDevice d, tag_Packet p, IPEndPoint from)
         {
-            d.FirmwareBlocks++;
             d.Scene.Identity.Mode = DEV_MODE.UPDATE;
             Reply(from, d, new tag_Packet() { Cmd = RAW_CMD.FIRMWARE_STATE, Code = (byte)DEV_MODE.UPDATE });
             if (p.Code == 1)

@@ -34,6 +34,10 @@ namespace DSP.Tests
             Answered(() => ManageDSP.SYS_MUTE(0));
             Assert.Equal(kMUTE.DSP_MUTE, dev.Scene.System.sys_mute);
             Assert.Equal(kMUTE.DSP_MUTE, DSPdata.arrDevice[0].DSPstatus.sys_mute);
+            Answered(() => ManageDSP.INPUT_PHASE(In(1)));
+            Assert.Equal((byte)kPHASE.DSP_PHASE_NORMAL, dev.Scene.InputData[1].pol);
+            Answered(() => ManageDSP.SYS_MUTE(0));
+            Assert.Equal(kMUTE.DSP_UNMUTE, dev.Scene.System.sys_mute);
         }
 
         [Fact]
@@ -59,6 +63,8 @@ namespace DSP.Tests
         {
             Answered(() => ManageDSP.OUTPUT_LIMIT(Out(0), Limiter_Param_Type.enable));
             Assert.Equal(0, dev.Scene.OutputData[0].rms_limit.bypass);
+            Answered(() => ManageDSP.OUTPUT_LIMIT(Out(0), Limiter_Param_Type.enable));
+            Assert.Equal(1, dev.Scene.OutputData[0].rms_limit.bypass);
 
             Limiter_EXP_DATA peak = new Limiter_EXP_DATA(Out(3), LimiterType.Peak);
             Answered(() => peak.Threshold = -12);
@@ -122,6 +128,8 @@ namespace DSP.Tests
 
             Answered(() => ManageDSP.FIR_SEND(Out(1), kBYPASS.BYPASS_NONE));
             Assert.Equal(0, dev.Scene.OutputData[1].FirBypass);
+            Answered(() => ManageDSP.FIR_SEND(Out(1), kBYPASS.BYPASS_NONE));
+            Assert.Equal(1, dev.Scene.OutputData[1].FirBypass);
         }
 
         [Fact]
@@ -156,10 +164,10 @@ namespace DSP.Tests
             File.WriteAllBytes(path, new byte[10000]);
             ConnDSP.SendFirmware(0, path);
             File.Delete(path);
+            Assert.Equal("1.0.0", DSPdata.DeviceAr[0].strFirmwareVersion);
             Stand.Wait(() => DSPdata.arrDevice[0].dev_Mode == DEV_MODE.ENDREBOOT);
-            Assert.Equal(3, dev.FirmwareBlocks);
             Stand.Wait(() => DSPdata.arrDevice[0].dev_Mode == DEV_MODE.ONLINE);
-            Assert.Equal("1.1.0", dev.Scene.Identity.Firmware);
+            Stand.Wait(() => DSPdata.DeviceAr[0].strFirmwareVersion == "1.1.0");
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using DSPcore.lib;
 using Xunit;
 using static DSPcore.lib.kStruct;
@@ -24,9 +25,8 @@ namespace DSP.Tests
         }
 
         [Fact]
-        public void SceneLoadFillsTheTables()
+        public void SearchLoadsTheScenesIntoTheTables()
         {
-            Stand.Load(1);
             Assert.Equal("OUT 3", DSPdata.arrDetail[1].Output_name[2].Name_String);
             Assert.Equal(4, DSPdata.arrDevice[1].OutputData.Length);
             Assert.Equal("01Preset 1", DSPdata.arrDetail[1].Preset_name[0].Name_String);
@@ -87,6 +87,22 @@ namespace DSP.Tests
 
             ManageGroup.editDeviceGroupSelect(DSPdata.arrDevice[0].devMACstring, g, Transfer_TYPE.SYSTEM_BUFFER);
             Assert.Equal(g, DSPdata.arrDevice[0].Parameter.GroupID);
+        }
+
+        [Fact]
+        public void GroupFileLoadedAfterASearchLeavesItsMemberJoined()
+        {
+            int g = ManageGroup.AddNewGroup("Hall", "", "", 101);
+            ManageGroup.editDeviceGroupSelect(DSPdata.arrDevice[0].devMACstring, g, Transfer_TYPE.SYSTEM_BUFFER);
+            Stand.Wait(() => dev.Scene.Identity.GroupID == g);
+            string path = Path.GetTempFileName();
+            ManageGroup.SaveGroupFile(path);
+
+            Stand.Search(2);
+            ManageGroup.LoadGroupFile(path);
+            File.Delete(path);
+            Assert.Equal(g, DSPdata.arrDevice[0].Parameter.GroupID);
+            Stand.Wait(() => DSPdata.DeviceAr[0].GroupCheck == g);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using DSPcore.lib;
 using DSPstub;
@@ -17,16 +18,25 @@ namespace DSP.Tests
     {
         public static DeviceServer Start(params (ushort, byte)[] models)
         {
-            ConnDSP.Stop();
-            DSPdata.Clear();
-            ManageGroup.Clear();
             DeviceServer server = new DeviceServer(0, models);
             server.Start();
             kStruct.pgmConfig.SearchIP = "127.0.0.1";
             kStruct.pgmConfig.DevicePort = server.Port;
-            ConnDSP.Search();
-            Wait(() => DSPdata.DeviceCount == models.Length);
+            Search(models.Length);
             return server;
+        }
+
+        /// <summary>
+        /// The program starts afresh and searches: empty tables, then count devices found, each
+        /// with the scene the search loads.
+        /// </summary>
+        public static void Search(int count)
+        {
+            ConnDSP.Stop();
+            DSPdata.Clear();
+            ManageGroup.Clear();
+            ConnDSP.Search();
+            Wait(() => DSPdata.DeviceCount == count && DSPdata.arrDevice.Take(count).All(d => d.SceneLoaded > 0));
         }
 
         /// <summary>
@@ -54,7 +64,7 @@ namespace DSP.Tests
     }
 
     /// <summary>
-    /// A test against the device stand-in playing models, with device 0's scene loaded.
+    /// A test against the device stand-in playing models, found by a search.
     /// </summary>
     public abstract class StandTest : IDisposable
     {
@@ -65,7 +75,6 @@ namespace DSP.Tests
         {
             server = Stand.Start(models);
             dev = server.Devices[0];
-            Stand.Load(0);
         }
 
         public void Dispose()

@@ -1408,10 +1408,6 @@ namespace DSP.Controls.DSPmodule
                     kStruct.tag_module_header tmpHdr = new kStruct.tag_module_header(DeviceID, 0, DSPdata.DeviceAr[DeviceID].GroupCheck);
 
                 kStruct.ProcBar.TabValue = 0.2;
-                if (evnTools != null)
-                {
-                    evnTools(tmpHdr, kStruct.MODULE_TYPE.GROUPMODE, kCOMMAND.SET_SCENE);
-                }
                 kStruct.ProcBar.Header = "Join Group";
                 kStruct.ProcBar.Content = "Sending Data to DSP ...";
 
@@ -1427,6 +1423,10 @@ namespace DSP.Controls.DSPmodule
                         Dispatcher.Invoke(() => { UpdateGroup(); });
 
                     });
+                if (evnTools != null)
+                {
+                    evnTools(tmpHdr, kStruct.MODULE_TYPE.GROUPMODE, kCOMMAND.SET_SCENE);
+                }
                    
                     kStruct.ProcBar.Finish();
                 }
