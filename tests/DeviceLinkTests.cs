@@ -59,6 +59,23 @@ namespace DSP.Tests
         }
 
         [Fact]
+        public void UnlinkedPortNoLongerFollowsItsFormerPartner()
+        {
+            Port_DATA port1 = new Port_DATA(new tag_module_header(0, 0, 0, IOside.INPUT_ANALOG));
+            Port_DATA port2 = new Port_DATA(new tag_module_header(0, 1, 0, IOside.INPUT_ANALOG));
+            port1.Link = 1;
+            port2.Link = 1;
+            port2.UpdateLink();
+            port1.Link = 0;
+            // The port view's refresh of every block on the side after a link change.
+            port2.UpdateLink();
+            port2.Mute = kMUTE.DSP_MUTE;
+            Stand.Load(0);
+            Assert.Equal((byte)kMUTE.DSP_MUTE, dev.Scene.PortInputAnalog[1].Mute);
+            Assert.Equal((byte)kMUTE.DSP_UNMUTE, dev.Scene.PortInputAnalog[0].Mute);
+        }
+
+        [Fact]
         public void GroupCommandReachesEveryMember()
         {
             server.Stop();

@@ -306,6 +306,7 @@ Color[] SourceLineBrush;
 
         public void UpdateData()
         {
+            portData.UpdateLink();
             txtTrim.Text=portData.Gain_db.ToString() + " dB";
             knbTrim.dbValue=portData.Gain_db;
             if (portData.Mute== kMUTE.DSP_UNMUTE)
@@ -351,7 +352,7 @@ Color[] SourceLineBrush;
                 else cmdPhase.Tag="inv";
                 break;
             // Both network types stand for a link change, matching what cboLink_DropDownClosed
-            // sends; ALL and DEVICE reload the whole port the same way.
+            // refreshes; ALL and DEVICE reload the whole port the same way.
             case kStruct.MODULE_TYPE.MOD_DANTE_TX:
             case kStruct.MODULE_TYPE.MOD_DANTE_RX:
             case kStruct.MODULE_TYPE.ALL:
@@ -440,7 +441,7 @@ Color[] SourceLineBrush;
             // The refresh runs before the event so that listeners receive the updated chLink.
             UpdateData(kStruct.MODULE_TYPE.MOD_DANTE_RX);
             if (evnDataChange != null)
-                evnDataChange.Invoke(portData.chLink,kStruct.MODULE_TYPE.MOD_DANTE_RX, modData.IOside);
+                evnDataChange.Invoke(portData.chLink,kStruct.MODULE_TYPE.ALL, modData.IOside);
         }
 
         /// <summary>

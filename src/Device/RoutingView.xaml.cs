@@ -1339,7 +1339,7 @@ namespace DSP.Controls.Device
             }
             else if (sel1 == BlockType.OUTPUT_DSP || sel1 == BlockType.OUTPUT_DSP_R)
             {
-                if (sel2 == BlockType.OUTPUT_PORT)
+                if (sel2 == BlockType.OUTPUT_PORT || sel2 == BlockType.OUTPUT_PORT_R)
                 {
                     bool bRes = TConvert.GetUBit(outputDSPsendTO[source1], (byte)source2);
                     if (bRes)
@@ -1486,7 +1486,10 @@ namespace DSP.Controls.Device
 
             int columnCount = DevicePort.DSPinputNum;
 
-
+            inputDSPsource[lineIndex] = 255;
+            ManageDSP.INPUT_SOURCE(new tag_module_header(moddata.DeviceID, lineIndex, moddata.GroupID, IOside.INPUT_DSP), 0);
+            if (evnConnectChange != null) evnConnectChange(MODULE_TYPE.MOD_INPUT_PORT, lineIndex);
+            UpdateLine();
         }
 
         /// <summary>

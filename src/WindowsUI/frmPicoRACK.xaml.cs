@@ -928,6 +928,8 @@ namespace DSP.Controls.WindowsUI
             {
                 ctrOutput[i].UpdateData(modType);
             }
+            if (modType == MODULE_TYPE.MATRIX_GAIN)
+                DeviceRouting?.UpdateDSPdata();
             if (modType == MODULE_TYPE.DEVICE_NAME)
             {
                 bDeviceName = moddata.GroupID > 0 ? ManageGroup.arrGroupDevice[moddata.GroupID].Name : DSPdata.arrDevice[moddata.DeviceID].devName;
@@ -1715,8 +1717,8 @@ namespace DSP.Controls.WindowsUI
 
 
         /// <summary>
-        /// A router change only redraws the routing view. An OP change redraws routing and then the
-        /// listed channels.
+        /// A router change only redraws the routing view. An OP or matrix change redraws routing and
+        /// then the listed channels.
         /// </summary>
         private async void OutputDataChange(int[] chl, MODULE_TYPE modType)
         {
@@ -1728,7 +1730,7 @@ namespace DSP.Controls.WindowsUI
                 return;
 
             }
-            else if (modType == MODULE_TYPE.OP)
+            else if (modType == MODULE_TYPE.OP || modType == MODULE_TYPE.MATRIX_GAIN)
             {
                 if (DeviceRouting != null)
                     DeviceRouting.UpdateDSPdata();
