@@ -928,6 +928,8 @@ namespace DSP.Controls.WindowsUI
             {
                 ctrOutput[i].UpdateData(modType);
             }
+            if (modType == MODULE_TYPE.MATRIX_GAIN)
+                DeviceRouting?.UpdateDSPdata();
             if (modType == MODULE_TYPE.DEVICE_NAME)
             {
                 bDeviceName = moddata.GroupID > 0 ? ManageGroup.arrGroupDevice[moddata.GroupID].Name : DSPdata.arrDevice[moddata.DeviceID].devName;
@@ -1716,8 +1718,8 @@ namespace DSP.Controls.WindowsUI
 
 
         /// <summary>
-        /// A router change only redraws the routing view. An OP change redraws routing and then the
-        /// listed channels.
+        /// A router change only redraws the routing view. An OP or matrix change redraws routing and
+        /// then the listed channels.
         /// </summary>
         private async void OutputDataChange(int[] chl, MODULE_TYPE modType)
         {
@@ -1729,7 +1731,7 @@ namespace DSP.Controls.WindowsUI
                 return;
 
             }
-            else if (modType == MODULE_TYPE.OP)
+            else if (modType == MODULE_TYPE.OP || modType == MODULE_TYPE.MATRIX_GAIN)
             {
                 if (DeviceRouting != null)
                     DeviceRouting.UpdateDSPdata();
