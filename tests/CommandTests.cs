@@ -136,7 +136,7 @@ namespace DSP.Tests
         public void AmplifierWithoutInputStripsKeepsItsModeInInputZero()
         {
             server.Stop();
-            server = Stand.Start((112, 0));
+            server = Stand.Start((113, 0));
             tag_module_header amp = new tag_module_header(0);
             ManageDSP.InputStore(amp)[0].input_select = (byte)InputMode.Parallel;
             Answered(() => ManageDSP.AMP_MODE(amp, InputMode.Parallel));
