@@ -43,7 +43,7 @@ namespace DSPstub
             };
             Scene.InputData = DSPdata.NewArray<tag_InputData>(DSPdata.InputRecords(inNum));
             Scene.OutputData = DSPdata.NewArray<tag_OutputData>(outNum);
-            for (int i = 0; i < Scene.InputData.Length; i++)
+            for (int i = 0; i < inNum; i++)
             {
                 Scene.InputData[i].name = ("IN " + (i + 1)).PadRight(16, '\0').ToCharArray();
                 Scene.InputData[i].input_select = (byte)(i + 1);

@@ -20,6 +20,26 @@ namespace DSP.Controls.Knob
         private Point dragStart;
         private double dragValue;
         private const double Thumb = 8;
+
+        /// <summary>
+        /// The range and the value as a plain knob or slider shows them; setting one redraws
+        /// without reporting.
+        /// </summary>
+        public double MinValue
+        {
+            get { return min; }
+            set { min = value; Show(val); }
+        }
+        public double MaxValue
+        {
+            get { return max; }
+            set { max = value; Show(val); }
+        }
+        public double Value
+        {
+            get { return val; }
+            set { Show(value); }
+        }
         #endregion
 
         /// <summary>

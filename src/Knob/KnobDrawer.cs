@@ -18,22 +18,6 @@ namespace DSP.Controls.Knob
         /// Handed back as the first argument of evnValueChange.
         /// </summary>
         public int DeviceID;
-
-        public double MinValue
-        {
-            get { return min; }
-            set { min = value; Show(val); }
-        }
-        public double MaxValue
-        {
-            get { return max; }
-            set { max = value; Show(val); }
-        }
-        public double Value
-        {
-            get { return val; }
-            set { Show(value); }
-        }
         #endregion
 
         protected override double ValueAt(Point p, Point start, double startValue)

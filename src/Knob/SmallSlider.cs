@@ -14,22 +14,6 @@ namespace DSP.Controls.Knob
         #region PROPERTY
         public delegate void ValueChange(double Value);
         public event ValueChange evnValueChange;
-
-        public double MinValue
-        {
-            get { return min; }
-            set { min = value; Show(val); }
-        }
-        public double MaxValue
-        {
-            get { return max; }
-            set { max = value; Show(val); }
-        }
-        public double Value
-        {
-            get { return val; }
-            set { Show(value); }
-        }
         #endregion
 
         protected override double ValueAt(Point p, Point start, double startValue)
