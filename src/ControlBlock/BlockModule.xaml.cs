@@ -266,6 +266,7 @@ namespace DSP.Controls.ControlBlock
             else if (this.PortType == PortType.AES67)
             {
                 this.imgDest.Source = new BitmapImage(new Uri(@"/DSP.Controls;component/Images/xlrL.png", UriKind.Relative));
+                this.imgDest.Height = 35;
                 this.imgDante.Source = new BitmapImage(new Uri(@"/DSP.Controls;component/Images/aes67.png", UriKind.Relative));
                 this.imgDante.Visibility = Visibility.Visible;
                 this.ModuleContent = "";

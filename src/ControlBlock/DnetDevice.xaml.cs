@@ -351,9 +351,9 @@ namespace DSP.Controls.ControlBlock
             //先刪掉先前的mouseover效果
             if (MouseoverCH >= 0)
             {
-                // When moving to a different channel, the previous highlight is cleared on the
-                // side it was set.
-                if (MouseoverCH != ch)
+                // When moving to a different channel or side, the previous highlight is cleared on
+                // the side it was set.
+                if (MouseoverCH != ch || MouseOverSide != side)
                 {
                     if (MouseOverSide == IOside.TX && MouseoverCH < txNum)
                         txBlock[MouseoverCH].Tag = "0";

@@ -133,6 +133,8 @@ public partial class DnetMAP : UserControl
         devDNET = new DnetDevice[0];
         subLine = new Line[0];
         currentLine = 0;
+        mouseOverDev = -1;
+        isMouseDown = -1;
         grdDnet.Children.Clear();
     }
 
@@ -560,6 +562,7 @@ public partial class DnetMAP : UserControl
         if (!formEnable)
         {
             // Events can still come in after the form closes; touching the UI then is skipped.
+            Dnet.evnDnetData -= DnetResponse;
             return;
         }
 
@@ -1082,9 +1085,9 @@ public partial class DnetMAP : UserControl
 
     private void UserControl_MouseLeave(object sender, MouseEventArgs e)
     {
-        // Leaving the control ends any drag without saving or subscribing; the temp line stays
-        // until the next mouse up.
+        // Leaving the control ends any drag without saving or subscribing, and removes the temp line.
         isMouseDown = -1;
+        grdDnet.Children.Remove(tmpLine);
     }
 
     private void UserControl_PreviewMouseDown(object sender, MouseButtonEventArgs e)
