@@ -24,7 +24,7 @@ public partial class GainModule {
 		set { SetValue(GainProperty, value); }
 	}
 
-	public static readonly DependencyProperty GainProperty = DependencyProperty.Register("GAIN", typeof(double), typeof(GainModule),
+	public static readonly DependencyProperty GainProperty = DependencyProperty.Register("Gain", typeof(double), typeof(GainModule),
 		new FrameworkPropertyMetadata(DefaultGain, FrameworkPropertyMetadataOptions.AffectsRender, onGainChange));
 
 	public GainModule() {
@@ -134,7 +134,7 @@ public partial class GainModule {
 		e.Handled = true;
 		// Text that cannot be parsed keeps the previous Gain, and the line below rewrites the box
 		// with it.
-		try { Gain = double.Parse(txtGain.Text); }
+		try { Gain = double.Parse(txtGain.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture); }
 		catch { }
 		txtGain.Text = Gain.ToString("#,##0.00");
 		evnGainChange?.Invoke(DeviceID);

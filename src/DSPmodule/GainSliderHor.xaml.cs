@@ -27,7 +27,7 @@ namespace DSP.Controls.DSPmodule
         /// <summary>
         /// The default of 0 keeps the 0 to -60 scale showing until a maximum gain above 0 is set.
         /// </summary>
-        static readonly DependencyProperty MaxDBproperty = DependencyProperty.Register("MAXdbValue", typeof(double), typeof(GainSliderHor), new FrameworkPropertyMetadata(DefaultMAXdb, FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(onMAXdbChange)));
+        public static readonly DependencyProperty MaxDBproperty = DependencyProperty.Register("MaxDBvalue", typeof(double), typeof(GainSliderHor), new FrameworkPropertyMetadata(DefaultMAXdb, FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(onMAXdbChange)));
         public double MaxDBvalue
         {
             get { return (double)GetValue(MaxDBproperty); }
@@ -275,7 +275,7 @@ namespace DSP.Controls.DSPmodule
                 var tempo = (sender as System.Windows.Controls.TextBox).Text.Split("-");
                 double dbVal;
                 // Unparsable text is discarded by redrawing the stored gain.
-                if (!double.TryParse(tempo[tempo.Length - 1], out dbVal))
+                if (!double.TryParse(tempo[tempo.Length - 1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dbVal))
                 {
                     UpdateGain();
                     return;

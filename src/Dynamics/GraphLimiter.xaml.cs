@@ -222,16 +222,16 @@ namespace DSP.Controls.Dynamics
                 }
                 else if (param == kStruct.Limiter_Param_Type.bypass)
                 {
-                    // In Normal mode the button shows the "off" image and the meter is disabled.
-                    // Any other state shows the "on" image.
+                    // As on the other limiter buttons, the image shows the stored bypass: "off"
+                    // while the limiter works; "on" while bypassed, and the meter is disabled.
                     if (expData.bypass == kBYPASS.BYPASS_OFF)
                     {
                         cmdBypass.Tag = "eq_off_small";
-                        ctrVULimit.DisableVU();
                     }
                     else
                     {
                         cmdBypass.Tag = "eq_on_small";
+                        ctrVULimit.DisableVU();
                     }
                 }
                 else if (param == kStruct.Limiter_Param_Type.type)
@@ -614,7 +614,7 @@ namespace DSP.Controls.Dynamics
             Double tempV;
             // Text that does not parse is ignored, and the old value stays stored until focus
             // leaves the box.
-            if (!Double.TryParse(txtThld.Text, out tempV)) return;
+            if (!Double.TryParse(txtThld.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out tempV)) return;
             //Validate Linebox
             if (tempV < DynamicConstaint.ThreshMin) tempV = DynamicConstaint.ThreshMin;
             if (tempV > DynamicConstaint.ThreshMax) tempV = DynamicConstaint.ThreshMax;
@@ -641,7 +641,7 @@ namespace DSP.Controls.Dynamics
 
             // Drop mouse wheel, edit the value directly
             Double tempV;
-            if (!Double.TryParse(txtRatio.Text, out tempV)) return;
+            if (!Double.TryParse(txtRatio.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out tempV)) return;
             //Validate Linebox
             if (tempV < 1) tempV = 1;
             if (tempV > 100) tempV = 100;
@@ -667,7 +667,7 @@ namespace DSP.Controls.Dynamics
 
             // Drop mouse wheel, edit the value directly
             Double tempV;
-            if (!Double.TryParse(txtAtt.Text, out tempV)) return;
+            if (!Double.TryParse(txtAtt.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out tempV)) return;
             //Validate Linebox
             if (tempV < DynamicConstaint.AttackMin) tempV = DynamicConstaint.AttackMin;
             if (tempV > DynamicConstaint.AttackMax) tempV = DynamicConstaint.AttackMax;
@@ -695,7 +695,7 @@ namespace DSP.Controls.Dynamics
 
             // Drop mouse wheel, edit the value directly
             Double tempV;
-            if (!Double.TryParse(txtHold.Text, out tempV)) return;
+            if (!Double.TryParse(txtHold.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out tempV)) return;
             //Validate Linebox
             if (tempV < DynamicConstaint.HoldMin) tempV = DynamicConstaint.HoldMin;
             if (tempV > DynamicConstaint.HoldMax) tempV = DynamicConstaint.HoldMax;
@@ -721,7 +721,7 @@ namespace DSP.Controls.Dynamics
 
             // Drop mouse wheel, edit the value directly
             Double tempV;
-            if (!Double.TryParse(txtRel.Text, out tempV)) return;
+            if (!Double.TryParse(txtRel.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out tempV)) return;
             //Validate Linebox
             if (tempV < DynamicConstaint.ReleaseMin) tempV = DynamicConstaint.ReleaseMin;
             if (tempV > DynamicConstaint.ReleaseMax) tempV = DynamicConstaint.ReleaseMax;

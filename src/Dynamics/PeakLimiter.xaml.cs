@@ -95,7 +95,7 @@ namespace DSP.Controls.Dynamics
         /// The default is true, so the button is shown. If the default value is never changed, the
         /// callback does not run.
         /// </summary>
-        static readonly DependencyProperty BypassButtonProperty = DependencyProperty.Register("PeakBypassButton", typeof(Boolean), typeof(PeakLimiter), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(onBypassButtonChange)));
+        public static readonly DependencyProperty BypassButtonProperty = DependencyProperty.Register("BypassButton", typeof(Boolean), typeof(PeakLimiter), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(onBypassButtonChange)));
         static void onBypassButtonChange(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
             if (obj as PeakLimiter != null)

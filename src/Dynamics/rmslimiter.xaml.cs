@@ -55,7 +55,7 @@ namespace DSP.Controls.Dynamics
                 txtHeader.Text = "RMS ลิมิเตอร์";
         }
 
-        private static readonly DependencyProperty BypassButtonProperty = DependencyProperty.Register("RMSBypassButton", typeof(bool), typeof(RmsLimiter),
+        public static readonly DependencyProperty BypassButtonProperty = DependencyProperty.Register("BypassButton", typeof(bool), typeof(RmsLimiter),
         new FrameworkPropertyMetadata (true, FrameworkPropertyMetadataOptions.AffectsRender,
         new PropertyChangedCallback(onBypassButtonChange)));
         /// <summary>

@@ -447,7 +447,7 @@ namespace DSP.Controls.EQ
 			// and changes nothing.
 			strArr = txtFreq.Text.Split('-');
 
-			if (!double.TryParse(strArr[strArr.Length - 1], out double swtFreq)) return;
+			if (!double.TryParse(strArr[strArr.Length - 1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double swtFreq)) return;
 			//"-" symbol gives a negative value, --> eg:-20000
 			if (strArr.Length>1) swtFreq -= swtFreq * 2;
 
