@@ -79,7 +79,7 @@ public partial class DeviceColumn : UserControl, INotifyPropertyChanged
 
         DataContext = this;
 
-        ckTimer.Elapsed += Timer_Tick;
+        ckTimer.Elapsed += (s, e) => Dispatcher.Invoke(() => Timer_Tick(s, e));
         ckTimer.Interval = 1000;
         tmrTransFrm.Tick += TransFrm_Tick;
         tmrTransFrm.Interval = new TimeSpan(0, 0, 0, 0, 10);
@@ -188,9 +188,9 @@ public partial class DeviceColumn : UserControl, INotifyPropertyChanged
     }
 
     /// <summary>
-    /// Runs one second after the first press. It clears the click count and, while the press
-    /// is still held, sets ConnDSP.DeviceIdentity to this device, so holding the press identifies
-    /// it.
+    /// Runs one second after the first press, on the UI thread like the presses. It clears the
+    /// click count and, while the press is still held, sets ConnDSP.DeviceIdentity to this device,
+    /// so holding the press identifies it.
     /// </summary>
     private void Timer_Tick(object sender, EventArgs e)
     {

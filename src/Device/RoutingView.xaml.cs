@@ -202,9 +202,8 @@ namespace DSP.Controls.Device
 
 
 
-            // The output loop also sits inside this check, so outputs are read only when the
-            // device has DSP inputs.
-            if (DevicePort.DSPinputNum > 0)
+            // Outputs are read even when the device has no DSP inputs.
+            if (DevicePort.DSPinputNum > 0 || DevicePort.DSPoutputNum > 0)
             {
                 for (int i = 0; i < DevicePort.DSPinputNum; i++)
                 {
@@ -1587,13 +1586,14 @@ namespace DSP.Controls.Device
             if (tmrCount == 0)
             {
                 tmrCount++;
-                TickTimmer = new System.Threading.Timer(tmrTick, null, 0, 1000);
+                TickTimmer = new System.Threading.Timer(s => Dispatcher.Invoke(() => tmrTick(s)), null, 0, 1000);
             }
         }
 
         /// <summary>
-        /// Runs on a timer thread. SendingSize stops an overlapping tick from starting a second
-        /// relayout while one is running.
+        /// Runs on the UI thread, where the timer sends it: the relayout touches the blocks and
+        /// UpdateBlockPos shares the counters. SendingSize stops an overlapping tick from starting
+        /// a second relayout while one is running.
         /// </summary>
         private void tmrTick(object timState)
         {

@@ -179,7 +179,7 @@ namespace DSP.Controls.Device
 
                         outputVU[i] = new ctrVUstatus();
                         outputVU[i].vuChannel = i;
-                        outputVU[i].chContent = kStruct.trimChartoString(tmpName)+"TT";
+                        outputVU[i].chContent = kStruct.trimChartoString(tmpName);
 
                         outputVU[i].evnMute += new ctrVUstatus.muteChannel(outpuMute);
 
