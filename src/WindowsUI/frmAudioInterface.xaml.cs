@@ -107,6 +107,12 @@ namespace DSP.Controls.WindowsUI
             DSP_MODULE = MODULE_TYPE.ThemeChanged;
         }
 
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            UpdateCtrVU.Stop();
+            ThemeControl.evnThemeChangeX -= ThemeChange;
+        }
+
 
         /// <summary>
         /// A scene change takes priority. Any pending DSP_MODULE request stays set and is handled

@@ -196,19 +196,19 @@ namespace DSP.Controls.WindowsUI
         }
 
         /// <summary>
-        /// One coefficient per line, parsed with the current culture. A blank or non-numeric line
-        /// throws before firData is replaced. Extra lines are dropped and missing ones stay zero:
-        /// 300 lines into 512 taps leaves entries 300 to 511 at 0. Nothing reaches the device until
-        /// Send.
+        /// One coefficient per line, parsed with the invariant culture. Blank lines are skipped; a
+        /// non-numeric line throws before firData is replaced. Extra lines are dropped and missing
+        /// ones stay zero: 300 lines into 512 taps leaves entries 300 to 511 at 0. Nothing reaches
+        /// the device until Send.
         /// </summary>
         private void importFIR(string filePath)
         {
             kStruct.ProcBar.Content = "Loading rePhase File";
-            readText = File.ReadAllLines(filePath, Encoding.UTF8);
+            readText = File.ReadAllLines(filePath, Encoding.UTF8).Where(line => line.Trim() != "").ToArray();
             float[] fCoef = new float[readText.Length];
             for (int i = 0; i < readText.Length; i++)
             {
-                fCoef[i] = float.Parse(readText[i]);
+                fCoef[i] = float.Parse(readText[i], System.Globalization.CultureInfo.InvariantCulture);
             }
             firData = new float[FIRtabs];
             Array.Copy(fCoef, firData, Math.Min(fCoef.Length, firData.Length));
@@ -271,7 +271,7 @@ namespace DSP.Controls.WindowsUI
 
         /// <summary>
         /// Export: writes the window's coefficients (imported or loaded, sent or not) one per line
-        /// in the current culture, the format importFIR reads back.
+        /// in the invariant culture, the format importFIR reads back.
         /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
@@ -279,7 +279,7 @@ namespace DSP.Controls.WindowsUI
             saveFileDlg.Filter = "rePhase Text File (*.txt)|*.txt";
             if (saveFileDlg.ShowDialog() == true)
             {
-                File.WriteAllLines(saveFileDlg.FileName, firData.Select(c => c.ToString()), Encoding.UTF8);
+                File.WriteAllLines(saveFileDlg.FileName, firData.Select(c => c.ToString(System.Globalization.CultureInfo.InvariantCulture)), Encoding.UTF8);
             }
         }
     }

@@ -107,6 +107,12 @@ namespace DSP.Controls.WindowsUI
             frmLoaded = true;
         }
 
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            UpdateCtrVU.Stop();
+            ThemeControl.evnThemeChangeX -= ThemeChange;
+        }
+
         /// <summary>
         /// A state machine that moves one step per tick. The VU and response refresh only runs
         /// after FINISH.

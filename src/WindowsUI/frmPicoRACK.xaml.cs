@@ -412,9 +412,9 @@ namespace DSP.Controls.WindowsUI
                     ctrInput[ch].evnDataChange += new Device.PicoRackInputEditor.ctrDataChange(InputDataChange);
                     ctrInput[ch].evnEQchange += new Device.PicoRackInputEditor.ctrEQdataChange(InputEQchange);
                     ctrInput[ch].evnTools += new DSPcore.lib.ToolsCommand(cmd_evnTools);
+                    kStruct.ProcBar.INCtab();                
+                    CreateInputCount += 1;
                 });
-                kStruct.ProcBar.INCtab();                
-                CreateInputCount += 1;
             });
             return true;
         }
@@ -1408,13 +1408,16 @@ namespace DSP.Controls.WindowsUI
         }
 
         /// <summary>
-        /// Set when the window starts closing, so EQ changes that arrive late are ignored.
+        /// Set when the window starts closing, so EQ changes that arrive late are ignored. The
+        /// timer stops and the theme event lets go of the window, whichever way it closes.
         /// </summary>
         private bool ClosedStart;
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             ClosedStart = true;
+            UpdateCtrVU.Stop();
+            Themes.ThemeControl.evnThemeChangeX -= new Themes.ThemeControl.ThemeChange(ThemeChange);
         }
         private void FormHeader_evnMinisize()
         {
